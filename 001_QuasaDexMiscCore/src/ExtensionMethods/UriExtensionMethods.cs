@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+namespace QuasaDex.Misc.Core.ExtensionMethods
+{
+    public static class UriExtensionMethods
+    {
+        /// <summary>
+        /// Adds a query parameter to an Uri if it doesn't exist yet or replaces it if it already exists
+        /// </summary>
+        public static Uri AddOrReplaceQueryParameter(this Uri url, string key, string value)
+        {
+            // A null url, key or value returns the url unchanged. Key and value are inserted
+            // without escaping.
+            return url == null || key == null || value == null ? url : new Uri(AddOrReplaceQueryParameter(url.AbsoluteUri, key, value));
+        }
+
+        /// <summary>
+        /// Gets the parameters with which the url is invoked 
+        /// </summary>
+        public static Dictionary<string, string> GetParameters(this Uri url)
+        {
+            var parms = new Dictionary<string, string>();
+
+            // Query holds the leading "?", so a present query splits into two parts; an empty
+            // query gives one part and the method returns null instead of an empty dictionary.
+            var split = url.Query.Split('?');
+
+            if (split.Length == 2)
+            {
+                var parmString = split[1];
+                var entries = parmString.Split('&');
+                foreach (var entry in entries)
+                {
+                    var parts = entry.Split('=');
+                    // Entries without exactly one "=" are skipped. A repeated key throws from
+                    // Dictionary.Add.
+                    if (parts.Length == 2)
+                    {
+                        var key = Uri.UnescapeDataString(parts[0]);
+                        var value = Uri.UnescapeDataString(parts[1]);
+
+                        parms.Add(key, value);
+                    }
+                }
+            }
+            else
+            {
+                parms = null;
+            }
+
+            return parms;
+        }
+
+        /// <summary>
+        /// Gets a list of paths of which the url is comprised (split by '/' and without trailing '/')
+        /// </summary>
+        public static IList<string> GetPaths(this Uri url)
+        {
+            var absolutePath = url.AbsolutePath;
+            var path = absolutePath.Split('/');
+
+            return path.Where(path1 => path1 != string.Empty).ToList();
+        }
+
+        private static string AddOrReplaceQueryParameter(string url, string key, string value)
+        {
+            if (url.Contains("?" + key + "=") || url.Contains("&" + key + "="))
+            {
+                // Replaces the existing value up to the next "?" or "&"; an empty existing value
+                // is not matched and is left as is.
+                return Regex.Replace(url, "([?&]" + Regex.Escape(key) + ")=[^?&]+", "$1=" + value);
+            }
+
+            return url + (url.Contains("?") ? "&" : "?") + key + "=" + value;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using QuasaDex.Misc.Core;
+
+namespace ZendaTra.Core
+{
+    /// <summary>
+    /// Signals a configuration name that is missing or blank.
+    /// </summary>
+    public class ConfigurationEmptyNameException : NMException
+    {
+        public ConfigurationEmptyNameException()
+        {
+        }
+    }
+}

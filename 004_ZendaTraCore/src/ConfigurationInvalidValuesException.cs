@@ -1,0 +1,14 @@
+using QuasaDex.Misc.Core;
+
+namespace ZendaTra.Core
+{
+    /// <summary>
+    /// Signals configuration values that are not accepted.
+    /// </summary>
+    public class ConfigurationInvalidValuesException : NMException
+    {
+        public ConfigurationInvalidValuesException()
+        {
+        }
+    }
+}

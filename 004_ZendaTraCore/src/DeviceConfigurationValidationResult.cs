@@ -1,0 +1,11 @@
+namespace ZendaTra.Core
+{
+	/// <summary>
+	/// Reasons a device configuration name is rejected.
+	/// </summary>
+	public enum DeviceConfigurationValidationResult
+	{
+		NameIsEmptyOrWhiteSpace,
+		NameContainsIncorrectCharacters,
+	}
+}

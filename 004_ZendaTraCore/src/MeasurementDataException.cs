@@ -1,0 +1,14 @@
+using MvvmCross.Platform.Core;
+
+namespace ZendaTra.Core
+{
+    /// <summary>
+    /// Thrown when a measurement value is read before decryption.
+    /// </summary>
+    public class MeasurementDataException : NMException
+    {
+        public MeasurementDataException()
+        {
+        }
+    }
+}

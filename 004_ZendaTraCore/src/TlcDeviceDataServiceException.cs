@@ -1,0 +1,15 @@
+using MvvmCross.Platform.Core;
+using QuasaDex.Misc;
+
+namespace ZendaTra.Core
+{
+    /// <summary>
+    /// Raised when a cache write cannot be committed.
+    /// </summary>
+    public class TlcDeviceDataServiceException : NMException
+    {
+        public TlcDeviceDataServiceException(string message) : base(message)
+        {
+        }
+    }
+}
