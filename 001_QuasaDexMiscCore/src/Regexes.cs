@@ -65,11 +65,11 @@ namespace QuasaDex.Misc.Core
         /// <summary>
         /// Matches to strings which could potentially result in a formally correct e-mail-addresses when extended
         /// </summary>
-        public static readonly Regex FormallyCorrectEMailAddressSoFar = new Regex(@"^[^a-zA-Z0-9!#$%&'*+/=?^_`{|}~-]|@.*@|\.@|@\.|\.\.|\.$| ");
+        public static readonly Regex FormallyCorrectEMailAddressSoFar = new Regex(@"^(?!.*(?:^[^a-zA-Z0-9!#$%&'*+/=?^_`{|}~-]|@.*@|\.@|@\.|\.\.| ))");
 
         /// <summary>
-        /// Matches to any number of spaces, tabs, or other whitespace characters
+        /// Matches to one or more spaces, tabs, or other whitespace characters
         /// </summary>
-        public static readonly Regex Whitespace = new Regex(@"\s*");
+        public static readonly Regex Whitespace = new Regex(@"\s+");
     }
 }

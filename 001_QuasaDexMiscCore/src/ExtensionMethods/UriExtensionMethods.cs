@@ -14,7 +14,7 @@ namespace QuasaDex.Misc.Core.ExtensionMethods
         {
             // A null url, key or value returns the url unchanged. Key and value are inserted
             // without escaping.
-            return url == null || key == null || value == null ? url : new Uri(AddOrReplaceQueryParameter(url.AbsoluteUri, key, value));
+            return url == null || key == null || value == null ? url : new Uri(AddOrReplaceQueryParameter(url.GetLeftPart(UriPartial.Query), key, value) + url.Fragment);
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace QuasaDex.Misc.Core.ExtensionMethods
             {
                 // Replaces the existing value up to the next "?" or "&"; an empty existing value
                 // is not matched and is left as is.
-                return Regex.Replace(url, "([?&]" + Regex.Escape(key) + ")=[^?&]+", "$1=" + value);
+                return Regex.Replace(url, "([?&]" + Regex.Escape(key) + ")=[^?&]+", "$1=" + value.Replace("$", "$$"));
             }
 
             return url + (url.Contains("?") ? "&" : "?") + key + "=" + value;

@@ -16,7 +16,7 @@ namespace QuasaDex.Misc.Core.Logging
             {
                 // The message is formatted even without args, so a message with braces needs
                 // escaping.
-                Mvx.Trace("[QuasaDex.{0}: {1}", tag, string.Format(message, args));
+                Mvx.Trace("[QuasaDex.{0}]: {1}", tag, string.Format(message, args));
             }
         }
     }
