@@ -120,9 +120,9 @@ namespace QuasaDex.Misc.Core
                     case TaskStatus.RanToCompletion:
                         return previousTask.Result;
                     case TaskStatus.Faulted:
-                        // Rethrows the AggregateException itself, so awaiting callers see it
-                        // wrapped rather than the original inner exception.
-                        throw previousTask.Exception;
+                        // Rethrows the run's own exception (stack trace kept), so every awaiting
+                        // caller sees the original exception, not an AggregateException.
+                        return previousTask.GetAwaiter().GetResult();
                     case TaskStatus.Canceled:
                         continuationSpecificCancellationTokenSource.Cancel();
                         continuationSpecificCancellationTokenSource.Token.ThrowIfCancellationRequested();
