@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using MvvmCross.Core.ViewModels;
-using MvvmCross.Core.Navigation;
 using MvvmCross.Platform;
 using QuasaDex.Resources.Core;
 using QuasaDex.Misc.Core.Alerts;

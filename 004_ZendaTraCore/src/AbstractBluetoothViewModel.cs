@@ -105,7 +105,7 @@ namespace ZendaTra.Core
         {
             get
             {
-                if (_deviceInfoService.Platform == NMPlatform.Android)
+                if (_deviceInfoService.Platform == NMPlatform.Droid)
                 {
                     // On Android 11 and higher, we cannot request the location permission for Bluetooth anymore. Instead, we have to 
                     // request that BT and Location both be turned on
@@ -145,7 +145,7 @@ namespace ZendaTra.Core
                 {
                     // On Android, we cannot ask for location permission again if the first attempt was denied
                     // On iOS, we cannot ask again if iOS version is lower than 13.0 - iOS then instead uses the permission from "app settings"
-                    if (_deviceInfoService.Platform == NMPlatform.Android)
+                    if (_deviceInfoService.Platform == NMPlatform.Droid)
                     {
                         return NMResources.GetString("PairedDevicesBluetoothPermissionMessageDroid");
                     }
@@ -289,7 +289,7 @@ namespace ZendaTra.Core
                         // iOS scanning ignores GPS, while Android also requires location to be on.
                         return IsHardwareAvailable && HasBluetoothPermission && IsBluetoothTurnedOn;
 
-                    case NMPlatform.Android:
+                    case NMPlatform.Droid:
                         return IsHardwareAvailable && HasBluetoothPermission && IsBluetoothTurnedOn && IsGpsTurnedOn;
 
                     // An unrecognised platform is never ready, which keeps scanning stopped there.
@@ -364,7 +364,7 @@ namespace ZendaTra.Core
                 NMPermissionStatus status;
                 // This branch runs only from the Android handler, so the else branch is never
                 // taken here.
-                if (_deviceInfoService.Platform == NMPlatform.Android)
+                if (_deviceInfoService.Platform == NMPlatform.Droid)
                 {
                     status = await _permissionService.GetPermissionStatus(NMPermission.LocationAlways);
                 }
@@ -455,7 +455,7 @@ namespace ZendaTra.Core
             switch (_deviceInfoService.Platform)
             {
                 //for Android, we request the permission that relates with GPS
-                case NMPlatform.Android:
+                case NMPlatform.Droid:
                     status = await _permissionService.GetPermissionStatus(NMPermission.LocationAlways);
                     break;
                 default:
@@ -467,7 +467,7 @@ namespace ZendaTra.Core
             {
                 switch(_deviceInfoService.Platform)
                 {
-                    case NMPlatform.Android:
+                    case NMPlatform.Droid:
                         return true;
                     default:
                         // On iOS the permission service result alone is not enough; the Bluetooth
@@ -479,7 +479,7 @@ namespace ZendaTra.Core
             {
                 switch (_deviceInfoService.Platform)
                 {
-                    case NMPlatform.Android:
+                    case NMPlatform.Droid:
                         status = await _permissionService.RequestPermission(NMPermission.LocationAlways);
                         break;
                     default:

@@ -1,4 +1,5 @@
 using MvvmCross.Core.ViewModels;
+using QuasaDex.Core.Core;
 
 namespace ZendaTra.Core
 {

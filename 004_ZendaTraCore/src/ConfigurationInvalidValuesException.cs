@@ -1,4 +1,5 @@
 using QuasaDex.Misc.Core;
+using QuasaDex.Core.Core;
 
 namespace ZendaTra.Core
 {

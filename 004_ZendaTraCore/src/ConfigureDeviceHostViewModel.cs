@@ -49,7 +49,7 @@ namespace ZendaTra.Core
 																		  QuitConfigurationDialogQuitButtonTitle,
 																		  QuitConfigurationDialogCancelButtonTitle);
 
-			if (response == NMConfirmationAlertResult.Ok)
+			if (response == NMConfirmationAlertResult.Confirmed)
 			{
 				Close(this);
 			}

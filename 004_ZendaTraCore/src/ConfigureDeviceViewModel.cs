@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using QuasaDex.Misc.Core.Device;
 using System.Linq;
 using MvvmCross.Platform;
-using ZendaTra.Core.Assets;
 using System.Text.RegularExpressions;
 
 namespace ZendaTra.Core
@@ -478,7 +477,7 @@ namespace ZendaTra.Core
             {
                 return new MvxAsyncCommand(async () =>
                 {
-                    if (await _alertService.ShowConfirmationAlertAsync(NMResources.GetString("QuitConfigurationDialogTitle"), NMResources.GetString("QuitConfigurationDialogMessage"), NMResources.GetString("CommonQuit"), NMResources.GetString("CommonCancel")) == NMConfirmationAlertResult.First)
+                    if (await _alertService.ShowConfirmationAlertAsync(NMResources.GetString("QuitConfigurationDialogTitle"), NMResources.GetString("QuitConfigurationDialogMessage"), NMResources.GetString("CommonQuit"), NMResources.GetString("CommonCancel")) == NMConfirmationAlertResult.Confirmed)
                     {
                         Close(this);
                     }
@@ -742,7 +741,7 @@ namespace ZendaTra.Core
                         if (await _alertService.ShowConfirmationAlertAsync(NMResources.GetString("ConfigureDeviceConfigurationFailedDialogTitle"),
                                                         NMResources.GetString("ConfigureDeviceConfigurationFailedDialogMessage"),
                                                         NMResources.GetString("ConfigureDeviceButtonRetryLabel"),
-                                                        NMResources.GetString("ConfigureDeviceButtonNotNowLabel")) == NMConfirmationAlertResult.First)
+                                                        NMResources.GetString("ConfigureDeviceButtonNotNowLabel")) == NMConfirmationAlertResult.Confirmed)
                         {
                             _trackingService.TrackConfigFailedAction("Retry");
                             keepTrying = true;

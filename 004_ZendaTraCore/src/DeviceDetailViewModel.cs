@@ -187,7 +187,7 @@ namespace ZendaTra.Core
                 {
                     // Android and the other platforms open different configuration screens with
                     // the same input.
-                    if (Mvx.Resolve<INMDeviceInfoService>().Platform == NMPlatform.Android)
+                    if (Mvx.Resolve<INMDeviceInfoService>().Platform == NMPlatform.Droid)
                     {
                         // Throws if _deviceId is not a valid Guid string.
                         ShowViewModel<ConfigureDeviceViewModel>(new ConfigureDeviceViewModel.Input(new Guid(this._deviceId), this._device.Name, true));
@@ -236,7 +236,7 @@ namespace ZendaTra.Core
                 {
                     var result = await _alertService.ShowConfirmationAlertAsync(NMResources.GetString("DeviceDetailDeleteDeviceDialogTitle"),
                         NMResources.GetString("DeviceDetailDeleteDeviceDialogMessage"), NMResources.GetString("DeviceDetailButtonDeleteLabel"), NMResources.GetString("CommonCancel"));
-                    if (result == NMConfirmationAlertResult.Ok)
+                    if (result == NMConfirmationAlertResult.Confirmed)
                     {
                         // Uses _device, so this throws if no cached device was found.
                         _trackingService.TrackDeleteLevelControl(_device.SerialNumber);

@@ -11,7 +11,7 @@ namespace ZendaTra.Core
     {
         public static string GetString(string key, bool keepLineBreaks = true)
         {
-            if (Mvx.Resolve<INMDeviceInfoService>().Platform == QuasaDex.Misc.Core.NMPlatform.Android)
+            if (Mvx.Resolve<INMDeviceInfoService>().Platform == QuasaDex.Misc.Core.NMPlatform.Droid)
             {
                 // Android strings keep escaped quotes, so they are unescaped here; keepLineBreaks
                 // is ignored on Android.

@@ -1,4 +1,5 @@
 using MvvmCross.Platform.Core;
+using QuasaDex.Core.Core;
 
 namespace ZendaTra.Core
 {

@@ -128,7 +128,7 @@ namespace ZendaTra.Core
 
                 // Delay applies on Android only, giving the loading indicator a chance to be drawn
                 // before it is hidden.
-                if (Mvx.Resolve<INMDeviceInfoService>().Platform == NMPlatform.Android)
+                if (Mvx.Resolve<INMDeviceInfoService>().Platform == NMPlatform.Droid)
                 {
                     await Task.Delay(300); // Allows UI to update at least once
                 }
@@ -397,7 +397,7 @@ namespace ZendaTra.Core
             }
 
             // Display devices information only on Android
-            if (Mvx.Resolve<INMDeviceInfoService>().Platform == NMPlatform.Android)
+            if (Mvx.Resolve<INMDeviceInfoService>().Platform == NMPlatform.Droid)
             {
                 // Add header for Empty Level Controls Section
                 if (!deviceViewItems.Any())

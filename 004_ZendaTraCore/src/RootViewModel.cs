@@ -1,6 +1,5 @@
 using MvvmCross.Core.ViewModels;
 using QuasaDex.Core.Core;
-using QuasaDex.Core.Platform.Services;
 
 namespace ZendaTra.Core
 {

@@ -153,7 +153,7 @@ namespace ZendaTra.Core
                         case NMPlatform.iOS:
                             ShowViewModel<ConfigureDeviceViewModel>(new ConfigureDeviceViewModel.Input(deviceViewItem.Id, deviceViewItem.DeviceName, false));
                             break;
-                        case NMPlatform.Android:
+                        case NMPlatform.Droid:
                             ShowViewModel<ConfigureDeviceHostViewModel>(new ConfigureDeviceHostViewModel.Input(deviceViewItem.Id, deviceViewItem.DeviceName, false));
                             break;
                     }
@@ -191,7 +191,7 @@ namespace ZendaTra.Core
 
                     // On Android, we need to point to further BT permission request, as users can be fooled to not grant it
                     // once we clearly ask for Location permission access
-                    if (_deviceInfoService.Platform == NMPlatform.Android)
+                    if (_deviceInfoService.Platform == NMPlatform.Droid)
                     {
                         bluetoothPermissionMessage = bluetoothPermissionMessage + " " + NMResources.GetString("ScanDevicesBluetoothPermissionDeniedScreenMessageNote");
                     }

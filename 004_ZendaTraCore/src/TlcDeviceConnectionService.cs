@@ -7,10 +7,10 @@ using System.Threading.Tasks;
 using MvvmCross.Platform;
 using QuasaDex.Bluetooth.Core;
 using QuasaDex.Data.Core;
-using QuasaDex.Data.Core.SQLite;
 using QuasaDex.Misc.Core;
 using QuasaDex.Security.Core;
 using QuasaDex.Security.Core.SecureStorage;
+using QuasaDex.Core.Core;
 
 namespace ZendaTra.Core
 {

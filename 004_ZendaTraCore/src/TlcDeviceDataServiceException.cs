@@ -1,5 +1,6 @@
 using MvvmCross.Platform.Core;
 using QuasaDex.Misc;
+using QuasaDex.Core.Core;
 
 namespace ZendaTra.Core
 {

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using QuasaDex.Network.Core.Http;
+using QuasaDex.Core.Core;
 
 namespace ZendaTra.Core
 {

@@ -1,6 +1,7 @@
 // Stand-in for the MvvmCross 5 File plugin (not served here): IMvxFileStore with the members this
 // project calls, on System.IO under one root folder (the app's data folder).
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace MvvmCross.Plugins.File
@@ -14,6 +15,12 @@ namespace MvvmCross.Plugins.File
         void WriteFile(string path, Action<Stream> writeMethod);
         Stream OpenWrite(string path);
         Stream OpenRead(string path);
+        void WriteFile(string path, string contents);
+        bool TryReadTextFile(string path, out string contents);
+        bool TryMove(string from, string to, bool overwrite);
+        void DeleteFile(string path);
+        bool FolderExists(string folderPath);
+        IEnumerable<string> GetFilesIn(string folderPath);
     }
 
     public class MvxFileStore : IMvxFileStore
@@ -76,6 +83,61 @@ namespace MvvmCross.Plugins.File
         public Stream OpenRead(string path)
         {
             return new FileStream(NativePath(path), FileMode.Open, FileAccess.Read);
+        }
+
+        public void WriteFile(string path, string contents)
+        {
+            WriteFile(path, stream =>
+            {
+                using (var writer = new StreamWriter(stream))
+                {
+                    writer.Write(contents);
+                }
+            });
+        }
+
+        /// <summary>False, with null contents, when the file is missing or cannot be read.</summary>
+        public bool TryReadTextFile(string path, out string contents)
+        {
+            try
+            {
+                contents = System.IO.File.ReadAllText(NativePath(path));
+                return true;
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                contents = null;
+                return false;
+            }
+        }
+
+        public bool TryMove(string from, string to, bool overwrite)
+        {
+            try
+            {
+                System.IO.File.Move(NativePath(from), NativePath(to), overwrite);
+                return true;
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                return false;
+            }
+        }
+
+        public void DeleteFile(string path)
+        {
+            System.IO.File.Delete(NativePath(path));
+        }
+
+        public bool FolderExists(string folderPath)
+        {
+            return Directory.Exists(NativePath(folderPath));
+        }
+
+        /// <summary>The files' full native paths.</summary>
+        public IEnumerable<string> GetFilesIn(string folderPath)
+        {
+            return Directory.GetFiles(NativePath(folderPath));
         }
     }
 }

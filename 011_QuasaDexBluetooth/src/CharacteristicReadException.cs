@@ -1,0 +1,18 @@
+using System;
+
+namespace QuasaDex.Bluetooth.Core
+{
+    /// <summary>
+    /// Thrown when reading a characteristic failed.
+    /// </summary>
+    public class CharacteristicReadException : Exception
+    {
+        public CharacteristicReadException(string message) : base(message)
+        {
+        }
+
+        public CharacteristicReadException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
+    }
+}

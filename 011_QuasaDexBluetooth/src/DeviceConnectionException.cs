@@ -1,0 +1,18 @@
+using System;
+
+namespace QuasaDex.Bluetooth.Core
+{
+    /// <summary>
+    /// Thrown when connecting to a device failed.
+    /// </summary>
+    public class DeviceConnectionException : Exception
+    {
+        public DeviceConnectionException(string message) : base(message)
+        {
+        }
+
+        public DeviceConnectionException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace QuasaDex.Bluetooth.Core
+{
+    /// <summary>
+    /// Thrown when discovering a device's services failed.
+    /// </summary>
+    public class ServiceDiscoveryException : Exception
+    {
+        public ServiceDiscoveryException(string message) : base(message)
+        {
+        }
+
+        public ServiceDiscoveryException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
+    }
+}
