@@ -1,0 +1,133 @@
+// Stand-in for MvvmCross 5's data binding (not served here): one binding of a source property
+// path on the data context to a target, through an optional value converter, following every
+// INotifyPropertyChanged along the path; two-way where the target reports its changes.
+using System;
+using System.ComponentModel;
+using System.Globalization;
+using System.Reflection;
+using MvvmCross.Binding.Bindings.Target;
+using MvvmCross.Platform.Converters;
+
+namespace MvvmCross.Binding
+{
+    public class MvxFullBinding : IDisposable
+    {
+        private readonly IMvxTargetBinding _target;
+        private readonly string[] _path;
+        private readonly IMvxValueConverter _converter;
+        private readonly object _converterParameter;
+        private object _dataContext;
+        private INotifyPropertyChanged[] _observed = new INotifyPropertyChanged[0];
+        private bool _updatingTarget;
+
+        public MvxFullBinding(IMvxTargetBinding target, string sourcePath, IMvxValueConverter converter, object converterParameter)
+        {
+            _target = target;
+            _path = string.IsNullOrEmpty(sourcePath) || sourcePath == "." ? new string[0] : sourcePath.Split('.');
+            _converter = converter;
+            _converterParameter = converterParameter;
+            _target.ValueChanged += OnTargetValueChanged;
+        }
+
+        public object DataContext
+        {
+            get { return _dataContext; }
+            set
+            {
+                _dataContext = value;
+                Update();
+            }
+        }
+
+        private void Update()
+        {
+            Unsubscribe();
+            _observed = new INotifyPropertyChanged[_path.Length];
+
+            object value = _dataContext;
+            for (var i = 0; i < _path.Length && value != null; i++)
+            {
+                _observed[i] = value as INotifyPropertyChanged;
+                if (_observed[i] != null)
+                {
+                    _observed[i].PropertyChanged += OnSourcePropertyChanged;
+                }
+                value = FindProperty(value, _path[i])?.GetValue(value);
+            }
+
+            if (_dataContext == null)
+            {
+                return;
+            }
+            if (_converter != null)
+            {
+                value = _converter.Convert(value, _target.TargetType, _converterParameter, CultureInfo.CurrentUICulture);
+            }
+            _updatingTarget = true;
+            try
+            {
+                _target.SetValue(value);
+            }
+            finally
+            {
+                _updatingTarget = false;
+            }
+        }
+
+        private void OnSourcePropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            var index = Array.IndexOf(_observed, sender);
+            if (index >= 0 && (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == _path[index]))
+            {
+                Update();
+            }
+        }
+
+        private void OnTargetValueChanged(object sender, MvxTargetChangedEventArgs e)
+        {
+            if (_updatingTarget || _path.Length == 0)
+            {
+                return;
+            }
+            object owner = _dataContext;
+            for (var i = 0; i < _path.Length - 1 && owner != null; i++)
+            {
+                owner = FindProperty(owner, _path[i])?.GetValue(owner);
+            }
+            var property = owner == null ? null : FindProperty(owner, _path[_path.Length - 1]);
+            if (property == null || !property.CanWrite)
+            {
+                return;
+            }
+            var value = e.Value;
+            if (_converter != null)
+            {
+                value = _converter.ConvertBack(value, property.PropertyType, _converterParameter, CultureInfo.CurrentUICulture);
+            }
+            property.SetValue(owner, value);
+        }
+
+        private static PropertyInfo FindProperty(object source, string name)
+        {
+            return source.GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.FlattenHierarchy);
+        }
+
+        private void Unsubscribe()
+        {
+            foreach (var observed in _observed)
+            {
+                if (observed != null)
+                {
+                    observed.PropertyChanged -= OnSourcePropertyChanged;
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            Unsubscribe();
+            _target.ValueChanged -= OnTargetValueChanged;
+            _target.Dispose();
+        }
+    }
+}
