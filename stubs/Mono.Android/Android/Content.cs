@@ -1,0 +1,573 @@
+// Stand-in for Xamarin.Android's Android.Content and its neighbours (Mono.Android, not to be had here),
+// plain and headless: contexts, intents, broadcasts, preferences and files under the app-data folder,
+// resources from the app's Resources folder, assets from its assets folder, graphics values, and the
+// location, network-URI, settings and Bluetooth members the app uses (answers from the host's settings).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Android.Content;
+using Android.Content.Res;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.Hosting;
+using Android.OS;
+using Android.Runtime;
+using Android.Util;
+
+namespace Android.Content
+{
+	public abstract class Context : Java.Lang.Object
+	{
+		public const string LocationService = "location";
+		public const string InputMethodService = "input_method";
+		public const string LayoutInflaterService = "layout_inflater";
+
+		protected Context()
+		{
+		}
+
+		protected Context(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+		{
+		}
+
+		public virtual Java.Lang.Object GetSystemService(string name) => AppRuntime.GetSystemService(this, name);
+
+		public virtual void StartActivity(Intent intent) => AppRuntime.StartActivity(this, intent, -1, null);
+
+		public string PackageName => AppRuntime.PackageName;
+
+		public Resources Resources => AppRuntime.ResourcesApi;
+
+		public AssetManager Assets => AppRuntime.Assets;
+
+		public Context ApplicationContext => AppRuntime.Application;
+
+		public Looper MainLooper => Looper.MainLooper;
+
+		public string GetString(int resId) => Resources.GetString(resId);
+
+		public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs) => new TypedArray(set, attrs);
+
+		public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+		{
+			AppRuntime.Receivers.Add(new KeyValuePair<BroadcastReceiver, IntentFilter>(receiver, filter));
+			return null;
+		}
+
+		public void UnregisterReceiver(BroadcastReceiver receiver)
+		{
+			if (AppRuntime.Receivers.RemoveAll(r => r.Key == receiver) == 0)
+			{
+				throw new Java.Lang.IllegalArgumentException("Receiver not registered: " + receiver);
+			}
+		}
+
+		/// <summary>Delivers the intent to every registered receiver whose filter has its action, on the main looper.</summary>
+		public void SendBroadcast(Intent intent) => AppRuntime.SendBroadcast(intent);
+
+		public Java.IO.File FilesDir => new Java.IO.File(AppRuntime.DataFolder("files"));
+
+		public Java.IO.File CacheDir => new Java.IO.File(AppRuntime.DataFolder("cache"));
+
+		public Java.IO.File GetDatabasePath(string name) => new Java.IO.File(System.IO.Path.Combine(AppRuntime.DataFolder("databases"), name));
+
+		/// <summary>A preferences file under the app-data folder (shared_prefs/name.xml).</summary>
+		public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferencesFile.Open(name);
+	}
+
+	/// <summary>Hands system services to its base context, once one is attached.</summary>
+	public class ContextWrapper : Context
+	{
+		private Context _base;
+
+		public ContextWrapper()
+		{
+		}
+
+		public ContextWrapper(Context @base)
+		{
+			_base = @base;
+		}
+
+		protected ContextWrapper(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+		{
+		}
+
+		public Context BaseContext => _base;
+
+		protected virtual void AttachBaseContext(Context @base) => _base = @base;
+
+		internal void Attach(Context @base) => AttachBaseContext(@base);
+
+		public override Java.Lang.Object GetSystemService(string name) => _base != null ? _base.GetSystemService(name) : base.GetSystemService(name);
+	}
+
+	public enum FileCreationMode
+	{
+		Private = 0
+	}
+
+	[Flags]
+	public enum ActivityFlags
+	{
+		ClearTask = 0x8000,
+		ClearTop = 0x4000000,
+		NewTask = 0x10000000,
+		SingleTop = 0x20000000,
+		NoHistory = 0x40000000
+	}
+
+	public class Intent : Java.Lang.Object
+	{
+		public const string ActionMain = "android.intent.action.MAIN";
+		public const string ActionView = "android.intent.action.VIEW";
+		public const string ActionDial = "android.intent.action.DIAL";
+		public const string ActionSendto = "android.intent.action.SENDTO";
+		public const string CategoryLauncher = "android.intent.category.LAUNCHER";
+
+		private Bundle _extras;
+
+		public Intent()
+		{
+		}
+
+		public Intent(string action)
+		{
+			Action = action;
+		}
+
+		public Intent(string action, Android.Net.Uri uri) : this(action)
+		{
+			Data = uri;
+		}
+
+		public Intent(Context packageContext, Type type)
+		{
+			ComponentType = type;
+		}
+
+		/// <summary>The activity class the intent names explicitly (null for an action-only intent).</summary>
+		public Type ComponentType { get; private set; }
+
+		public string Action { get; set; }
+
+		public Android.Net.Uri Data { get; set; }
+
+		public string Type { get; set; }
+
+		public ActivityFlags Flags { get; set; }
+
+		public Bundle Extras => _extras;
+
+		public Intent SetAction(string action)
+		{
+			Action = action;
+			return this;
+		}
+
+		public Intent AddFlags(ActivityFlags flags)
+		{
+			Flags |= flags;
+			return this;
+		}
+
+		public Intent SetFlags(ActivityFlags flags)
+		{
+			Flags = flags;
+			return this;
+		}
+
+		public Intent SetDataAndType(Android.Net.Uri data, string type)
+		{
+			Data = data;
+			Type = type;
+			return this;
+		}
+
+		private Bundle ExtrasForWriting => _extras ?? (_extras = new Bundle());
+
+		public Intent PutExtra(string name, string value)
+		{
+			ExtrasForWriting.PutString(name, value);
+			return this;
+		}
+
+		public Intent PutExtra(string name, int value)
+		{
+			ExtrasForWriting.PutInt(name, value);
+			return this;
+		}
+
+		public Intent PutExtra(string name, bool value)
+		{
+			ExtrasForWriting.PutBoolean(name, value);
+			return this;
+		}
+
+		public bool HasExtra(string name) => _extras != null && _extras.ContainsKey(name);
+
+		public string GetStringExtra(string name) => _extras?.GetString(name);
+
+		public int GetIntExtra(string name, int defaultValue) => _extras == null ? defaultValue : _extras.GetInt(name, defaultValue);
+
+		public bool GetBooleanExtra(string name, bool defaultValue) => _extras == null ? defaultValue : _extras.GetBoolean(name, defaultValue);
+
+		public override string ToString() => "Intent { " + (Action != null ? "act=" + Action + " " : "") + (Data != null ? "dat=" + Data + " " : "") + (ComponentType != null ? "cmp=" + ComponentType.FullName + " " : "") + "}";
+	}
+
+	public class IntentFilter : Java.Lang.Object
+	{
+		private readonly List<string> _actions = new List<string>();
+
+		public IntentFilter(string action)
+		{
+			_actions.Add(action);
+		}
+
+		public void AddAction(string action) => _actions.Add(action);
+
+		public bool HasAction(string action) => _actions.Contains(action);
+	}
+
+	public abstract class BroadcastReceiver : Java.Lang.Object
+	{
+		public abstract void OnReceive(Context context, Intent intent);
+	}
+
+	public class ActivityNotFoundException : Android.Util.AndroidRuntimeException
+	{
+		public ActivityNotFoundException(string message) : base(message)
+		{
+		}
+	}
+
+	public class DialogClickEventArgs : EventArgs
+	{
+		public DialogClickEventArgs(int which)
+		{
+			Which = which;
+		}
+
+		/// <summary>The button (-1 positive, -2 negative, -3 neutral) or the index of the list item.</summary>
+		public int Which { get; }
+	}
+
+	public interface ISharedPreferences : IJavaObject
+	{
+		IDictionary<string, object> All { get; }
+
+		bool Contains(string key);
+
+		bool GetBoolean(string key, bool defValue);
+
+		string GetString(string key, string defValue);
+
+		int GetInt(string key, int defValue);
+
+		long GetLong(string key, long defValue);
+
+		float GetFloat(string key, float defValue);
+
+		ISharedPreferencesEditor Edit();
+	}
+
+	public interface ISharedPreferencesEditor : IJavaObject
+	{
+		ISharedPreferencesEditor PutBoolean(string key, bool value);
+
+		ISharedPreferencesEditor PutString(string key, string value);
+
+		ISharedPreferencesEditor PutInt(string key, int value);
+
+		ISharedPreferencesEditor PutLong(string key, long value);
+
+		ISharedPreferencesEditor PutFloat(string key, float value);
+
+		ISharedPreferencesEditor Remove(string key);
+
+		ISharedPreferencesEditor Clear();
+
+		bool Commit();
+
+		void Apply();
+	}
+}
+
+namespace Android.Content.PM
+{
+	public enum Permission
+	{
+		Denied = -1,
+		Granted = 0
+	}
+
+	public enum ScreenOrientation
+	{
+		Unspecified = -1,
+		Landscape = 0,
+		Portrait = 1
+	}
+}
+
+namespace Android.Content.Res
+{
+	public class Configuration : Java.Lang.Object
+	{
+	}
+
+	public class Resources : Java.Lang.Object
+	{
+		internal Resources()
+		{
+		}
+
+		private static ResourceTable Table => AppRuntime.Resources;
+
+		public string GetString(int id) => Table.GetString(id);
+
+		public string[] GetStringArray(int id) => Table.GetStringArray(id);
+
+		public float GetDimension(int id) => Table.GetDimension(id);
+
+		public int GetDimensionPixelSize(int id) => (int)Math.Round(Table.GetDimension(id));
+
+		public Color GetColor(int id) => new Color(Table.GetColor(id));
+
+		public Drawable GetDrawable(int id) => ResourceDrawable.Of(id);
+
+		/// <summary>The id of "name" (or "type/name", "package:type/name") of the given type; 0 if none.</summary>
+		public int GetIdentifier(string name, string defType, string defPackage)
+		{
+			var colon = name.IndexOf(':');
+			name = colon >= 0 ? name.Substring(colon + 1) : name;
+			var slash = name.IndexOf('/');
+			return slash >= 0 ? Table.Id(name.Substring(0, slash), name.Substring(slash + 1)) : Table.Id(defType, name);
+		}
+
+		public string GetResourceEntryName(int id) => Table.NameOf(id)?[1] ?? throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
+
+		public class NotFoundException : Java.Lang.RuntimeException
+		{
+			public NotFoundException(string name) : base(name)
+			{
+			}
+		}
+	}
+
+	/// <summary>The values a styleable (an int[] of attribute ids) finds in an attribute set, by index.</summary>
+	public class TypedArray : Java.Lang.Object
+	{
+		private readonly string[] _values;
+
+		internal TypedArray(IAttributeSet set, int[] attrs)
+		{
+			_values = attrs.Select(id =>
+			{
+				var name = AppRuntime.Resources.NameOf(id);
+				return name == null || set == null ? null : set.GetAttributeValue(name[0] == "android:attr" ? XmlAttributeSet.AndroidNamespace : null, name[1]);
+			}).ToArray();
+		}
+
+		public int Length() => _values.Length;
+
+		public int IndexCount => _values.Count(v => v != null);
+
+		/// <summary>The styleable index of the at-th attribute that has a value.</summary>
+		public int GetIndex(int at) => Enumerable.Range(0, _values.Length).Where(i => _values[i] != null).ElementAt(at);
+
+		public bool HasValue(int index) => _values[index] != null;
+
+		public string GetString(int index) => AppRuntime.Resources.Text(_values[index]);
+
+		public int GetResourceId(int index, int defValue)
+		{
+			var id = AppRuntime.Resources.Reference(_values[index]);
+			return id == 0 ? defValue : id;
+		}
+
+		public Drawable GetDrawable(int index) => _values[index] == null ? null : ResourceDrawable.Of(AppRuntime.Resources.Reference(_values[index]));
+
+		public void Recycle()
+		{
+		}
+	}
+
+	public class ColorStateList : Java.Lang.Object
+	{
+		internal ColorStateList(int defaultColor)
+		{
+			DefaultColor = defaultColor;
+		}
+
+		public int DefaultColor { get; }
+	}
+
+	/// <summary>Files of the assets folder the host was given.</summary>
+	public sealed class AssetManager : Java.Lang.Object
+	{
+		private readonly string _folder;
+
+		internal AssetManager(string folder)
+		{
+			_folder = folder;
+		}
+
+		public Stream Open(string fileName) => File.OpenRead(System.IO.Path.Combine(_folder ?? "", fileName));
+
+		public string[] List(string path)
+		{
+			var folder = System.IO.Path.Combine(_folder ?? "", path);
+			return Directory.Exists(folder) ? Directory.GetFileSystemEntries(folder).Select(System.IO.Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray() : new string[0];
+		}
+	}
+}
+
+namespace Android.Preferences
+{
+	public class PreferenceManager : Java.Lang.Object
+	{
+		public static ISharedPreferences GetDefaultSharedPreferences(Context context) => context.GetSharedPreferences(context.PackageName + "_preferences", FileCreationMode.Private);
+	}
+}
+
+namespace Android.Graphics
+{
+	public struct Color
+	{
+		private readonly int _argb;
+
+		public Color(int argb)
+		{
+			_argb = argb;
+		}
+
+		public int ToArgb() => _argb;
+
+		/// <summary>#RRGGBB or #AARRGGBB.</summary>
+		public static Color ParseColor(string colorString) => new Color(ResourceTable.ParseColor(colorString));
+
+		public override string ToString() => "#" + ((uint)_argb).ToString("x8");
+	}
+
+	public class Paint : Java.Lang.Object
+	{
+		public Color Color { get; set; }
+	}
+
+	public class Rect : Java.Lang.Object
+	{
+		public int Left;
+		public int Top;
+		public int Right;
+		public int Bottom;
+	}
+}
+
+namespace Android.Graphics.Drawables
+{
+	public abstract class Drawable : Java.Lang.Object
+	{
+	}
+
+	/// <summary>A drawable resource, known by its name (there are no pixels here).</summary>
+	internal sealed class ResourceDrawable : Drawable
+	{
+		private ResourceDrawable(string name)
+		{
+			Name = name;
+		}
+
+		public string Name { get; }
+
+		public static ResourceDrawable Of(int id)
+		{
+			var name = AppRuntime.Resources.NameOf(id);
+			if (name == null)
+			{
+				throw new Resources.NotFoundException("Resource ID #0x" + id.ToString("x"));
+			}
+			return new ResourceDrawable(name[1]);
+		}
+
+		public override string ToString() => "@" + Name;
+	}
+}
+
+namespace Android.Locations
+{
+	/// <summary>Provider states come from the host's settings (HostSettings.LocationEnabled).</summary>
+	public class LocationManager : Java.Lang.Object
+	{
+		public const string GpsProvider = "gps";
+		public const string ProvidersChangedAction = "android.location.PROVIDERS_CHANGED";
+
+		internal LocationManager()
+		{
+		}
+
+		public bool IsProviderEnabled(string provider) => AppRuntime.Settings.LocationEnabled;
+	}
+}
+
+namespace Android.Net
+{
+	public abstract class Uri : Java.Lang.Object
+	{
+		public static Uri Parse(string uriString) => new StringUri { Value = uriString };
+
+		private sealed class StringUri : Uri
+		{
+			public string Value;
+
+			public override string ToString() => Value;
+		}
+	}
+}
+
+namespace Android.Provider
+{
+	public class Settings : Java.Lang.Object
+	{
+		public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
+		public const string ActionLocationSourceSettings = "android.settings.LOCATION_SOURCE_SETTINGS";
+	}
+}
+
+namespace Android.Bluetooth
+{
+	/// <summary>
+	/// The phone's Bluetooth radio: on or off as the host's settings say (HostSettings.BluetoothEnabled).
+	/// Scanning and GATT come with the simulated sensors.
+	/// </summary>
+	public class BluetoothAdapter : Java.Lang.Object
+	{
+		public const string ActionStateChanged = "android.bluetooth.adapter.action.STATE_CHANGED";
+		public const string ExtraState = "android.bluetooth.adapter.extra.STATE";
+		public const int StateOff = 10;
+		public const int StateOn = 12;
+
+		private static readonly BluetoothAdapter Instance = new BluetoothAdapter();
+
+		protected BluetoothAdapter()
+		{
+		}
+
+		public static BluetoothAdapter DefaultAdapter => Instance;
+
+		public bool IsEnabled => AppRuntime.Settings.BluetoothEnabled;
+
+		/// <summary>Turns the radio on and broadcasts ActionStateChanged, as the phone does.</summary>
+		public bool Enable() => SetEnabled(true);
+
+		internal static bool SetEnabled(bool enabled)
+		{
+			if (AppRuntime.Settings.BluetoothEnabled != enabled)
+			{
+				AppRuntime.Settings.BluetoothEnabled = enabled;
+				AppRuntime.SendBroadcast(new Content.Intent(ActionStateChanged).PutExtra(ExtraState, enabled ? StateOn : StateOff));
+			}
+			return true;
+		}
+	}
+}
