@@ -10,13 +10,13 @@ namespace ZendaTra.UI.Droid
     {
         protected override int Convert(BannerIcon value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Any icon value other than Warning, new ones included, falls back to the info
+            // Any icon value other than Location, new ones included, falls back to the info
             // drawable.
             switch (value)
             {
-                case BannerIcon.Info:
+                case BannerIcon.Bluetooth:
                     return Resource.Drawable.ic_action_info;
-                case BannerIcon.Warning:
+                case BannerIcon.Location:
                     return Resource.Drawable.img_warning;
                 default:
                     return Resource.Drawable.ic_action_info;

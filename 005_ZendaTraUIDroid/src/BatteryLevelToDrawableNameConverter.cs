@@ -5,8 +5,7 @@ using ZendaTra.Core;
 namespace ZendaTra.UI.Droid
 {
     /// <summary>
-    /// Maps battery level to a drawable resource name. Note that the names do not match the enum
-    /// labels, e.g. Low shows the 60% icon.
+    /// Maps battery level to a drawable resource name, e.g. ThreeQuarters shows the 60% icon.
     /// </summary>
     public class BatteryLevelToDrawableNameConverter : MvxValueConverter<BatteryLevel, String>
     {
@@ -15,9 +14,9 @@ namespace ZendaTra.UI.Droid
             switch (value)
             {
                 case BatteryLevel.Full: return "ic_battery_100";
-                case BatteryLevel.Low: return "ic_battery_60";
-                case BatteryLevel.Critical: return "ic_battery_30";
-                case BatteryLevel.VeryCritical: return "ic_battery_10";
+                case BatteryLevel.ThreeQuarters: return "ic_battery_60";
+                case BatteryLevel.OneQuarter: return "ic_battery_30";
+                case BatteryLevel.Low: return "ic_battery_10";
             }
 
             // Default

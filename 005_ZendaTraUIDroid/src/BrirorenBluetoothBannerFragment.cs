@@ -17,7 +17,6 @@ using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Droid.BindingContext;
 using MvvmCross.Core.ViewModels;
 using QuasaDex.Core.Droid.Fragging;
-using QuasaDex.LazyLoading.Droid.Fragging.Support;
 using ZendaTra.Core;
 
 namespace ZendaTra.UI.Droid

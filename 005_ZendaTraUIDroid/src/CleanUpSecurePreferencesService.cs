@@ -15,9 +15,6 @@ using Java.Security;
 using Javax.Crypto.Spec;
 using MvvmCross.Platform;
 using Java.Interop;
-using QuasaDex.Security.Droid.Vault;
-using QuasaDex.Security.Droid.Vault.UserAuthentication;
-using QuasaDex.Security.Vault;
 
 namespace ZendaTra.UI.Droid
 {

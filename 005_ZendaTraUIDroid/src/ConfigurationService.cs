@@ -7,6 +7,6 @@ namespace ZendaTra.UI.Droid
 	/// </summary>
 	public class ConfigurationService : AbstractConfigurationService
 	{
-		public override AppBuildConfig BuildConfig => AppBuildConfig.Release;
+		public override AppBuildConfig BuildConfig => AppBuildConfig.ReleaseProd;
 	}
 }

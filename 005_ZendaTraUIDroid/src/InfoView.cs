@@ -8,7 +8,6 @@ using Android.Webkit;
 using Android.Widget;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Droid.BindingContext;
-using QuasaDex.LazyLoading.Droid.Fragging.Support;
 using System;
 using ZendaTra.Core;
 

@@ -24,10 +24,9 @@ namespace ZendaTra.UI.Droid
 
             if(item is DeviceViewItem)
             {
-                // Paired and Connected use the full card; every other state is shown as a missing
-                // device.
-                if (((DeviceViewItem)item).State == DeviceViewItemState.Paired ||
-                   ((DeviceViewItem)item).State == DeviceViewItemState.Connected)
+                // In range uses the full card; every other state is shown as a missing device.
+                if (((DeviceViewItem)item).State == DeviceViewItemState.InRangeWithoutConfiguration ||
+                   ((DeviceViewItem)item).State == DeviceViewItemState.InRangeWithConfiguration)
                 {
                     return Resource.Layout.paired_device_view;
                 }

@@ -17,9 +17,6 @@ using ZendaTra.Core;
 using MvvmCross.Binding.BindingContext;
 using Android.Support.V4.Graphics.Drawable;
 using Android.Widget;
-using QuasaDex.Core.Droid.Fragging.Core;
-using QuasaDex.Core.Droid.Fragging.Popping;
-using QuasaDex.Core.Droid.Fragging.Stacking;
 
 namespace ZendaTra.UI.Droid
 {

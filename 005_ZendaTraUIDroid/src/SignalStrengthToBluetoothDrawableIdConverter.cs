@@ -6,7 +6,7 @@ namespace ZendaTra.UI.Droid
 {
     /// <summary>
     /// Maps signal strength to a Bluetooth icon. The icon numbers do not follow the strength order,
-    /// e.g. Poor uses ic_bt_0 and Good uses ic_bt_2.
+    /// e.g. Low uses ic_bt_0 and Good uses ic_bt_2.
     /// </summary>
     public class SignalStrengthToBluetoothDrawableIdConverter : MvxValueConverter<SignalStrength, int>
     {
@@ -17,20 +17,20 @@ namespace ZendaTra.UI.Droid
                 case SignalStrength.NoSignal:
                     return Resource.Drawable.ic_bt_1;
 
-                case SignalStrength.Poor:
+                case SignalStrength.Low:
                     return Resource.Drawable.ic_bt_0;
 
-                case SignalStrength.Fair:
+                case SignalStrength.Medium:
                     return Resource.Drawable.ic_bt_3;
 
                 case SignalStrength.Good:
                     return Resource.Drawable.ic_bt_2;
 
-                case SignalStrength.Excellent:
+                case SignalStrength.Great:
                     return Resource.Drawable.ic_bt_4;
 
                 default:
-                    // Unknown values show the same icon as Excellent.
+                    // Unknown values show the same icon as Great.
                     return Resource.Drawable.ic_bt_4;
             }
         }

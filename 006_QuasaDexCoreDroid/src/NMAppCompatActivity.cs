@@ -15,7 +15,7 @@ namespace QuasaDex.Core.Droid
     /// Hosts fragments for the shared presenter and holds back incoming view-model requests until
     /// the activity can show them.
     /// </summary>
-    public abstract class NMAppCompatActivity : NMMvxAppCompatActivity, INMSupportFragmentHost
+    public abstract class NMAppCompatActivity : NMMvxAppCompatActivity<NMViewModel>, INMSupportFragmentHost
     {
         private const string LogTag = "NMAppCompatActivity";
         /// <summary>

@@ -30,7 +30,8 @@ namespace QuasaDex.Core.Droid
         {
             get
             {
-                return this.ViewItems.Count();
+                // No sections until the view model has set its list.
+                return this.ViewItems == null ? 0 : this.ViewItems.Count();
             }
         }
 

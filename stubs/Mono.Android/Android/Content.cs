@@ -1,7 +1,8 @@
 // Stand-in for Xamarin.Android's Android.Content and its neighbours (Mono.Android, not to be had here),
 // plain and headless: contexts, intents, broadcasts, preferences and files under the app-data folder,
-// resources from the app's Resources folder, assets from its assets folder, graphics values, and the
-// location, network-URI, settings and Bluetooth members the app uses (answers from the host's settings).
+// resources from the app's Resources folder, assets from its assets folder, the package info of its
+// manifest, graphics values, and the location, network-URI, settings and Bluetooth members the app uses
+// (answers from the host's settings).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,6 +37,8 @@ namespace Android.Content
 		public virtual void StartActivity(Intent intent) => AppRuntime.StartActivity(this, intent, -1, null);
 
 		public string PackageName => AppRuntime.PackageName;
+
+		public PM.PackageManager PackageManager => new PM.PackageManager();
 
 		public Resources Resources => AppRuntime.ResourcesApi;
 
@@ -296,6 +299,39 @@ namespace Android.Content
 
 namespace Android.Content.PM
 {
+	public enum PackageInfoFlags
+	{
+	}
+
+	/// <summary>The app's own package, as its manifest (Properties/AndroidManifest.xml) declares it.</summary>
+	public class PackageManager : Java.Lang.Object
+	{
+		internal PackageManager()
+		{
+		}
+
+		public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
+		{
+			var manifest = AppRuntime.ManifestFile != null && File.Exists(AppRuntime.ManifestFile) ? System.Xml.Linq.XDocument.Load(AppRuntime.ManifestFile).Root : null;
+			System.Xml.Linq.XNamespace android = XmlAttributeSet.AndroidNamespace;
+			return new PackageInfo
+			{
+				PackageName = packageName,
+				VersionName = (string)manifest?.Attribute(android + "versionName"),
+				VersionCode = (int?)manifest?.Attribute(android + "versionCode") ?? 0
+			};
+		}
+	}
+
+	public class PackageInfo : Java.Lang.Object
+	{
+		public string PackageName { get; set; }
+
+		public string VersionName { get; set; }
+
+		public int VersionCode { get; set; }
+	}
+
 	public enum Permission
 	{
 		Denied = -1,

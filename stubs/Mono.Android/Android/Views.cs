@@ -86,6 +86,11 @@ namespace Android.Views
 
 		public ViewGroup Parent { get; internal set; }
 
+		/// <summary>There is no layout pass here: a view has no size (as on a phone before layout).</summary>
+		public int Width => 0;
+
+		public int Height => 0;
+
 		public Java.Lang.Object Tag { get; set; }
 
 		public Java.Lang.Object GetTag(int key)

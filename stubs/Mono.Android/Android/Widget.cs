@@ -330,6 +330,8 @@ namespace Android.Widget
 		public virtual void SetImageDrawable(Drawable drawable) => Drawable = drawable;
 
 		public virtual void SetImageResource(int resId) => SetImageDrawable(resId == 0 ? null : ResourceDrawable.Of(resId));
+
+		public virtual void SetImageBitmap(Bitmap bm) => SetImageDrawable(bm == null ? null : new BitmapDrawable(Context.Resources, bm));
 	}
 
 	public class ImageButton : ImageView

@@ -37,6 +37,7 @@ namespace Android.Hosting
 		public static Application Application;
 		public static Assembly AppAssembly;
 		public static string PackageName;
+		public static string ManifestFile;
 		public static string AppDataFolder;
 		public static readonly IBinder WindowToken = new Token();
 		public static readonly List<Activity> Activities = new List<Activity>();
@@ -67,6 +68,7 @@ namespace Android.Hosting
 			Assets = new AssetManager(assetsFolder);
 			AppDataFolder = Path.GetFullPath(appDataFolder);
 			Directory.CreateDirectory(AppDataFolder);
+			ManifestFile = resourceFolder == null ? null : Path.Combine(resourceFolder, "..", "Properties", "AndroidManifest.xml");
 			PackageName = settings.PackageName ?? ManifestPackage(resourceFolder) ?? appAssembly.GetName().Name.ToLowerInvariant();
 			Activities.Clear();
 			Dialogs.Clear();

@@ -124,6 +124,11 @@ namespace Android.Hosting
 						parts.Add("@" + drawable.Name);
 						shows = true;
 					}
+					else if (image.Drawable is BitmapDrawable bitmap)
+					{
+						parts.Add("bitmap=" + bitmap.Bitmap.Width + "x" + bitmap.Bitmap.Height);
+						shows = true;
+					}
 					break;
 				case NumberPicker picker:
 					parts.Add("value=" + Quote(picker.DisplayedValue));

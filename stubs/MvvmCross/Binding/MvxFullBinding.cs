@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Reflection;
 using MvvmCross.Binding.Bindings.Target;
 using MvvmCross.Platform.Converters;
+using MvvmCross.Platform.Platform;
 
 namespace MvvmCross.Binding
 {
@@ -52,7 +53,16 @@ namespace MvvmCross.Binding
                 {
                     _observed[i].PropertyChanged += OnSourcePropertyChanged;
                 }
-                value = FindProperty(value, _path[i])?.GetValue(value);
+                try
+                {
+                    value = FindProperty(value, _path[i])?.GetValue(value);
+                }
+                catch (TargetInvocationException e)
+                {
+                    // A source that cannot answer yet leaves the target as it is.
+                    MvxTrace.Warning("Binding to {0} failed: {1}", string.Join(".", _path), e.InnerException?.Message);
+                    return;
+                }
             }
 
             if (_dataContext == null)
