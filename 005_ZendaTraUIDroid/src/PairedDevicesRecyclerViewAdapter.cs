@@ -40,6 +40,14 @@ namespace ZendaTra.UI.Droid
             {
                 return Resource.Layout.add_new_device_view;
             }
+            else if(item is EmptyLevelControlsViewItem)
+            {
+                return Resource.Layout.empty_level_controls_view;
+            }
+            else if(item is InfoViewItem)
+            {
+                return Resource.Layout.info_item_view;
+            }
 
             // Fallback view type for unknown items; it matches no layout, so no row can be built
             // for it.
