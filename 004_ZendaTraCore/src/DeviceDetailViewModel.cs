@@ -185,9 +185,9 @@ namespace ZendaTra.Core
             {
                 return new MvxCommand(() =>
                 {
-                    // Android and the other platforms open different configuration screens with
-                    // the same input.
-                    if (Mvx.Resolve<INMDeviceInfoService>().Platform == NMPlatform.Droid)
+                    // Android shows the configuration screen only inside its host activity (as
+                    // ScanDevicesViewModel does); the other platforms open the screen itself.
+                    if (Mvx.Resolve<INMDeviceInfoService>().Platform != NMPlatform.Droid)
                     {
                         // Throws if _deviceId is not a valid Guid string.
                         ShowViewModel<ConfigureDeviceViewModel>(new ConfigureDeviceViewModel.Input(new Guid(this._deviceId), this._device.Name, true));

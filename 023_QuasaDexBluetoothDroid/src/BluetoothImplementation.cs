@@ -16,11 +16,12 @@ namespace QuasaDex.Bluetooth.Droid
 
 		public BluetoothImplementation(IMvxAndroidGlobals globals)
 		{
-			_bluetoothAdapter = BluetoothAdapter.DefaultAdapter;
-			Adapter = new BluetoothLeAdapter();
+			var context = globals.ApplicationContext;
+			_bluetoothAdapter = ((BluetoothManager)context.GetSystemService(Context.BluetoothService))?.Adapter;
+			Adapter = new BluetoothLeAdapter(context, _bluetoothAdapter);
 			if (_bluetoothAdapter != null)
 			{
-				globals.ApplicationContext.RegisterReceiver(new StateChangedReceiver(this), new IntentFilter(BluetoothAdapter.ActionStateChanged));
+				context.RegisterReceiver(new StateChangedReceiver(this), new IntentFilter(BluetoothAdapter.ActionStateChanged));
 			}
 		}
 

@@ -1,27 +1,47 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Android.Hosting;
+using ZendaTra.TlcSensor;
 
 namespace ZendaTraHost
 {
     /// <summary>
     /// Does the host's part: starts the app as Android does (ZendaTraApplication, then the launcher
     /// activity) on the Android stand-in, then reads what a person does from standard input, one
-    /// command a line, and prints the screen after each.
-    /// usage: ZendaTraHost [--data FOLDER]
+    /// command a line, and prints the screen after each. The simulated sensors of the --sensors file
+    /// are near the phone; `sensor ID on|off|level PERCENT|battery PERCENT` changes one.
+    /// usage: ZendaTraHost [--data FOLDER] [--sensors FILE.json]
     /// </summary>
     public static class Program
     {
+        private static IList<Sensor> _sensors = new List<Sensor>();
+
         public static void Main(string[] args)
         {
             var appFolder = Path.Combine(AppContext.BaseDirectory);
-            var dataFolder = args.Length > 1 && args[0] == "--data" ? args[1] : Path.Combine(Path.GetTempPath(), "zendatra-host");
+            var dataFolder = Path.Combine(Path.GetTempPath(), "zendatra-host");
+            for (var i = 0; i + 1 < args.Length; i += 2)
+            {
+                switch (args[i])
+                {
+                    case "--data": dataFolder = args[i + 1]; break;
+                    case "--sensors": _sensors = Sensor.Load(args[i + 1]); break;
+                }
+            }
+            var settings = new HostSettings();
+            foreach (var sensor in _sensors)
+            {
+                settings.Peripherals.Add(sensor);
+            }
 
             var host = Host.Start(
                 typeof(ZendaTra.UI.Droid.ZendaTraApplication).Assembly,
                 Path.Combine(appFolder, "Resources"),
                 Path.Combine(appFolder, "Assets"),
-                dataFolder);
+                dataFolder,
+                settings);
             Console.WriteLine(host.Screen());
 
             string line;
@@ -62,9 +82,25 @@ namespace ZendaTraHost
                 case "wait": host.Wait(int.Parse(argument)); break;
                 case "bluetooth": host.SetBluetooth(argument == "on"); break;
                 case "location": host.SetLocation(argument == "on"); break;
+                case "sensor": ChangeSensor(host, argument, rest.Split(' ')); break;
                 case "screen": break;
                 default: throw new ArgumentException("unknown command " + words[0]);
             }
+        }
+
+        /// <summary>Changes a sensor as the world does, then lets its next advertisement reach the app.</summary>
+        private static void ChangeSensor(Host host, string id, string[] change)
+        {
+            var sensor = _sensors.FirstOrDefault(s => s.Id == id) ?? throw new ArgumentException("no sensor " + id);
+            switch (change[0])
+            {
+                case "on": sensor.IsOn = true; break;
+                case "off": sensor.IsOn = false; break;
+                case "level": sensor.Level = int.Parse(change[1]); break;
+                case "battery": sensor.Battery = int.Parse(change[1]); break;
+                default: throw new ArgumentException("sensor " + id + " on|off|level PERCENT|battery PERCENT");
+            }
+            host.Wait(500);
         }
     }
 }

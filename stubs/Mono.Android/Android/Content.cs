@@ -23,6 +23,7 @@ namespace Android.Content
 		public const string LocationService = "location";
 		public const string InputMethodService = "input_method";
 		public const string LayoutInflaterService = "layout_inflater";
+		public const string BluetoothService = "bluetooth";
 
 		protected Context()
 		{
@@ -573,8 +574,8 @@ namespace Android.Provider
 namespace Android.Bluetooth
 {
 	/// <summary>
-	/// The phone's Bluetooth radio: on or off as the host's settings say (HostSettings.BluetoothEnabled).
-	/// Scanning and GATT come with the simulated sensors.
+	/// The phone's Bluetooth radio: on or off as the host's settings say (HostSettings.BluetoothEnabled);
+	/// its LE scanner and GATT links reach the host's simulated peripherals (Hosting/Radio.cs).
 	/// </summary>
 	public class BluetoothAdapter : Java.Lang.Object
 	{
@@ -584,6 +585,7 @@ namespace Android.Bluetooth
 		public const int StateOn = 12;
 
 		private static readonly BluetoothAdapter Instance = new BluetoothAdapter();
+		private static readonly LE.BluetoothLeScanner Scanner = new LE.BluetoothLeScanner();
 
 		protected BluetoothAdapter()
 		{
@@ -593,6 +595,9 @@ namespace Android.Bluetooth
 
 		public bool IsEnabled => AppRuntime.Settings.BluetoothEnabled;
 
+		/// <summary>Null while Bluetooth is off.</summary>
+		public LE.BluetoothLeScanner BluetoothLeScanner => IsEnabled ? Scanner : null;
+
 		/// <summary>Turns the radio on and broadcasts ActionStateChanged, as the phone does.</summary>
 		public bool Enable() => SetEnabled(true);
 
@@ -601,6 +606,10 @@ namespace Android.Bluetooth
 			if (AppRuntime.Settings.BluetoothEnabled != enabled)
 			{
 				AppRuntime.Settings.BluetoothEnabled = enabled;
+				if (!enabled)
+				{
+					Radio.PowerOff();
+				}
 				AppRuntime.SendBroadcast(new Content.Intent(ActionStateChanged).PutExtra(ExtraState, enabled ? StateOn : StateOff));
 			}
 			return true;

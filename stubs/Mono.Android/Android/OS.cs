@@ -186,7 +186,7 @@ namespace Android.OS
 				{
 					// On a phone an uncaught exception on the main thread ends the app; here it is
 					// kept for the host, which reports it after the current action.
-					Console.Error.WriteLine("Uncaught exception on the main looper: " + e);
+					Console.Error.WriteLine("Uncaught exception on the " + _thread.Name + " looper: " + e);
 					lock (_lock)
 					{
 						_crash = _crash ?? e;

@@ -144,10 +144,10 @@ namespace Android.Views
 			Clickable = true;
 		}
 
-		/// <summary>The host does not touch: there are no touch events.</summary>
-		public void SetOnTouchListener(IOnTouchListener listener)
-		{
-		}
+		/// <summary>The listener hears the touches the host sends (Host.MultiTouch).</summary>
+		public void SetOnTouchListener(IOnTouchListener listener) => TouchListener = listener;
+
+		internal IOnTouchListener TouchListener { get; private set; }
 
 		internal bool HasClickHandler => _click != null || _clickListener != null;
 
@@ -476,6 +476,8 @@ namespace Android.Views
 
 	public enum MotionEventActions
 	{
+		Down = 0,
+		Up = 1,
 		PointerDown = 5,
 		PointerUp = 6
 	}

@@ -61,6 +61,7 @@ namespace Android.Hosting
 
 		public static void Reset(HostSettings settings, Assembly appAssembly, string resourceFolder, string assetsFolder, string appDataFolder)
 		{
+			Radio.Reset();
 			Settings = settings;
 			AppAssembly = appAssembly;
 			Resources = new ResourceTable(appAssembly, resourceFolder, settings.Language);
@@ -79,6 +80,12 @@ namespace Android.Hosting
 			GrantedPermissions.Clear();
 			GrantedPermissions.UnionWith(settings.GrantedPermissions);
 			DeniedPermissions.Clear();
+			// The answers given before stay, as on a phone (kept next to the app's data here).
+			foreach (var line in File.Exists(PermissionsFile) ? File.ReadAllLines(PermissionsFile) : new string[0])
+			{
+				var answer = line.Split(' ');
+				(answer[0] == "granted" ? GrantedPermissions : DeniedPermissions).Add(answer[1]);
+			}
 			Application = null;
 		}
 
@@ -108,6 +115,8 @@ namespace Android.Hosting
 					return new InputMethodManager();
 				case Context.LayoutInflaterService:
 					return new LayoutInflater(context);
+				case Context.BluetoothService:
+					return new Bluetooth.BluetoothManager();
 				default:
 					return null;
 			}
@@ -319,6 +328,8 @@ namespace Android.Hosting
 			}
 		}
 
+		private static string PermissionsFile => Path.Combine(AppDataFolder, "runtime-permissions.txt");
+
 		/// <summary>The person answers as the host's settings say (HostSettings.GrantPermissionsWhenAsked).</summary>
 		public static void RequestPermissions(Activity activity, string[] permissions, int requestCode)
 		{
@@ -335,6 +346,7 @@ namespace Android.Hosting
 				}
 				return GrantedPermissions.Contains(p) ? Permission.Granted : Permission.Denied;
 			}).ToArray();
+			File.WriteAllLines(PermissionsFile, GrantedPermissions.Select(p => "granted " + p).Concat(DeniedPermissions.Select(p => "denied " + p)));
 			Looper.MainLooper.Post(() => activity.OnRequestPermissionsResult(requestCode, permissions, results), 0);
 		}
 	}

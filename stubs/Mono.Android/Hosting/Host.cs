@@ -34,6 +34,12 @@ namespace Android.Hosting
 
 		public bool BluetoothEnabled { get; set; } = true;
 
+		/// <summary>
+		/// The Bluetooth LE devices near the phone; the host changes them as the world does. Lock the
+		/// list to change it while the app runs.
+		/// </summary>
+		public IList<ISimulatedPeripheral> Peripherals { get; } = new List<ISimulatedPeripheral>();
+
 		/// <summary>Runtime permissions granted before the app starts.</summary>
 		public ISet<string> GrantedPermissions { get; } = new HashSet<string>();
 
@@ -288,6 +294,38 @@ namespace Android.Hosting
 			web.FollowLink(url);
 		});
 
+		/// <summary>
+		/// Taps the view with several fingers: they touch down one after the other, then lift. As on a
+		/// phone, a group on the way to the view that intercepts a touch takes the rest of the gesture;
+		/// otherwise the first view upwards that takes the first touch does (a touch listener's, or a
+		/// list, which scrolls).
+		/// </summary>
+		public Host MultiTouch(string idOrText, int fingers) => Act(() =>
+		{
+			var path = new List<View>();
+			for (var view = Find(idOrText); view != null; view = view.Parent)
+			{
+				path.Insert(0, view);
+			}
+			View taker = null;
+			for (var step = 1; step <= 2 * fingers; step++)
+			{
+				var down = step <= fingers;
+				var count = down ? step : 2 * fingers + 1 - step;
+				var action = count == 1 ? (down ? MotionEventActions.Down : MotionEventActions.Up) : (down ? MotionEventActions.PointerDown : MotionEventActions.PointerUp);
+				var touch = new MotionEvent(action, count, Environment.TickCount64);
+				taker = path.TakeWhile(v => v != taker).OfType<ViewGroup>().FirstOrDefault(g => g.OnInterceptTouchEvent(touch)) ?? taker;
+				if (taker != null)
+				{
+					taker.TouchListener?.OnTouch(taker, touch);
+				}
+				else
+				{
+					taker = path.AsEnumerable().Reverse().FirstOrDefault(v => v.TouchListener?.OnTouch(v, touch) == true || v is RecyclerView);
+				}
+			}
+		});
+
 		/// <summary>Turns location on or off in the phone's settings (the app hears PROVIDERS_CHANGED).</summary>
 		public Host SetLocation(bool on) => Act(() =>
 		{
@@ -320,6 +358,7 @@ namespace Android.Hosting
 				return;
 			}
 			_current = null;
+			Radio.Reset();
 			try
 			{
 				_looper.Run(AppRuntime.FinishAll);
