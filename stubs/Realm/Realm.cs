@@ -23,20 +23,21 @@ namespace Realms
         private static Dictionary<string, List<RealmObject>> _objects;
         private static Transaction _transaction;
 
-        static Realm()
-        {
-            DefaultFolder = Path.Combine(Directory.GetCurrentDirectory(), "realm");
-        }
-
         private Realm()
         {
         }
 
         /// <summary>
-        /// Folder of the file; the host sets it to its app-data folder. A change takes effect on
-        /// the next GetInstance.
+        /// Folder of the file; unless set, the user's home folder, where Realm keeps its default
+        /// file (on Android the app's files folder). A change takes effect on the next GetInstance.
         /// </summary>
-        public static string DefaultFolder { get; set; }
+        public static string DefaultFolder
+        {
+            get { return _defaultFolder ?? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile); }
+            set { _defaultFolder = value; }
+        }
+
+        private static string _defaultFolder;
 
         public static Realm GetInstance()
         {

@@ -69,6 +69,8 @@ namespace Android.Hosting
 			Assets = new AssetManager(assetsFolder);
 			AppDataFolder = Path.GetFullPath(appDataFolder);
 			Directory.CreateDirectory(AppDataFolder);
+			// As on Android, HOME is the app's files folder.
+			Environment.SetEnvironmentVariable("HOME", DataFolder("files"));
 			ManifestFile = resourceFolder == null ? null : Path.Combine(resourceFolder, "..", "Properties", "AndroidManifest.xml");
 			PackageName = settings.PackageName ?? ManifestPackage(resourceFolder) ?? appAssembly.GetName().Name.ToLowerInvariant();
 			Activities.Clear();

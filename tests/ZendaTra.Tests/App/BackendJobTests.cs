@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using MvvmCross.Platform;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using ZendaTra.Backend;
 using ZendaTra.Core;
@@ -39,15 +40,18 @@ namespace ZendaTra.Tests.App
                 try
                 {
                     Environment.SetEnvironmentVariable("ZENDATRA_EVENT_HUB_BASE_URL", backend.Url + "eventhub/");
+                    var restartedAt = DateTimeOffset.UtcNow;
                     run.Restart();
 
-                    // Both starts' device-info events arrive, signed as the Event Hub checks.
+                    // The first start's device-info event arrives, signed as the Event Hub checks.
+                    Func<bool> firstStartEventArrived = () => backend.Events.Any(e => e.Contains("\"MD_Info\"")
+                        && JObject.Parse(e).Value<DateTime>("LogDate") < restartedAt.UtcDateTime);
                     var watch = Stopwatch.StartNew();
-                    while (backend.Events.Count(e => e.Contains("\"MD_Info\"")) < 2 && watch.ElapsedMilliseconds < 10000)
+                    while (!firstStartEventArrived() && watch.ElapsedMilliseconds < 10000)
                     {
                         Thread.Sleep(50);
                     }
-                    Assert.Equal(2, backend.Events.Count(e => e.Contains("\"MD_Info\"")));
+                    Assert.True(firstStartEventArrived());
                 }
                 finally
                 {

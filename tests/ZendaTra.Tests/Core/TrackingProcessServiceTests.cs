@@ -76,6 +76,7 @@ namespace ZendaTra.Tests.Core
         public void Dispose()
         {
             _listener.Close();
+            Realm.DefaultFolder = null;
             if (Directory.Exists(_root))
             {
                 Directory.Delete(_root, true);
