@@ -2,7 +2,9 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
+using Android.Hosting;
 using MvvmCross.Platform;
+using MvvmCross.Platform.IoC;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using ZendaTra.Backend;
@@ -57,6 +59,27 @@ namespace ZendaTra.Tests.App
                 {
                     backend.Stop();
                 }
+            }
+        }
+
+        [Fact]
+        public void BottleImagesComeFromTheServer_TheFallbackShowsWhenItIsAway()
+        {
+            MvxIoCProvider.Initialize();
+            var settings = new HostSettings();
+            settings.Peripherals.Add(SensorSteps.NewSensor("01"));
+            using (var run = AppRun.Start(withBackend: true, settings: settings))
+            {
+                run.WaitFor("Update installed");
+                run.Host.Dialog("OK").Tap("paired_devices_add");
+                run.WaitFor("Level control TLC 01");
+                run.Host.Tap("Level control TLC 01").Tap("country_select_name").Tap("Germany");
+                run.WaitFor("bitmap=1x1");
+
+                run.Backend.Stop();
+                run.Host.Tap("country_select_name").Tap("France");
+                run.WaitFor("Butane 13 kg");
+                run.WaitFor("@bottle_fallback");
             }
         }
     }
