@@ -1,6 +1,7 @@
 // Stand-in for MvvmCross 5's Android target bindings (not served here): the base of the app's
 // custom bindings and the default bindings layouts use: Text (two-way on an EditText), Checked
-// (two-way), Visibility / Visible / Hidden, and Click (a command that also enables the view).
+// (two-way), Visibility / Visible / Hidden, Click (a command that also enables the view) and an
+// ImageView's DrawableName.
 using System;
 using System.Windows.Input;
 using Android.Views;
@@ -28,6 +29,24 @@ namespace MvvmCross.Binding.Droid.Target
             registry.RegisterFactory(new MvxCustomBindingFactory<View>("Visible", view => new MvxViewVisibilityTargetBinding(view, true)));
             registry.RegisterFactory(new MvxCustomBindingFactory<View>("Hidden", view => new MvxViewVisibilityTargetBinding(view, false)));
             registry.RegisterFactory(new MvxCustomBindingFactory<View>("Click", view => new MvxViewClickTargetBinding(view)));
+            registry.RegisterFactory(new MvxCustomBindingFactory<ImageView>("DrawableName", view => new MvxImageViewDrawableNameTargetBinding(view)));
+        }
+    }
+
+    /// <summary>Shows the app's drawable of that name.</summary>
+    public class MvxImageViewDrawableNameTargetBinding : MvxAndroidTargetBinding
+    {
+        public MvxImageViewDrawableNameTargetBinding(ImageView view) : base(view)
+        {
+        }
+
+        public override Type TargetType => typeof(string);
+
+        protected override void SetValueImpl(object target, object value)
+        {
+            var view = (ImageView)target;
+            var name = value as string;
+            view.SetImageResource(string.IsNullOrEmpty(name) ? 0 : view.Context.Resources.GetIdentifier(name, "drawable", view.Context.PackageName));
         }
     }
 
