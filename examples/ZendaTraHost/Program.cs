@@ -11,8 +11,10 @@ namespace ZendaTraHost
     /// Does the host's part: starts the app as Android does (ZendaTraApplication, then the launcher
     /// activity) on the Android stand-in, then reads what a person does from standard input, one
     /// command a line, and prints the screen after each. The simulated sensors of the --sensors file
-    /// are near the phone; `sensor ID on|off|level PERCENT|battery PERCENT` changes one.
-    /// usage: ZendaTraHost [--data FOLDER] [--sensors FILE.json]
+    /// are near the phone; `sensor ID on|off|level PERCENT|battery PERCENT` changes one. What the
+    /// sensors store is kept in the data folder's sensors-state.json, for the next run.
+    /// usage: ZendaTraHost [--data FOLDER] [--sensors FILE.json] [--language CODE]
+    /// [--unhandled INTENT-ACTION]... [--deny-permissions]
     /// </summary>
     public static class Program
     {
@@ -22,18 +24,29 @@ namespace ZendaTraHost
         {
             var appFolder = Path.Combine(AppContext.BaseDirectory);
             var dataFolder = Path.Combine(Path.GetTempPath(), "zendatra-host");
-            for (var i = 0; i + 1 < args.Length; i += 2)
+            string sensorsFile = null;
+            var settings = new HostSettings();
+            for (var i = 0; i < args.Length; i++)
             {
                 switch (args[i])
                 {
-                    case "--data": dataFolder = args[i + 1]; break;
-                    case "--sensors": _sensors = Sensor.Load(args[i + 1]); break;
+                    case "--data": dataFolder = args[++i]; break;
+                    case "--sensors": sensorsFile = args[++i]; break;
+                    case "--language": settings.Language = args[++i]; break;
+                    case "--unhandled": settings.UnhandledIntentActions.Add(args[++i]); break;
+                    case "--deny-permissions": settings.GrantPermissionsWhenAsked = false; break;
                 }
             }
-            var settings = new HostSettings();
+            var sensorsState = Path.Combine(dataFolder, "sensors-state.json");
+            if (sensorsFile != null)
+            {
+                Directory.CreateDirectory(dataFolder);
+                _sensors = Sensor.Load(sensorsFile, sensorsState);
+            }
             foreach (var sensor in _sensors)
             {
                 settings.Peripherals.Add(sensor);
+                sensor.Stored += (s, e) => Sensor.Save(_sensors, sensorsState);
             }
 
             var host = Host.Start(
@@ -64,6 +77,10 @@ namespace ZendaTraHost
                 Console.WriteLine(host.Screen());
             }
             host.Dispose();
+            if (sensorsFile != null)
+            {
+                Sensor.Save(_sensors, sensorsState);
+            }
         }
 
         private static void Run(Host host, string[] words)
@@ -83,6 +100,8 @@ namespace ZendaTraHost
                 case "bluetooth": host.SetBluetooth(argument == "on"); break;
                 case "location": host.SetLocation(argument == "on"); break;
                 case "sensor": ChangeSensor(host, argument, rest.Split(' ')); break;
+                case "touch": host.MultiTouch(argument, int.Parse(rest)); break;
+                case "link": host.Link(argument); break;
                 case "screen": break;
                 default: throw new ArgumentException("unknown command " + words[0]);
             }

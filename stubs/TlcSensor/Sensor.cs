@@ -2,7 +2,8 @@
 // peripheral for the Android stand-in's radio, after the sensor protocol (shared notes, 004-core
 // section 6). It advertises its name and its readings encrypted with its password, and serves the
 // Mireto and Device Information services: a GATT link keeps one RC4 stream for its encrypted writes
-// and measurement reads; a stored configuration is what it then advertises and measures.
+// and measurement reads; a stored configuration is what it then advertises and measures, and the
+// host keeps it for the next run (Save, Load).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,6 +11,7 @@ using System.Linq;
 using System.Text;
 using Android.Hosting;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using ZendaTra.Core;
 using ZendaTra.Core.Services;
 
@@ -58,11 +60,26 @@ namespace ZendaTra.TlcSensor
 			Advertise();
 		}
 
-		/// <summary>The sensors of a JSON file: an array of SensorSettings.</summary>
-		public static IList<Sensor> Load(string file)
+		/// <summary>
+		/// The sensors of a JSON file: an array of SensorSettings. What a sensor kept in the state file
+		/// (Save) takes the place of its values in the file.
+		/// </summary>
+		public static IList<Sensor> Load(string file, string stateFile)
 		{
-			return JsonConvert.DeserializeObject<List<SensorSettings>>(File.ReadAllText(file)).Select(s => new Sensor(s)).ToList();
+			var kept = File.Exists(stateFile) ? Read(stateFile).Select(s => new Sensor(s)).ToList() : new List<Sensor>();
+			return Read(file).Select(s => new Sensor(s)).Select(s => kept.FirstOrDefault(k => k.Id == s.Id) ?? s).ToList();
 		}
+
+		/// <summary>Keeps the sensors' state in a JSON file, as their memory keeps it across runs.</summary>
+		public static void Save(IEnumerable<Sensor> sensors, string stateFile)
+		{
+			File.WriteAllText(stateFile, JsonConvert.SerializeObject(sensors.Select(s => s.Get(() => JObject.FromObject(s._state))), Formatting.Indented));
+		}
+
+		private static List<SensorSettings> Read(string file) => JsonConvert.DeserializeObject<List<SensorSettings>>(File.ReadAllText(file));
+
+		/// <summary>Raised when the sensor has stored a configuration in its memory.</summary>
+		public event EventHandler Stored;
 
 		public string Id => _state.Id ?? _state.Address;
 
@@ -223,24 +240,31 @@ namespace ZendaTra.TlcSensor
 
 		private bool Write(Link link, Guid service, Guid characteristic, byte[] value)
 		{
-			lock (_lock)
+			var written = Get(() => Apply(link, service, characteristic, value));
+			if (written && characteristic == StoreNv && value[0] == 1)
 			{
-				if (!_state.On || !Serves(service, characteristic))
-				{
-					return false;
-				}
-				if (characteristic == StoreNv)
-				{
-					return value.Length == 1 && RunCommand(link, value[0]);
-				}
-				int length;
-				if (!EncryptedWrites.TryGetValue(characteristic, out length) || link.Stream == null || value.Length != length)
-				{
-					return false;
-				}
-				link.Written[characteristic] = link.Stream.Decrypt(value);
-				return true;
+				Stored?.Invoke(this, EventArgs.Empty);
 			}
+			return written;
+		}
+
+		private bool Apply(Link link, Guid service, Guid characteristic, byte[] value)
+		{
+			if (!_state.On || !Serves(service, characteristic))
+			{
+				return false;
+			}
+			if (characteristic == StoreNv)
+			{
+				return value.Length == 1 && RunCommand(link, value[0]);
+			}
+			int length;
+			if (!EncryptedWrites.TryGetValue(characteristic, out length) || link.Stream == null || value.Length != length)
+			{
+				return false;
+			}
+			link.Written[characteristic] = link.Stream.Decrypt(value);
+			return true;
 		}
 
 		/// <summary>1 stores the configuration written on this link, 2 measures, 3 initialises the measurement.</summary>

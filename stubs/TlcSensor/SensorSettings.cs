@@ -1,5 +1,5 @@
 // Stand-in for a TLC gas-level sensor (the device, not to be had here): one sensor of the JSON
-// settings file, also its state while it runs.
+// settings file, also its state while it runs and the state the host keeps between runs.
 
 namespace ZendaTra.TlcSensor
 {
