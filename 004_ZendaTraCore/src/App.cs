@@ -22,8 +22,6 @@ namespace ZendaTra.Core
                 .AsInterfaces()
                 .RegisterAsLazySingleton();
 
-            // Each RC4 stream keeps its own keystream, so every request gets a new one.
-            Mvx.RegisterType<IRc4EncryptionService, Rc4EncryptionService>();
             Mvx.LazyConstructAndRegisterSingleton<IMoveBundledDatabaseToPlatformStorage, MoveBundledDatabaseToPlatformStorage>();
 
             RunStartUpWork();

@@ -30,7 +30,6 @@ namespace ZendaTra.Core
             BatteryLevelInPercent = batteryLevelInPercent;
             LastUpdatedTimestamp = lastUpdatedTimestamp;
             _state = state;
-            MeasurementQuality = measurementQuality;
             _signalStrength = signalStrength;
         }
 
@@ -48,8 +47,6 @@ namespace ZendaTra.Core
         public int BatteryLevelInPercent { get; private set; }
 
         public string LastUpdatedTimestamp { get; private set; }
-
-        public MeasurementQuality MeasurementQuality { get; private set; }
 
         public DeviceViewItemState State
         {

@@ -6,11 +6,8 @@ namespace QuasaDex.Bluetooth.Core
     public enum BluetoothState
     {
         Unknown,
-        Unavailable,
         Unauthorized,
-        TurningOn,
         On,
-        TurningOff,
         Off
     }
 }

@@ -10,9 +10,5 @@ namespace QuasaDex.Bluetooth.Core
         public CharacteristicReadException(string message) : base(message)
         {
         }
-
-        public CharacteristicReadException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
     }
 }

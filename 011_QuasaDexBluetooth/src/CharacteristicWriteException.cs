@@ -10,9 +10,5 @@ namespace QuasaDex.Bluetooth.Core
         public CharacteristicWriteException(string message) : base(message)
         {
         }
-
-        public CharacteristicWriteException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
     }
 }

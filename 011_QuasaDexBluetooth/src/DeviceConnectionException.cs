@@ -10,9 +10,5 @@ namespace QuasaDex.Bluetooth.Core
         public DeviceConnectionException(string message) : base(message)
         {
         }
-
-        public DeviceConnectionException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
     }
 }

@@ -10,9 +10,5 @@ namespace QuasaDex.Bluetooth.Core
         public ServiceDiscoveryException(string message) : base(message)
         {
         }
-
-        public ServiceDiscoveryException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
     }
 }

@@ -22,10 +22,6 @@ namespace QuasaDex.Resources.Droid
 		public string GetString(string key)
 		{
 			var id = _context.Resources.GetIdentifier(key, "string", _context.PackageName);
-			if (id == 0)
-			{
-				throw new Android.Content.Res.Resources.NotFoundException("String resource " + key);
-			}
 			return _context.GetString(id);
 		}
 	}

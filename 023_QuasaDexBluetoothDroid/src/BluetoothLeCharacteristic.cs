@@ -4,7 +4,9 @@ using QuasaDex.Bluetooth.Core;
 
 namespace QuasaDex.Bluetooth.Droid
 {
-	/// <summary>A characteristic of a connected device's service: read and written over its GATT link.</summary>
+	/// <summary>
+	/// A characteristic of a connected device's service: read and written over its GATT link.
+	/// </summary>
 	public class BluetoothLeCharacteristic : ICharacteristic
 	{
 		private readonly GattConnection _connection;

@@ -47,7 +47,9 @@ namespace QuasaDex.Bluetooth.Droid
 			}
 		}
 
-		/// <summary>Takes a new advertisement; true when it or the RSSI differs from the last one.</summary>
+		/// <summary>
+		/// Takes a new advertisement; true when it or the RSSI differs from the last one.
+		/// </summary>
 		internal bool Update(int rssi, byte[] scanRecord)
 		{
 			var changed = Rssi != rssi || !((IStructuralEquatable)_scanRecord).Equals(scanRecord, StructuralComparisons.StructuralEqualityComparer);
@@ -57,7 +59,9 @@ namespace QuasaDex.Bluetooth.Droid
 			return changed;
 		}
 
-		/// <summary>The AD structures of a scan record: length (type and data), type, data; a zero length ends them.</summary>
+		/// <summary>
+		/// The AD structures of a scan record: length (type and data), type, data; a zero length ends them.
+		/// </summary>
 		private static IList<AdvertisementRecord> ParseAdvertisementRecords(byte[] scanRecord)
 		{
 			var records = new List<AdvertisementRecord>();

@@ -6,7 +6,9 @@ using QuasaDex.Bluetooth.Core;
 
 namespace QuasaDex.Bluetooth.Droid
 {
-	/// <summary>A GATT service found on a connected device.</summary>
+	/// <summary>
+	/// A GATT service found on a connected device.
+	/// </summary>
 	public class BluetoothLeService : IService
 	{
 		private readonly GattConnection _connection;

@@ -23,10 +23,14 @@ namespace QuasaDex.Bluetooth.Droid
 		private BluetoothGatt _gatt;
 		private IList<IService> _services;
 
-		/// <summary>True once connected, false when the attempt failed.</summary>
+		/// <summary>
+		/// True once connected, false when the attempt failed.
+		/// </summary>
 		public Task<bool> Connected => _connected.Task;
 
-		/// <summary>Done when the link has ended (or was never made).</summary>
+		/// <summary>
+		/// Done when the link has ended (or was never made).
+		/// </summary>
 		public Task Disconnected => _disconnected.Task;
 
 		public bool IsConnected => _connected.Task.IsCompleted && _connected.Task.Result && !_disconnected.Task.IsCompleted;
@@ -81,7 +85,9 @@ namespace QuasaDex.Bluetooth.Droid
 			return _services;
 		}
 
-		/// <summary>Starts an operation once the one before has ended, and waits for its outcome.</summary>
+		/// <summary>
+		/// Starts an operation once the one before has ended, and waits for its outcome.
+		/// </summary>
 		internal async Task<(GattStatus Status, byte[] Value)> RunAsync(Func<BluetoothGatt, bool> start)
 		{
 			await _operationLock.WaitAsync().ConfigureAwait(false);

@@ -6,8 +6,6 @@ namespace QuasaDex.Network.Core.DataTransferMonitor
     {
         private int _activeTransfers;
 
-        public bool IsTransferring => _activeTransfers > 0;
-
         public void StartDataTransfer()
         {
             Interlocked.Increment(ref _activeTransfers);
