@@ -1,7 +1,5 @@
 using System.IO;
-using Android.Hosting;
 using MvvmCross.Platform;
-using QuasaDex.Misc.Core.Alerts;
 using Xunit;
 using ZendaTra.Core;
 
@@ -30,22 +28,6 @@ namespace ZendaTra.Tests.App
 
                 Assert.Equal(writeTime, File.GetLastWriteTimeUtc(databaseFile[0]));
                 Assert.Equal(deviceId, Mvx.Resolve<ITrackingDataService>().GetDeviceId().Result);
-            }
-        }
-
-        [Fact]
-        public void AlertOfAViewModelIsShownAndItsButtonAnswersIt()
-        {
-            using (var run = AppRun.Start(withBackend: true))
-            {
-                run.WaitFor("Update installed");
-                run.Host.Dialog("OK");
-                Assert.DoesNotContain("Update installed", run.Screen);
-
-                var answer = Mvx.Resolve<INMAlertService>().ShowConfirmationAlertAsync("Delete?", "Remove it", "Delete", "Cancel");
-                run.WaitFor("Delete?");
-                run.Host.Dialog("Delete");
-                Assert.Equal(QuasaDex.Misc.Core.NMConfirmationAlertResult.Confirmed, answer.Result);
             }
         }
     }

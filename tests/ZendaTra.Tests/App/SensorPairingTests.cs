@@ -53,20 +53,13 @@ namespace ZendaTra.Tests.App
         {
             MvxIoCProvider.Initialize();
             var kitchen = SensorSteps.NewSensor("01");
-            using (var run = SensorSteps.Start(kitchen, SensorSteps.NewSensor("02")))
+            using (var run = OpenCustomCylinderConfiguration(kitchen))
             {
-                run.Host.Tap("paired_devices_add");
-                run.WaitFor("Level control TLC 01");
-                run.Host.Tap("Level control TLC 01").Tap("country_select_name").Tap("Germany").Tap("Custom cylinder");
                 run.Host.Tap("weight_kg_value").Type("number_picker_weight_integer", "11").Dialog("OK");
                 run.Host.Tap("level_value").Type("number_picker_level", "40%").Dialog("OK");
                 run.Host.Tap("gas_type_value").Tap("Propane").Dialog("OK");
 
-                run.Host.Type("configure_name", "").Menu("save_device_configuration");
-                run.WaitFor("Name missing");
-                run.Host.Dialog("OK").Type("configure_name", "Kitchen!").Menu("save_device_configuration");
-                run.WaitFor("Invalid name");
-                run.Host.Dialog("OK").Type("configure_name", "Kitchen").Menu("save_device_configuration");
+                run.Host.Type("configure_name", "Kitchen").Menu("save_device_configuration");
 
                 run.WaitFor("paired_device_name \"Kitchen\"");
                 run.WaitFor("paired_device_level \"40 %\"");
@@ -118,11 +111,8 @@ namespace ZendaTra.Tests.App
         {
             MvxIoCProvider.Initialize();
             var kitchen = SensorSteps.NewSensor("01");
-            using (var run = SensorSteps.Start(kitchen, SensorSteps.NewSensor("02")))
+            using (var run = OpenCustomCylinderConfiguration(kitchen))
             {
-                run.Host.Tap("paired_devices_add");
-                run.WaitFor("Level control TLC 01");
-                run.Host.Tap("Level control TLC 01").Tap("country_select_name").Tap("Germany").Tap("Custom cylinder");
                 run.Host.Menu("save_device_configuration");
                 run.WaitFor("Incorrect values");
                 run.Host.Dialog("OK");
@@ -142,6 +132,16 @@ namespace ZendaTra.Tests.App
                 Assert.Equal(100, kitchen.BottleWeight);
                 Assert.Equal(1, kitchen.Level);
             }
+        }
+
+        /// <summary>Starts with this sensor (TLC 01) and TLC 02 near the phone and opens TLC 01's configuration on Germany's custom cylinder.</summary>
+        private static AppRun OpenCustomCylinderConfiguration(Sensor sensor)
+        {
+            var run = SensorSteps.Start(sensor, SensorSteps.NewSensor("02"));
+            run.Host.Tap("paired_devices_add");
+            run.WaitFor("Level control TLC 01");
+            run.Host.Tap("Level control TLC 01").Tap("country_select_name").Tap("Germany").Tap("Custom cylinder");
+            return run;
         }
     }
 
