@@ -16,16 +16,11 @@ namespace Android.App
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ApplicationAttribute : Attribute
 	{
-		public string Label { get; set; }
-
-		public string Theme { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ActivityAttribute : Attribute
 	{
-		public string Label { get; set; }
-
 		public string Theme { get; set; }
 
 		public bool MainLauncher { get; set; }
@@ -37,17 +32,11 @@ namespace Android.App
 
 	public enum Result
 	{
-		Canceled = 0,
-		Ok = -1,
-		FirstUser = 1
+		Canceled = 0
 	}
 
 	public class Application : ContextWrapper
 	{
-		public Application()
-		{
-		}
-
 		protected Application(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
 		{
 		}
@@ -80,13 +69,7 @@ namespace Android.App
 
 		internal ViewGroup ContentFrame => _content;
 
-		internal Result ResultCode { get; private set; } = Result.Canceled;
-
-		internal Intent ResultData { get; private set; }
-
 		public Intent Intent { get; set; }
-
-		public Application Application => AppRuntime.Application;
 
 		public Window Window => _window ?? (_window = new Window());
 
@@ -116,37 +99,10 @@ namespace Android.App
 
 		public virtual void Finish() => AppRuntime.Finish(this);
 
-		public void SetResult(Result resultCode) => SetResult(resultCode, null);
-
-		public void SetResult(Result resultCode, Intent data)
-		{
-			ResultCode = resultCode;
-			ResultData = data;
-		}
-
 		public override void StartActivity(Intent intent) => AppRuntime.StartActivity(this, intent, -1, null);
-
-		public virtual void StartActivityForResult(Intent intent, int requestCode) => AppRuntime.StartActivity(this, intent, requestCode, null);
 
 		/// <summary>True once the person has denied the permission (host setting HostSettings.GrantPermissionsWhenAsked).</summary>
 		public bool ShouldShowRequestPermissionRationale(string permission) => AppRuntime.DeniedPermissions.Contains(permission);
-
-		public void RunOnUiThread(Action action)
-		{
-			if (Looper.MainLooper.IsCurrentThread)
-			{
-				action();
-			}
-			else
-			{
-				Looper.MainLooper.Post(action, 0);
-			}
-		}
-
-		/// <summary>The options menu is built anew whenever the screen is shown; nothing to do here.</summary>
-		public void InvalidateOptionsMenu()
-		{
-		}
 
 		public virtual void OnBackPressed() => Finish();
 
@@ -195,10 +151,6 @@ namespace Android.App
 		}
 
 		protected virtual void OnDestroy()
-		{
-		}
-
-		protected virtual void OnNewIntent(Intent intent)
 		{
 		}
 
@@ -303,13 +255,9 @@ namespace Android.App
 
 		public event EventHandler CancelEvent;
 
-		public void SetTitle(int titleId) => TitleText = Context.GetString(titleId);
-
 		public void SetTitle(string title) => TitleText = title;
 
 		public void SetCancelable(bool flag) => Cancelable = flag;
-
-		public void SetContentView(int layoutResID) => _contentView = LayoutInflater.From(Context).Inflate(layoutResID, null);
 
 		public void SetContentView(View view) => _contentView = view;
 
@@ -359,8 +307,6 @@ namespace Android.App
 
 		internal string Message { get; private set; }
 
-		internal string[] Items { get; private set; }
-
 		public void SetMessage(string message) => Message = message;
 
 		internal override IList<KeyValuePair<string, Action>> Answers => _answers;
@@ -405,8 +351,6 @@ namespace Android.App
 				_title = title;
 				return this;
 			}
-
-			public Builder SetMessage(int messageId) => SetMessage(_context.GetString(messageId));
 
 			public Builder SetMessage(string message)
 			{
@@ -460,7 +404,6 @@ namespace Android.App
 				{
 					dialog.SetContentView(_view);
 				}
-				dialog.Items = _items;
 				for (var i = 0; _items != null && i < _items.Length; i++)
 				{
 					dialog.AddAnswer(_items[i], i, _itemsHandler);
@@ -469,13 +412,6 @@ namespace Android.App
 				{
 					dialog.AddAnswer(_buttons[slot], -1 - slot, _handlers[slot]);
 				}
-				return dialog;
-			}
-
-			public AlertDialog Show()
-			{
-				var dialog = Create();
-				dialog.Show();
 				return dialog;
 			}
 		}

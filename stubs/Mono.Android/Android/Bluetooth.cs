@@ -194,8 +194,6 @@ namespace Android.Bluetooth
 			}
 		}
 
-		public BluetoothGattService GetService(UUID uuid) => Services.FirstOrDefault(s => s.Uuid.Equals(uuid));
-
 		internal void StartConnecting()
 		{
 			Radio.AddLink(this);

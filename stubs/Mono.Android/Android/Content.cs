@@ -47,8 +47,6 @@ namespace Android.Content
 
 		public Context ApplicationContext => AppRuntime.Application;
 
-		public Looper MainLooper => Looper.MainLooper;
-
 		public string GetString(int resId) => Resources.GetString(resId);
 
 		public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs) => new TypedArray(set, attrs);
@@ -67,14 +65,7 @@ namespace Android.Content
 			}
 		}
 
-		/// <summary>Delivers the intent to every registered receiver whose filter has its action, on the main looper.</summary>
-		public void SendBroadcast(Intent intent) => AppRuntime.SendBroadcast(intent);
-
 		public Java.IO.File FilesDir => new Java.IO.File(AppRuntime.DataFolder("files"));
-
-		public Java.IO.File CacheDir => new Java.IO.File(AppRuntime.DataFolder("cache"));
-
-		public Java.IO.File GetDatabasePath(string name) => new Java.IO.File(System.IO.Path.Combine(AppRuntime.DataFolder("databases"), name));
 
 		/// <summary>A preferences file under the app-data folder (shared_prefs/name.xml).</summary>
 		public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferencesFile.Open(name);
@@ -87,11 +78,6 @@ namespace Android.Content
 
 		public ContextWrapper()
 		{
-		}
-
-		public ContextWrapper(Context @base)
-		{
-			_base = @base;
 		}
 
 		protected ContextWrapper(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
@@ -128,13 +114,8 @@ namespace Android.Content
 		public const string ActionView = "android.intent.action.VIEW";
 		public const string ActionDial = "android.intent.action.DIAL";
 		public const string ActionSendto = "android.intent.action.SENDTO";
-		public const string CategoryLauncher = "android.intent.category.LAUNCHER";
 
 		private Bundle _extras;
-
-		public Intent()
-		{
-		}
 
 		public Intent(string action)
 		{
@@ -158,11 +139,7 @@ namespace Android.Content
 
 		public Android.Net.Uri Data { get; set; }
 
-		public string Type { get; set; }
-
 		public ActivityFlags Flags { get; set; }
-
-		public Bundle Extras => _extras;
 
 		public Intent SetAction(string action)
 		{
@@ -182,10 +159,10 @@ namespace Android.Content
 			return this;
 		}
 
+		/// <summary>The type is not kept: nothing reads it.</summary>
 		public Intent SetDataAndType(Android.Net.Uri data, string type)
 		{
 			Data = data;
-			Type = type;
 			return this;
 		}
 
@@ -203,35 +180,23 @@ namespace Android.Content
 			return this;
 		}
 
-		public Intent PutExtra(string name, bool value)
-		{
-			ExtrasForWriting.PutBoolean(name, value);
-			return this;
-		}
-
-		public bool HasExtra(string name) => _extras != null && _extras.ContainsKey(name);
-
 		public string GetStringExtra(string name) => _extras?.GetString(name);
 
 		public int GetIntExtra(string name, int defaultValue) => _extras == null ? defaultValue : _extras.GetInt(name, defaultValue);
-
-		public bool GetBooleanExtra(string name, bool defaultValue) => _extras == null ? defaultValue : _extras.GetBoolean(name, defaultValue);
 
 		public override string ToString() => "Intent { " + (Action != null ? "act=" + Action + " " : "") + (Data != null ? "dat=" + Data + " " : "") + (ComponentType != null ? "cmp=" + ComponentType.FullName + " " : "") + "}";
 	}
 
 	public class IntentFilter : Java.Lang.Object
 	{
-		private readonly List<string> _actions = new List<string>();
+		private readonly string _action;
 
 		public IntentFilter(string action)
 		{
-			_actions.Add(action);
+			_action = action;
 		}
 
-		public void AddAction(string action) => _actions.Add(action);
-
-		public bool HasAction(string action) => _actions.Contains(action);
+		public bool HasAction(string action) => _action == action;
 	}
 
 	public abstract class BroadcastReceiver : Java.Lang.Object
@@ -259,19 +224,9 @@ namespace Android.Content
 
 	public interface ISharedPreferences : IJavaObject
 	{
-		IDictionary<string, object> All { get; }
-
-		bool Contains(string key);
-
 		bool GetBoolean(string key, bool defValue);
 
 		string GetString(string key, string defValue);
-
-		int GetInt(string key, int defValue);
-
-		long GetLong(string key, long defValue);
-
-		float GetFloat(string key, float defValue);
 
 		ISharedPreferencesEditor Edit();
 	}
@@ -282,19 +237,9 @@ namespace Android.Content
 
 		ISharedPreferencesEditor PutString(string key, string value);
 
-		ISharedPreferencesEditor PutInt(string key, int value);
-
-		ISharedPreferencesEditor PutLong(string key, long value);
-
-		ISharedPreferencesEditor PutFloat(string key, float value);
-
 		ISharedPreferencesEditor Remove(string key);
 
-		ISharedPreferencesEditor Clear();
-
 		bool Commit();
-
-		void Apply();
 	}
 }
 
@@ -317,7 +262,6 @@ namespace Android.Content.PM
 			System.Xml.Linq.XNamespace android = XmlAttributeSet.AndroidNamespace;
 			return new PackageInfo
 			{
-				PackageName = packageName,
 				VersionName = (string)manifest?.Attribute(android + "versionName"),
 				VersionCode = (int?)manifest?.Attribute(android + "versionCode") ?? 0
 			};
@@ -326,8 +270,6 @@ namespace Android.Content.PM
 
 	public class PackageInfo : Java.Lang.Object
 	{
-		public string PackageName { get; set; }
-
 		public string VersionName { get; set; }
 
 		public int VersionCode { get; set; }
@@ -341,8 +283,6 @@ namespace Android.Content.PM
 
 	public enum ScreenOrientation
 	{
-		Unspecified = -1,
-		Landscape = 0,
 		Portrait = 1
 	}
 }
@@ -363,15 +303,7 @@ namespace Android.Content.Res
 
 		public string GetString(int id) => Table.GetString(id);
 
-		public string[] GetStringArray(int id) => Table.GetStringArray(id);
-
 		public float GetDimension(int id) => Table.GetDimension(id);
-
-		public int GetDimensionPixelSize(int id) => (int)Math.Round(Table.GetDimension(id));
-
-		public Color GetColor(int id) => new Color(Table.GetColor(id));
-
-		public Drawable GetDrawable(int id) => ResourceDrawable.Of(id);
 
 		/// <summary>The id of "name" (or "type/name", "package:type/name") of the given type; 0 if none.</summary>
 		public int GetIdentifier(string name, string defType, string defPackage)
@@ -381,8 +313,6 @@ namespace Android.Content.Res
 			var slash = name.IndexOf('/');
 			return slash >= 0 ? Table.Id(name.Substring(0, slash), name.Substring(slash + 1)) : Table.Id(defType, name);
 		}
-
-		public string GetResourceEntryName(int id) => Table.NameOf(id)?[1] ?? throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
 
 		public class NotFoundException : Java.Lang.RuntimeException
 		{
@@ -406,38 +336,19 @@ namespace Android.Content.Res
 			}).ToArray();
 		}
 
-		public int Length() => _values.Length;
-
 		public int IndexCount => _values.Count(v => v != null);
 
 		/// <summary>The styleable index of the at-th attribute that has a value.</summary>
 		public int GetIndex(int at) => Enumerable.Range(0, _values.Length).Where(i => _values[i] != null).ElementAt(at);
 
-		public bool HasValue(int index) => _values[index] != null;
-
-		public string GetString(int index) => AppRuntime.Resources.Text(_values[index]);
-
-		public int GetResourceId(int index, int defValue)
-		{
-			var id = AppRuntime.Resources.Reference(_values[index]);
-			return id == 0 ? defValue : id;
-		}
-
 		public Drawable GetDrawable(int index) => _values[index] == null ? null : ResourceDrawable.Of(AppRuntime.Resources.Reference(_values[index]));
-
-		public void Recycle()
-		{
-		}
 	}
 
 	public class ColorStateList : Java.Lang.Object
 	{
-		internal ColorStateList(int defaultColor)
+		internal ColorStateList()
 		{
-			DefaultColor = defaultColor;
 		}
-
-		public int DefaultColor { get; }
 	}
 
 	/// <summary>Files of the assets folder the host was given.</summary>
@@ -451,12 +362,6 @@ namespace Android.Content.Res
 		}
 
 		public Stream Open(string fileName) => File.OpenRead(System.IO.Path.Combine(_folder ?? "", fileName));
-
-		public string[] List(string path)
-		{
-			var folder = System.IO.Path.Combine(_folder ?? "", path);
-			return Directory.Exists(folder) ? Directory.GetFileSystemEntries(folder).Select(System.IO.Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray() : new string[0];
-		}
 	}
 }
 
@@ -478,8 +383,6 @@ namespace Android.Graphics
 		{
 			_argb = argb;
 		}
-
-		public int ToArgb() => _argb;
 
 		/// <summary>#RRGGBB or #AARRGGBB.</summary>
 		public static Color ParseColor(string colorString) => new Color(ResourceTable.ParseColor(colorString));

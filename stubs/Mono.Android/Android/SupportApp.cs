@@ -900,8 +900,8 @@ namespace Android.Support.V4.Content
 		/// <summary>Granted when the host's settings grant it from the start or the person granted it when asked.</summary>
 		public static Permission CheckSelfPermission(Context context, string permission) => AppRuntime.GrantedPermissions.Contains(permission) ? Permission.Granted : Permission.Denied;
 
-		/// <summary>A colour resource's colour; a selector drawable gives an empty list.</summary>
-		public static ColorStateList GetColorStateList(Context context, int id) => new ColorStateList(AppRuntime.Resources.NameOf(id)?[0] == "color" ? AppRuntime.Resources.GetColor(id) : 0);
+		/// <summary>The list holds no colours: nothing reads them here.</summary>
+		public static ColorStateList GetColorStateList(Context context, int id) => new ColorStateList();
 
 		public static int GetColor(Context context, int id) => AppRuntime.Resources.GetColor(id);
 

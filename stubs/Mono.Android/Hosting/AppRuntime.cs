@@ -3,7 +3,6 @@
 // system services, broadcasts, runtime permissions, the app-data folder and SharedPreferences files.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -152,7 +151,7 @@ namespace Android.Hosting
 				Notices.Add("Opened: " + intent.Action + (intent.Data != null ? " " + intent.Data : ""));
 				if (requestCode >= 0 && caller != null)
 				{
-					Looper.MainLooper.Post(() => DeliverResult(caller, requestCode, fragment, Result.Canceled, null), 0);
+					Looper.MainLooper.Post(() => DeliverResult(caller, requestCode, fragment), 0);
 				}
 				return;
 			}
@@ -296,7 +295,7 @@ namespace Android.Hosting
 				ResultTargets.Remove(activity);
 				if (Activities.Contains(target.Caller))
 				{
-					DeliverResult(target.Caller, target.RequestCode, target.Fragment, activity.ResultCode, activity.ResultData);
+					DeliverResult(target.Caller, target.RequestCode, target.Fragment);
 				}
 			}
 			if (next != null && next.LifeState < 3)
@@ -306,10 +305,11 @@ namespace Android.Hosting
 			Destroy(activity);
 		}
 
-		private static void DeliverResult(Activity caller, int requestCode, Support.V4.App.Fragment fragment, Result resultCode, Intent data)
+		/// <summary>No activity here sets a result (nothing calls SetResult): the caller hears Canceled.</summary>
+		private static void DeliverResult(Activity caller, int requestCode, Support.V4.App.Fragment fragment)
 		{
-			caller.PerformActivityResult(requestCode, resultCode, data);
-			fragment?.OnActivityResult(requestCode, resultCode, data);
+			caller.PerformActivityResult(requestCode, Result.Canceled, null);
+			fragment?.OnActivityResult(requestCode, Result.Canceled, null);
 		}
 
 		/// <summary>Destroys every activity (the app leaves the screen).</summary>
@@ -369,15 +369,7 @@ namespace Android.Hosting
 			foreach (var element in XDocument.Load(path).Root.Elements())
 			{
 				var name = (string)element.Attribute("name");
-				var value = (string)element.Attribute("value");
-				switch (element.Name.LocalName)
-				{
-					case "boolean": _values[name] = bool.Parse(value); break;
-					case "int": _values[name] = int.Parse(value, CultureInfo.InvariantCulture); break;
-					case "long": _values[name] = long.Parse(value, CultureInfo.InvariantCulture); break;
-					case "float": _values[name] = float.Parse(value, CultureInfo.InvariantCulture); break;
-					default: _values[name] = element.Value; break;
-				}
+				_values[name] = element.Name.LocalName == "boolean" ? (object)bool.Parse((string)element.Attribute("value")) : element.Value;
 			}
 		}
 
@@ -404,45 +396,16 @@ namespace Android.Hosting
 			}
 		}
 
-		public IDictionary<string, object> All
-		{
-			get
-			{
-				lock (_values)
-				{
-					return new Dictionary<string, object>(_values);
-				}
-			}
-		}
-
-		public bool Contains(string key)
-		{
-			lock (_values)
-			{
-				return _values.ContainsKey(key);
-			}
-		}
-
 		public bool GetBoolean(string key, bool defValue) => Get(key, defValue);
 
 		public string GetString(string key, string defValue) => Get(key, defValue);
 
-		public int GetInt(string key, int defValue) => Get(key, defValue);
-
-		public long GetLong(string key, long defValue) => Get(key, defValue);
-
-		public float GetFloat(string key, float defValue) => Get(key, defValue);
-
 		public ISharedPreferencesEditor Edit() => new Editor(this);
 
-		private void Write(bool clear, Dictionary<string, object> changes)
+		private void Write(Dictionary<string, object> changes)
 		{
 			lock (_values)
 			{
-				if (clear)
-				{
-					_values.Clear();
-				}
 				foreach (var change in changes)
 				{
 					if (change.Value == null)
@@ -457,8 +420,7 @@ namespace Android.Hosting
 				var map = new XElement("map", _values.OrderBy(v => v.Key, StringComparer.Ordinal).Select(v =>
 					v.Value is string text
 						? new XElement("string", new XAttribute("name", v.Key), text)
-						: new XElement(v.Value is bool ? "boolean" : v.Value is int ? "int" : v.Value is long ? "long" : "float",
-							new XAttribute("name", v.Key), new XAttribute("value", Convert.ToString(v.Value, CultureInfo.InvariantCulture).ToLowerInvariant()))));
+						: new XElement("boolean", new XAttribute("name", v.Key), new XAttribute("value", (bool)v.Value ? "true" : "false"))));
 				new XDocument(new XDeclaration("1.0", "utf-8", "yes"), map).Save(_path);
 			}
 		}
@@ -467,7 +429,6 @@ namespace Android.Hosting
 		{
 			private readonly SharedPreferencesFile _file;
 			private readonly Dictionary<string, object> _changes = new Dictionary<string, object>();
-			private bool _clear;
 
 			public Editor(SharedPreferencesFile file)
 			{
@@ -484,27 +445,13 @@ namespace Android.Hosting
 
 			public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
 
-			public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
-
-			public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
-
-			public ISharedPreferencesEditor PutFloat(string key, float value) => Put(key, value);
-
 			public ISharedPreferencesEditor Remove(string key) => Put(key, null);
-
-			public ISharedPreferencesEditor Clear()
-			{
-				_clear = true;
-				return this;
-			}
 
 			public bool Commit()
 			{
-				_file.Write(_clear, _changes);
+				_file.Write(_changes);
 				return true;
 			}
-
-			public void Apply() => Commit();
 		}
 	}
 }

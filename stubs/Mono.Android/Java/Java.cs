@@ -196,7 +196,7 @@ namespace Java.Util
 
 namespace Java.IO
 {
-	/// <summary>A path in the app-data folder (Context.FilesDir, CacheDir, GetDatabasePath).</summary>
+	/// <summary>A path in the app-data folder (Context.FilesDir).</summary>
 	public sealed class File : Java.Lang.Object
 	{
 		public File(string path)
