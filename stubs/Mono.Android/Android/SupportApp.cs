@@ -9,8 +9,6 @@ namespace Android.Support.V4.App
 {
 	using Android.App;
 	using Android.Content;
-	using Android.Content.PM;
-	using Android.Content.Res;
 	using Android.Hosting;
 	using Android.OS;
 	using Android.Runtime;
@@ -51,19 +49,11 @@ namespace Android.Support.V4.App
 
 		public string Tag { get; internal set; }
 
-		public int Id => ContainerId;
-
-		public FragmentManager FragmentManager => Manager;
-
 		public FragmentManager ChildFragmentManager => _childFragmentManager ?? (_childFragmentManager = new FragmentManager(null, this));
-
-		public Fragment ParentFragment => Manager?.ParentFragment;
 
 		public FragmentActivity Activity => Manager?.Activity;
 
 		public Context Context => Activity;
-
-		public Resources Resources => Activity.Resources;
 
 		public LayoutInflater LayoutInflater => Activity.LayoutInflater;
 
@@ -71,21 +61,9 @@ namespace Android.Support.V4.App
 
 		public bool IsAdded => Manager != null && Added;
 
-		public bool IsDetached => Detached;
-
-		public bool IsHidden => Hidden;
-
-		public bool IsRemoving => Removing;
-
-		public bool IsResumed => State == Resumed;
-
 		public bool IsVisible => IsAdded && !Hidden && View != null && View.Visibility == ViewStates.Visible;
 
 		public bool HasOptionsMenu { get; set; }
-
-		public string GetString(int resId) => Activity.GetString(resId);
-
-		public void StartActivity(Intent intent) => Activity.StartActivity(intent);
 
 		/// <summary>The result comes back to the activity's and to this fragment's OnActivityResult.</summary>
 		public void StartActivityForResult(Intent intent, int requestCode) => AppRuntime.StartActivity(Activity, intent, requestCode, this);
@@ -151,10 +129,6 @@ namespace Android.Support.V4.App
 		public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
 
 		public virtual void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
-		{
-		}
-
-		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
 		{
 		}
 
@@ -368,15 +342,11 @@ namespace Android.Support.V4.App
 
 		internal FragmentActivity Activity => _activity ?? _parent.Activity;
 
-		internal Fragment ParentFragment => _parent;
-
 		public IList<Fragment> Fragments => _added.ToList();
 
 		public int BackStackEntryCount => _backStack.Count;
 
 		public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
-
-		public Fragment FindFragmentById(int id) => _added.LastOrDefault(f => f.ContainerId == id) ?? _active.LastOrDefault(f => f.ContainerId == id);
 
 		public Fragment FindFragmentByTag(string tag) => tag == null ? null : _added.LastOrDefault(f => f.Tag == tag) ?? _active.LastOrDefault(f => f.Tag == tag);
 
@@ -418,8 +388,6 @@ namespace Android.Support.V4.App
 			}
 			return true;
 		}
-
-		public void PopBackStack() => Enqueue(() => PopOne());
 
 		public bool PopBackStackImmediate()
 		{
@@ -721,13 +689,7 @@ namespace Android.Support.V4.App
 
 		public FragmentTransaction Add(Fragment fragment, string tag) => Do(Command.Add, fragment, 0, tag);
 
-		public FragmentTransaction Add(int containerViewId, Fragment fragment) => Do(Command.Add, fragment, containerViewId);
-
 		public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) => Do(Command.Add, fragment, containerViewId, tag);
-
-		public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Do(Command.Add, fragment, containerViewId, null, true);
-
-		public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) => Do(Command.Add, fragment, containerViewId, tag, true);
 
 		public FragmentTransaction Remove(Fragment fragment) => Do(Command.Remove, fragment);
 
@@ -742,12 +704,6 @@ namespace Android.Support.V4.App
 		/// <summary>Transitions and animations are not drawn here.</summary>
 		public FragmentTransaction SetTransition(int transit) => this;
 
-		public FragmentTransaction AddToBackStack(string name)
-		{
-			_addToBackStack = true;
-			return this;
-		}
-
 		public int Commit()
 		{
 			_manager.Enqueue(Run);
@@ -755,12 +711,6 @@ namespace Android.Support.V4.App
 		}
 
 		public int CommitAllowingStateLoss() => Commit();
-
-		public void CommitNow()
-		{
-			_manager.ExecutePendingTransactions();
-			Run();
-		}
 
 		private void Run()
 		{
