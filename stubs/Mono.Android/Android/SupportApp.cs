@@ -1,6 +1,6 @@
 // Stand-in for Xamarin's Android Support Library v4 fragments (Xamarin.Android.Support, not to be had
 // here), plain and headless: fragments with Android's lifecycle, fragment managers (also child ones)
-// whose transactions run on the main looper, with a back stack, and dialog fragments.
+// whose transactions run on the main looper, and dialog fragments.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,7 +38,6 @@ namespace Android.Support.V4.App
 		internal bool Removing;
 		internal bool Detached;
 		internal bool Hidden;
-		internal int BackStackNesting;
 		internal int Index = -1;
 		internal int ContainerId;
 		internal FragmentManager Manager;
@@ -300,15 +299,6 @@ namespace Android.Support.V4.App
 			SupportFragmentManager.DispatchSaveInstanceState();
 		}
 
-		/// <summary>Pops the fragment back stack first; with none, finishes.</summary>
-		public override void OnBackPressed()
-		{
-			if (!SupportFragmentManager.PopBackStackImmediate())
-			{
-				base.OnBackPressed();
-			}
-		}
-
 		internal override IMenu CreateOptionsMenu()
 		{
 			var menu = base.CreateOptionsMenu();
@@ -328,7 +318,6 @@ namespace Android.Support.V4.App
 		private readonly List<Fragment> _added = new List<Fragment>();
 		private readonly List<Fragment> _active = new List<Fragment>();
 		private readonly List<Action> _pending = new List<Action>();
-		private readonly List<FragmentTransaction> _backStack = new List<FragmentTransaction>();
 		private bool _executing;
 		private bool _scheduled;
 		private int _state;
@@ -343,8 +332,6 @@ namespace Android.Support.V4.App
 		internal FragmentActivity Activity => _activity ?? _parent.Activity;
 
 		public IList<Fragment> Fragments => _added.ToList();
-
-		public int BackStackEntryCount => _backStack.Count;
 
 		public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
 
@@ -389,24 +376,6 @@ namespace Android.Support.V4.App
 			return true;
 		}
 
-		public bool PopBackStackImmediate()
-		{
-			ExecutePendingTransactions();
-			return PopOne();
-		}
-
-		private bool PopOne()
-		{
-			if (_backStack.Count == 0)
-			{
-				return false;
-			}
-			var record = _backStack[_backStack.Count - 1];
-			_backStack.RemoveAt(_backStack.Count - 1);
-			record.Reverse();
-			return true;
-		}
-
 		/// <summary>Commits run on the main looper's next turn, as on Android.</summary>
 		internal void Enqueue(Action action)
 		{
@@ -421,8 +390,6 @@ namespace Android.Support.V4.App
 				}, 0);
 			}
 		}
-
-		internal void AddToBackStack(FragmentTransaction record) => _backStack.Add(record);
 
 		internal void AddFragment(Fragment fragment, int containerId, string tag)
 		{
@@ -449,15 +416,11 @@ namespace Android.Support.V4.App
 			MoveToState(fragment);
 		}
 
-		internal void RemoveFragment(Fragment fragment, bool keptByBackStack)
+		internal void RemoveFragment(Fragment fragment)
 		{
 			_added.Remove(fragment);
 			fragment.Added = false;
 			fragment.Removing = true;
-			if (keptByBackStack)
-			{
-				fragment.BackStackNesting++;
-			}
 			MoveToState(fragment);
 		}
 
@@ -509,7 +472,7 @@ namespace Android.Support.V4.App
 			var state = _state;
 			if (fragment.Removing)
 			{
-				state = Math.Min(state, fragment.BackStackNesting > 0 ? Fragment.Created : Fragment.Initializing);
+				state = Fragment.Initializing;
 			}
 			if (fragment.Detached)
 			{
@@ -668,22 +631,19 @@ namespace Android.Support.V4.App
 			public Fragment Fragment;
 			public int ContainerId;
 			public string Tag;
-			public bool Replace;
 		}
 
 		private readonly FragmentManager _manager;
 		private readonly List<Op> _ops = new List<Op>();
-		private readonly List<Op> _executed = new List<Op>();
-		private bool _addToBackStack;
 
 		internal FragmentTransaction(FragmentManager manager)
 		{
 			_manager = manager;
 		}
 
-		private FragmentTransaction Do(Command command, Fragment fragment, int containerId = 0, string tag = null, bool replace = false)
+		private FragmentTransaction Do(Command command, Fragment fragment, int containerId = 0, string tag = null)
 		{
-			_ops.Add(new Op { Command = command, Fragment = fragment, ContainerId = containerId, Tag = tag, Replace = replace });
+			_ops.Add(new Op { Command = command, Fragment = fragment, ContainerId = containerId, Tag = tag });
 			return this;
 		}
 
@@ -704,10 +664,11 @@ namespace Android.Support.V4.App
 		/// <summary>Transitions and animations are not drawn here.</summary>
 		public FragmentTransaction SetTransition(int transit) => this;
 
+		/// <summary>Runs on the main looper's next turn; -1, as there is no back stack here.</summary>
 		public int Commit()
 		{
 			_manager.Enqueue(Run);
-			return _addToBackStack ? _manager.BackStackEntryCount : -1;
+			return -1;
 		}
 
 		public int CommitAllowingStateLoss() => Commit();
@@ -716,32 +677,19 @@ namespace Android.Support.V4.App
 		{
 			foreach (var op in _ops)
 			{
-				if (op.Replace)
-				{
-					foreach (var old in _manager.Fragments.Where(f => f.ContainerId == op.ContainerId && f != op.Fragment))
-					{
-						Execute(new Op { Command = Command.Remove, Fragment = old, ContainerId = old.ContainerId });
-					}
-				}
 				Execute(op);
-			}
-			if (_addToBackStack)
-			{
-				_manager.AddToBackStack(this);
 			}
 		}
 
 		private void Execute(Op op)
 		{
-			_executed.Add(op);
 			switch (op.Command)
 			{
 				case Command.Add:
 					_manager.AddFragment(op.Fragment, op.ContainerId, op.Tag);
 					break;
 				case Command.Remove:
-					op.ContainerId = op.Fragment.ContainerId;
-					_manager.RemoveFragment(op.Fragment, _addToBackStack);
+					_manager.RemoveFragment(op.Fragment);
 					break;
 				case Command.Hide:
 				case Command.Show:
@@ -750,32 +698,6 @@ namespace Android.Support.V4.App
 				default:
 					_manager.SetDetached(op.Fragment, op.Command == Command.Detach);
 					break;
-			}
-		}
-
-		/// <summary>Undoes the transaction, last step first (popping the back stack).</summary>
-		internal void Reverse()
-		{
-			for (var i = _executed.Count - 1; i >= 0; i--)
-			{
-				var op = _executed[i];
-				switch (op.Command)
-				{
-					case Command.Add:
-						_manager.RemoveFragment(op.Fragment, false);
-						break;
-					case Command.Remove:
-						op.Fragment.BackStackNesting--;
-						_manager.AddFragment(op.Fragment, op.ContainerId, null);
-						break;
-					case Command.Hide:
-					case Command.Show:
-						_manager.SetHidden(op.Fragment, op.Command == Command.Show);
-						break;
-					default:
-						_manager.SetDetached(op.Fragment, op.Command == Command.Attach);
-						break;
-				}
 			}
 		}
 	}
