@@ -25,8 +25,6 @@ namespace Android.OS
 
 		public ICollection<string> KeySet() => _values.Keys.ToList();
 
-		public bool ContainsKey(string key) => _values.ContainsKey(key);
-
 		public Java.Lang.Object Get(string key)
 		{
 			object value;
@@ -51,8 +49,6 @@ namespace Android.OS
 
 		public string GetString(string key) => Value<string>(key, null);
 
-		public string GetString(string key, string defaultValue) => Value(key, defaultValue);
-
 		public void PutInt(string key, int value) => _values[key] = value;
 
 		public int GetInt(string key) => Value(key, 0);
@@ -62,8 +58,6 @@ namespace Android.OS
 		public void PutBoolean(string key, bool value) => _values[key] = value;
 
 		public bool GetBoolean(string key) => Value(key, false);
-
-		public bool GetBoolean(string key, bool defaultValue) => Value(key, defaultValue);
 
 		public void PutFloat(string key, float value) => _values[key] = value;
 
@@ -321,10 +315,6 @@ namespace Android.OS
 	public class Handler : Java.Lang.Object
 	{
 		private readonly Looper _looper;
-
-		public Handler() : this(Looper.MyLooper() ?? Looper.MainLooper)
-		{
-		}
 
 		public Handler(Looper looper)
 		{

@@ -6,14 +6,11 @@ namespace Android.Runtime
 {
 	public enum JniHandleOwnership
 	{
-		DoNotTransfer = 0,
-		TransferLocalRef = 1,
-		TransferGlobalRef = 2
+		DoNotTransfer = 0
 	}
 
 	public interface IJavaObject
 	{
-		IntPtr Handle { get; }
 	}
 
 	/// <summary>The Java name of a class; layouts may name a view class by it.</summary>
@@ -48,13 +45,6 @@ namespace Android.Util
 	/// <summary>The attributes of one element of a layout XML file, by name.</summary>
 	public interface IAttributeSet
 	{
-		int AttributeCount { get; }
-
-		/// <summary>The name with its prefix as written, e.g. "android:text" or "local:MvxBind".</summary>
-		string GetAttributeName(int index);
-
-		string GetAttributeValue(int index);
-
 		/// <summary>The value of the attribute with this namespace URI (null: any) and local name, or null.</summary>
 		string GetAttributeValue(string namespaceUri, string name);
 

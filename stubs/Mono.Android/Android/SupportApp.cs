@@ -331,8 +331,6 @@ namespace Android.Support.V4.App
 
 		internal FragmentActivity Activity => _activity ?? _parent.Activity;
 
-		public IList<Fragment> Fragments => _added.ToList();
-
 		public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
 
 		public Fragment FindFragmentByTag(string tag) => tag == null ? null : _added.LastOrDefault(f => f.Tag == tag) ?? _active.LastOrDefault(f => f.Tag == tag);

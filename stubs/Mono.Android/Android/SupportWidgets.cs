@@ -143,7 +143,10 @@ namespace Android.Support.V4.Widget
 
 	public class TextViewCompat
 	{
-		public static void SetTextAppearance(TextView textView, int resId) => textView.TextAppearance = resId;
+		/// <summary>Styles are not drawn here.</summary>
+		public static void SetTextAppearance(TextView textView, int resId)
+		{
+		}
 	}
 }
 
@@ -179,10 +182,6 @@ namespace Android.Support.V7.App
 			toolbar?.SetNavigationOnClickListener(new HomeListener(this));
 		}
 
-		public void SupportInvalidateOptionsMenu()
-		{
-		}
-
 		private sealed class HomeListener : Java.Lang.Object, View.IOnClickListener
 		{
 			private readonly Activity _activity;
@@ -192,7 +191,7 @@ namespace Android.Support.V7.App
 				_activity = activity;
 			}
 
-			public void OnClick(View v) => _activity.DispatchOptionsItemSelected(new MenuImpl().Add(0, Android.Resource.Id.Home, 0, "Home"));
+			public void OnClick(View v) => _activity.DispatchOptionsItemSelected(new MenuItemImpl(new MenuImpl(), 0, Android.Resource.Id.Home, "Home"));
 		}
 	}
 
@@ -233,12 +232,10 @@ namespace Android.Support.V7.App
 	public class ActionBarDrawerToggle : Java.Lang.Object
 	{
 		private readonly DrawerLayout _drawerLayout;
-		private readonly Toolbar _toolbar;
 
 		public ActionBarDrawerToggle(Activity activity, DrawerLayout drawerLayout, Toolbar toolbar, int openDrawerContentDescRes, int closeDrawerContentDescRes)
 		{
 			_drawerLayout = drawerLayout;
-			_toolbar = toolbar;
 			if (toolbar != null)
 			{
 				toolbar.Toggle = this;
@@ -442,7 +439,6 @@ namespace Android.Support.V7.Widget
 					holder = adapter.OnCreateViewHolder(this, viewType);
 					holder.ItemViewType = viewType;
 				}
-				holder.AdapterPosition = position;
 				_holders.Add(holder);
 				adapter.OnBindViewHolder(holder, position);
 				holder.ItemView.Parent?.RemoveView(holder.ItemView);
@@ -478,8 +474,6 @@ namespace Android.Support.V7.Widget
 
 			public virtual int GetItemViewType(int position) => 0;
 
-			public virtual long GetItemId(int position) => -1;
-
 			public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
 
 			public abstract void OnBindViewHolder(ViewHolder holder, int position);
@@ -490,12 +484,6 @@ namespace Android.Support.V7.Widget
 			}
 
 			public void NotifyDataSetChanged() => Owner?.ScheduleRebuild();
-
-			public void NotifyItemChanged(int position) => Owner?.ScheduleRebuild();
-
-			public void NotifyItemInserted(int position) => Owner?.ScheduleRebuild();
-
-			public void NotifyItemRemoved(int position) => Owner?.ScheduleRebuild();
 
 			public void NotifyItemRangeChanged(int positionStart, int itemCount) => Owner?.ScheduleRebuild();
 
@@ -517,15 +505,7 @@ namespace Android.Support.V7.Widget
 				ItemView = itemView;
 			}
 
-			protected ViewHolder(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-			{
-			}
-
 			public View ItemView { get; }
-
-			public int AdapterPosition { get; internal set; } = -1;
-
-			public int LayoutPosition => AdapterPosition;
 
 			public int ItemViewType { get; internal set; }
 		}
@@ -547,7 +527,6 @@ namespace Android.Support.V7.Widget
 
 	public class DividerItemDecoration : RecyclerView.ItemDecoration
 	{
-		public const int Horizontal = 0;
 		public const int Vertical = 1;
 
 		public DividerItemDecoration(Context context, int orientation)
@@ -601,17 +580,14 @@ namespace Android.Support.Design.Widget
 
 		public event EventHandler<NavigationItemSelectedEventArgs> NavigationItemSelected;
 
-		internal void Select(IMenuItem item) => NavigationItemSelected?.Invoke(this, new NavigationItemSelectedEventArgs(true, item));
+		internal void Select(IMenuItem item) => NavigationItemSelected?.Invoke(this, new NavigationItemSelectedEventArgs(item));
 
 		public class NavigationItemSelectedEventArgs : EventArgs
 		{
-			public NavigationItemSelectedEventArgs(bool handled, IMenuItem menuItem)
+			internal NavigationItemSelectedEventArgs(IMenuItem menuItem)
 			{
-				Handled = handled;
 				MenuItem = menuItem;
 			}
-
-			public bool Handled { get; set; }
 
 			public IMenuItem MenuItem { get; }
 		}

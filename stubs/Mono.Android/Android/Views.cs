@@ -1,12 +1,11 @@
 // Stand-in for Xamarin.Android's Android.Views (Mono.Android, not to be had here), plain and headless:
-// views keep their state (id, visibility, tags, click handlers), the inflater builds them from the
+// views keep their state (id, visibility, click handlers), the inflater builds them from the
 // app's layout XML files, menus come from its menu XML files.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using Android.Content;
-using Android.Graphics;
 using Android.Hosting;
 using Android.OS;
 using Android.Runtime;
@@ -27,10 +26,8 @@ namespace Android.Views
 
 		private static int _nextGeneratedId = 1;
 
-		private readonly Dictionary<int, Java.Lang.Object> _keyedTags = new Dictionary<int, Java.Lang.Object>();
 		private ViewStates _visibility;
 		private EventHandler _click;
-		private IOnClickListener _clickListener;
 
 		public View(Context context) : this(context, null)
 		{
@@ -52,7 +49,6 @@ namespace Android.Views
 				var visibility = attrs.GetAttributeValue(XmlAttributeSet.AndroidNamespace, "visibility");
 				_visibility = visibility == "gone" ? ViewStates.Gone : visibility == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
 				ContentDescription = XmlAttributeSet.Text(attrs, "contentDescription");
-				Tag = XmlAttributeSet.Text(attrs, "tag");
 				Enabled = XmlAttributeSet.Text(attrs, "enabled") != "false";
 				Clickable = XmlAttributeSet.Text(attrs, "clickable") == "true";
 			}
@@ -91,16 +87,6 @@ namespace Android.Views
 
 		public int Height => 0;
 
-		public Java.Lang.Object Tag { get; set; }
-
-		public Java.Lang.Object GetTag(int key)
-		{
-			Java.Lang.Object value;
-			return _keyedTags.TryGetValue(key, out value) ? value : null;
-		}
-
-		public void SetTag(int key, Java.Lang.Object tag) => _keyedTags[key] = tag;
-
 		public string ContentDescription { get; set; }
 
 		public bool Enabled { get; set; } = true;
@@ -109,15 +95,12 @@ namespace Android.Views
 
 		public bool Selected { get; set; }
 
-		public bool IsFocused { get; private set; }
+		/// <summary>Nothing here reads the focus: the request always succeeds.</summary>
+		public bool RequestFocus() => true;
 
-		public void SetBackgroundColor(Color color)
+		public void ClearFocus()
 		{
 		}
-
-		public bool RequestFocus() => IsFocused = true;
-
-		public void ClearFocus() => IsFocused = false;
 
 		public IBinder WindowToken => AppRuntime.WindowToken;
 
@@ -131,31 +114,17 @@ namespace Android.Views
 			remove { _click -= value; }
 		}
 
-		/// <summary>A long press; the host does not press long.</summary>
-		public event EventHandler LongClick
-		{
-			add { }
-			remove { }
-		}
-
-		public void SetOnClickListener(IOnClickListener listener)
-		{
-			_clickListener = listener;
-			Clickable = true;
-		}
-
 		/// <summary>The listener hears the touches the host sends (Host.MultiTouch).</summary>
 		public void SetOnTouchListener(IOnTouchListener listener) => TouchListener = listener;
 
 		internal IOnTouchListener TouchListener { get; private set; }
 
-		internal bool HasClickHandler => _click != null || _clickListener != null;
+		internal bool HasClickHandler => _click != null;
 
 		/// <summary>Runs the click handlers, as a tap does; false when there are none.</summary>
 		public virtual bool PerformClick()
 		{
 			var handled = HasClickHandler;
-			_clickListener?.OnClick(this);
 			_click?.Invoke(this, EventArgs.Empty);
 			return handled;
 		}
@@ -330,8 +299,6 @@ namespace Android.Views
 
 		public virtual LayoutInflater CloneInContext(Context newContext) => new LayoutInflater(this, newContext);
 
-		public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
-
 		public virtual View Inflate(int resource, ViewGroup root, bool attachToRoot)
 		{
 			var element = XDocument.Load(AppRuntime.Resources.FilePath(resource)).Root;
@@ -431,25 +398,13 @@ namespace Android.Views
 	{
 		int ItemId { get; }
 
-		int GroupId { get; }
-
 		string Title { get; }
-
-		bool IsCheckable { get; }
-
-		bool IsChecked { get; }
 
 		bool IsVisible { get; }
 
 		bool IsEnabled { get; }
 
 		IMenuItem SetChecked(bool isChecked);
-
-		IMenuItem SetVisible(bool visible);
-
-		IMenuItem SetEnabled(bool enabled);
-
-		IMenuItem SetTitle(string title);
 	}
 
 	public interface IMenu : IJavaObject
@@ -459,10 +414,6 @@ namespace Android.Views
 		IMenuItem GetItem(int index);
 
 		int Size();
-
-		void Clear();
-
-		IMenuItem Add(int groupId, int itemId, int order, string title);
 	}
 
 	public class MenuInflater : Java.Lang.Object
@@ -505,18 +456,12 @@ namespace Android.Views
 
 	public enum KeyEventActions
 	{
-		Down = 0,
 		Up = 1
 	}
 
+	/// <summary>The host sends no keys: no key event is made here.</summary>
 	public class KeyEvent : Java.Lang.Object
 	{
-		internal KeyEvent(KeyEventActions action, Keycode code)
-		{
-			Action = action;
-			KeyCode = code;
-		}
-
 		public KeyEventActions Action { get; }
 
 		public Keycode KeyCode { get; }
@@ -534,9 +479,10 @@ namespace Android.Views
 		{
 		}
 
-		public WindowManagerFlags Flags { get; private set; }
-
-		public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
+		/// <summary>Nothing here reads the window's flags.</summary>
+		public void AddFlags(WindowManagerFlags flags)
+		{
+		}
 	}
 }
 
@@ -548,7 +494,6 @@ namespace Android.Views.Animations
 
 	public class DecelerateInterpolator : Java.Lang.Object, IInterpolator
 	{
-		public float GetInterpolation(float input) => 1f - (1f - input) * (1f - input);
 	}
 }
 
@@ -557,7 +502,6 @@ namespace Android.Views.InputMethods
 	[Flags]
 	public enum HideSoftInputFlags
 	{
-		None = 0
 	}
 
 	public enum ImeAction
@@ -578,9 +522,9 @@ namespace Android.Views.InputMethods
 
 namespace Android.Animation
 {
+	/// <summary>Animations run at once here (ValueAnimator): no interpolator is asked.</summary>
 	public interface ITimeInterpolator : IJavaObject
 	{
-		float GetInterpolation(float input);
 	}
 
 	public abstract class Animator : Java.Lang.Object

@@ -27,10 +27,6 @@ namespace Android.Widget
 	{
 		private string _text;
 
-		public TextView(Context context) : this(context, null)
-		{
-		}
-
 		public TextView(Context context, IAttributeSet attrs) : this(context, attrs, 0)
 		{
 		}
@@ -60,13 +56,6 @@ namespace Android.Widget
 		public string Hint { get; set; }
 
 		public event EventHandler<Text.AfterTextChangedEventArgs> AfterTextChanged;
-
-		/// <summary>The style last applied through TextViewCompat.SetTextAppearance.</summary>
-		public int TextAppearance { get; internal set; }
-
-		public void SetTextColor(Color color)
-		{
-		}
 
 		public void SetTextColor(ColorStateList colors)
 		{
@@ -100,10 +89,6 @@ namespace Android.Widget
 
 	public class Button : TextView
 	{
-		public Button(Context context) : this(context, null)
-		{
-		}
-
 		public Button(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
 			Clickable = true;
@@ -190,8 +175,6 @@ namespace Android.Widget
 		public int CheckedRadioButtonId { get; private set; } = NoId;
 
 		public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-
-		public void Check(int id) => (FindViewById(id) as RadioButton)?.Toggle();
 
 		public override void AddView(View child, int index)
 		{
@@ -283,19 +266,16 @@ namespace Android.Widget
 			Value = value;
 			if (old != _value)
 			{
-				ValueChanged?.Invoke(this, new ValueChangeEventArgs(old, _value));
+				ValueChanged?.Invoke(this, new ValueChangeEventArgs(_value));
 			}
 		}
 
 		public class ValueChangeEventArgs : EventArgs
 		{
-			public ValueChangeEventArgs(int oldVal, int newVal)
+			public ValueChangeEventArgs(int newVal)
 			{
-				OldVal = oldVal;
 				NewVal = newVal;
 			}
-
-			public int OldVal { get; }
 
 			public int NewVal { get; }
 		}
@@ -362,15 +342,13 @@ namespace Android.Widget
 		public override int Progress
 		{
 			get { return _progress; }
-			set { SetProgress(value, false); }
-		}
-
-		internal void SetProgress(int progress, bool fromUser)
-		{
-			if (progress != _progress)
+			set
 			{
-				_progress = progress;
-				ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(progress, fromUser));
+				if (value != _progress)
+				{
+					_progress = value;
+					ProgressChanged?.Invoke(this, new ProgressChangedEventArgs());
+				}
 			}
 		}
 
@@ -378,22 +356,12 @@ namespace Android.Widget
 
 		public class ProgressChangedEventArgs : EventArgs
 		{
-			public ProgressChangedEventArgs(int progress, bool fromUser)
-			{
-				Progress = progress;
-				FromUser = fromUser;
-			}
-
-			public int Progress { get; }
-
-			public bool FromUser { get; }
 		}
 	}
 
 	public enum ToastLength
 	{
-		Short = 0,
-		Long = 1
+		Short = 0
 	}
 
 	/// <summary>Shown as one line on the host's screen until the host's next action.</summary>
@@ -407,8 +375,6 @@ namespace Android.Widget
 		}
 
 		public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(context.GetString(resId));
-
-		public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
 
 		public void Show() => AppRuntime.Notices.Add("Toast: " + _text);
 	}

@@ -191,7 +191,7 @@ namespace Android.Hosting
 			}
 		});
 
-		/// <summary>Types text into a field (or turns a number picker / seek bar to the value).</summary>
+		/// <summary>Types text into a field (or turns a number picker to the value).</summary>
 		public Host Type(string id, string text) => Act(() =>
 		{
 			var view = Find(id);
@@ -200,9 +200,6 @@ namespace Android.Hosting
 				case NumberPicker picker:
 					var index = picker.DisplayedValues == null ? -1 : Array.IndexOf(picker.DisplayedValues, text);
 					picker.Turn(index >= 0 ? picker.MinValue + index : int.Parse(text));
-					break;
-				case SeekBar seekBar:
-					seekBar.SetProgress(int.Parse(text), true);
 					break;
 				case EditText edit:
 					edit.RequestFocus();

@@ -17,25 +17,12 @@ namespace Android.Hosting
 	{
 		public const string AndroidNamespace = "http://schemas.android.com/apk/res/android";
 
-		private readonly XElement _element;
 		private readonly List<XAttribute> _attributes;
 
 		public XmlAttributeSet(XElement element)
 		{
-			_element = element;
 			_attributes = element.Attributes().Where(a => !a.IsNamespaceDeclaration).ToList();
 		}
-
-		public int AttributeCount => _attributes.Count;
-
-		public string GetAttributeName(int index)
-		{
-			var name = _attributes[index].Name;
-			var prefix = name.Namespace == XNamespace.None ? null : _element.GetPrefixOfNamespace(name.Namespace);
-			return prefix == null ? name.LocalName : prefix + ":" + name.LocalName;
-		}
-
-		public string GetAttributeValue(int index) => _attributes[index].Value;
 
 		public string GetAttributeValue(string namespaceUri, string name)
 		{
@@ -210,15 +197,13 @@ namespace Android.Hosting
 
 		public int ItemId { get; }
 
-		public string Title { get; private set; }
-
-		public bool IsCheckable { get; set; }
+		public string Title { get; }
 
 		public bool IsChecked { get; private set; }
 
-		public bool IsVisible { get; private set; } = true;
+		public bool IsVisible { get; set; } = true;
 
-		public bool IsEnabled { get; private set; } = true;
+		public bool IsEnabled { get; set; } = true;
 
 		public bool ExclusiveCheck { get; set; }
 
@@ -235,24 +220,6 @@ namespace Android.Hosting
 			return this;
 		}
 
-		public IMenuItem SetVisible(bool visible)
-		{
-			IsVisible = visible;
-			return this;
-		}
-
-		public IMenuItem SetEnabled(bool enabled)
-		{
-			IsEnabled = enabled;
-			return this;
-		}
-
-		public IMenuItem SetTitle(string title)
-		{
-			Title = title;
-			return this;
-		}
-
 		public override string ToString() => Title;
 	}
 
@@ -266,17 +233,6 @@ namespace Android.Hosting
 
 		public int Size() => Items.Count;
 
-		public void Clear() => Items.Clear();
-
-		public IMenuItem Add(int groupId, int itemId, int order, string title)
-		{
-			var item = new MenuItemImpl(this, groupId, itemId, title);
-			Items.Add(item);
-			return item;
-		}
-
-		public bool HasVisibleItems => Items.Any(i => i.IsVisible);
-
 		/// <summary>Adds the items of a menu XML file; items of groups are added in place.</summary>
 		public void Inflate(XElement element, int groupId, bool exclusive)
 		{
@@ -289,12 +245,12 @@ namespace Android.Hosting
 				}
 				else if (child.Name.LocalName == "item")
 				{
-					var item = (MenuItemImpl)Add(groupId, attrs.Reference("id"), 0, attrs.Text("title"));
-					item.IsCheckable = exclusive || attrs.Text("checkable") == "true";
+					var item = new MenuItemImpl(this, groupId, attrs.Reference("id"), attrs.Text("title"));
+					Items.Add(item);
 					item.ExclusiveCheck = exclusive;
 					item.SetChecked(attrs.Text("checked") == "true");
-					item.SetVisible(attrs.Text("visible") != "false");
-					item.SetEnabled(attrs.Text("enabled") != "false");
+					item.IsVisible = attrs.Text("visible") != "false";
+					item.IsEnabled = attrs.Text("enabled") != "false";
 				}
 			}
 		}

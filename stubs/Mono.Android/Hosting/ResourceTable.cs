@@ -224,8 +224,6 @@ namespace Android.Hosting
 
 		public string GetString(int id) => Text(RawValue(id));
 
-		public string[] GetStringArray(int id) => Value(id).Elements("item").Select(i => Text(i.Value.Trim())).ToArray();
-
 		public int GetColor(int id) => ParseColor(Text(RawValue(id)));
 
 		public float GetDimension(int id) => ParseDimension(Text(RawValue(id)));

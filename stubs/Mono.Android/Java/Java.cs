@@ -5,7 +5,7 @@ using Android.Runtime;
 
 namespace Java.Lang
 {
-	/// <summary>Base of every Android peer class. There is no Java side: the handle is always zero.</summary>
+	/// <summary>Base of every Android peer class. There is no Java side.</summary>
 	public class Object : IJavaObject, IDisposable
 	{
 		public Object()
@@ -16,9 +16,7 @@ namespace Java.Lang
 		{
 		}
 
-		public IntPtr Handle => IntPtr.Zero;
-
-		public Class Class => new Class(GetType());
+		public Class Class => new Class();
 
 		public void Dispose()
 		{
@@ -29,13 +27,10 @@ namespace Java.Lang
 		protected virtual void Dispose(bool disposing)
 		{
 		}
-
-		public static implicit operator Object(string value) => value == null ? null : new String(value);
 	}
 
 	public interface ICharSequence
 	{
-		int Length();
 	}
 
 	public sealed class String : Object, ICharSequence
@@ -46,8 +41,6 @@ namespace Java.Lang
 		{
 			_value = value ?? "";
 		}
-
-		public int Length() => _value.Length;
 
 		public override string ToString() => _value;
 
@@ -77,14 +70,9 @@ namespace Java.Lang
 	/// <summary>A class seen from Java reflection. The stand-in's classes declare no Java fields.</summary>
 	public sealed class Class : Object
 	{
-		private readonly Type _type;
-
-		internal Class(Type type)
+		internal Class()
 		{
-			_type = type;
 		}
-
-		public string Name => _type.FullName;
 
 		public Reflect.Field GetDeclaredField(string name)
 		{
@@ -146,11 +134,11 @@ namespace Java.Lang
 
 namespace Java.Lang.Reflect
 {
+	/// <summary>None is made here: Class finds no fields.</summary>
 	public sealed class Field : Java.Lang.Object
 	{
-		internal Field(string name)
+		private Field()
 		{
-			Name = name;
 		}
 
 		public string Name { get; }
@@ -205,10 +193,6 @@ namespace Java.IO
 		}
 
 		public string AbsolutePath { get; }
-
-		public string Path => AbsolutePath;
-
-		public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
 
 		public override string ToString() => AbsolutePath;
 	}
