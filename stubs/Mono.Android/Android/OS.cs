@@ -86,10 +86,10 @@ namespace Android.OS
 
 		public static class VERSION
 		{
-			/// <summary>The host's setting (HostSettings.SdkInt).</summary>
-			public static BuildVersionCodes SdkInt => (BuildVersionCodes)Hosting.AppRuntime.Settings.SdkInt;
+			/// <summary>The stand-in is an Android 9 phone (API 28).</summary>
+			public static BuildVersionCodes SdkInt => (BuildVersionCodes)28;
 
-			public static string Release => Hosting.AppRuntime.Settings.SdkInt >= 29 ? "10" : "9";
+			public static string Release => "9";
 		}
 	}
 

@@ -767,7 +767,7 @@ namespace Android.Support.V4.Content
 
 	public class ContextCompat : Java.Lang.Object
 	{
-		/// <summary>Granted when the host's settings grant it from the start or the person granted it when asked.</summary>
+		/// <summary>Granted once the person granted it when asked (the answers stay between starts).</summary>
 		public static Permission CheckSelfPermission(Context context, string permission) => AppRuntime.GrantedPermissions.Contains(permission) ? Permission.Granted : Permission.Denied;
 
 		/// <summary>The list holds no colours: nothing reads them here.</summary>

@@ -438,14 +438,10 @@ namespace Android.Webkit
 
 		public void GoBack() => _history.RemoveAt(_history.Count - 1);
 
-		/// <summary>A tap on a link: the client may take it over (as the SDK level asks), else it loads.</summary>
+		/// <summary>A tap on a link: the client may take it over (through the request, as from API 24 on), else it loads.</summary>
 		internal void FollowLink(string url)
 		{
-#pragma warning disable 612, 618
-			var handled = _client != null && ((int)Android.OS.Build.VERSION.SdkInt >= 24
-				? _client.ShouldOverrideUrlLoading(this, new Request { Url = Android.Net.Uri.Parse(url) })
-				: _client.ShouldOverrideUrlLoading(this, url));
-#pragma warning restore 612, 618
+			var handled = _client != null && _client.ShouldOverrideUrlLoading(this, new Request { Url = Android.Net.Uri.Parse(url) });
 			if (!handled)
 			{
 				LoadUrl(url);

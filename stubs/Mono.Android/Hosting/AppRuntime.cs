@@ -71,7 +71,7 @@ namespace Android.Hosting
 			// As on Android, HOME is the app's files folder.
 			Environment.SetEnvironmentVariable("HOME", DataFolder("files"));
 			ManifestFile = resourceFolder == null ? null : Path.Combine(resourceFolder, "..", "Properties", "AndroidManifest.xml");
-			PackageName = settings.PackageName ?? ManifestPackage(resourceFolder) ?? appAssembly.GetName().Name.ToLowerInvariant();
+			PackageName = ManifestPackage(resourceFolder) ?? appAssembly.GetName().Name.ToLowerInvariant();
 			Activities.Clear();
 			Dialogs.Clear();
 			Notices.Clear();
@@ -79,7 +79,6 @@ namespace Android.Hosting
 			ResultTargets.Clear();
 			Preferences.Clear();
 			GrantedPermissions.Clear();
-			GrantedPermissions.UnionWith(settings.GrantedPermissions);
 			DeniedPermissions.Clear();
 			// The answers given before stay, as on a phone (kept next to the app's data here).
 			foreach (var line in File.Exists(PermissionsFile) ? File.ReadAllLines(PermissionsFile) : new string[0])
@@ -239,13 +238,9 @@ namespace Android.Hosting
 			{
 				return;
 			}
-			var beforeStop = Settings.SdkInt < 28;
-			if (beforeStop && !activity.IsFinishing)
-			{
-				activity.PerformSaveInstanceState();
-			}
+			// From API 28 on (as here) the state is saved after OnStop.
 			activity.PerformStop();
-			if (!beforeStop && !activity.IsFinishing)
+			if (!activity.IsFinishing)
 			{
 				activity.PerformSaveInstanceState();
 			}

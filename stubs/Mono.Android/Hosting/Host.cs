@@ -21,11 +21,6 @@ namespace Android.Hosting
 	/// <summary>The phone's settings and the person's answers the app finds.</summary>
 	public class HostSettings
 	{
-		/// <summary>The app's package; null: the manifest's next to the resource folder, else the assembly name.</summary>
-		public string PackageName { get; set; }
-
-		public int SdkInt { get; set; } = 28;
-
 		public string Language { get; set; } = "en";
 
 		public string Country { get; set; } = "US";
@@ -40,23 +35,19 @@ namespace Android.Hosting
 		/// </summary>
 		public IList<ISimulatedPeripheral> Peripherals { get; } = new List<ISimulatedPeripheral>();
 
-		/// <summary>Runtime permissions granted before the app starts.</summary>
-		public ISet<string> GrantedPermissions { get; } = new HashSet<string>();
-
 		/// <summary>What the person answers when the app asks for a permission.</summary>
 		public bool GrantPermissionsWhenAsked { get; set; } = true;
 
 		/// <summary>Intent actions no app on the phone handles (starting them throws ActivityNotFoundException).</summary>
 		public ISet<string> UnhandledIntentActions { get; } = new HashSet<string>();
-
-		/// <summary>How long the looper must stay idle before an action counts as done.</summary>
-		public int QuietMillis { get; set; } = 50;
-
-		public int IdleTimeoutMillis { get; set; } = 15000;
 	}
 
 	public sealed class Host : IDisposable
 	{
+		/// <summary>How long the looper must stay idle before an action counts as done.</summary>
+		private const int QuietMillis = 50;
+		private const int IdleTimeoutMillis = 15000;
+
 		private static Host _current;
 		private readonly Looper _looper;
 
@@ -105,9 +96,6 @@ namespace Android.Hosting
 			});
 		}
 
-		/// <summary>Runs code on the main looper and waits until it has gone idle.</summary>
-		public Host Run(Action action) => Act(action);
-
 		/// <summary>Reads something on the main looper.</summary>
 		public T Call<T>(Func<T> func)
 		{
@@ -123,9 +111,9 @@ namespace Android.Hosting
 				AppRuntime.Notices.Clear();
 				action();
 			});
-			if (!_looper.WaitIdle(Settings.QuietMillis, Settings.IdleTimeoutMillis))
+			if (!_looper.WaitIdle(QuietMillis, IdleTimeoutMillis))
 			{
-				throw new TimeoutException("The main looper did not go idle within " + Settings.IdleTimeoutMillis + " ms.");
+				throw new TimeoutException("The main looper did not go idle within " + IdleTimeoutMillis + " ms.");
 			}
 			var crash = _looper.TakeCrash();
 			if (crash != null)

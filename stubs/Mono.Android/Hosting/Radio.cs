@@ -196,9 +196,8 @@ namespace Android.Hosting
 					return;
 				}
 			}
-			var settings = AppRuntime.Settings;
-			var needsLocation = settings.SdkInt >= 23 && settings.SdkInt <= 30;
-			if (needsLocation && !(settings.LocationEnabled && (AppRuntime.GrantedPermissions.Contains(Manifest.Permission.AccessCoarseLocation)
+			// On API 23 to 30 (here 28) a scan finds nothing without location on and a location permission.
+			if (!(AppRuntime.Settings.LocationEnabled && (AppRuntime.GrantedPermissions.Contains(Manifest.Permission.AccessCoarseLocation)
 				|| AppRuntime.GrantedPermissions.Contains(Manifest.Permission.AccessFineLocation))))
 			{
 				return;
