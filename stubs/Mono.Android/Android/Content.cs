@@ -9,7 +9,6 @@ using System.IO;
 using System.Linq;
 using Android.Content;
 using Android.Content.Res;
-using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Hosting;
 using Android.OS;
