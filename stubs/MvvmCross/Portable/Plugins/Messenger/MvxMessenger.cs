@@ -4,8 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MvvmCross.Platform;
-using MvvmCross.Platform.Core;
 
 namespace MvvmCross.Plugins.Messenger
 {
@@ -52,7 +50,6 @@ namespace MvvmCross.Plugins.Messenger
     public interface IMvxMessenger
     {
         MvxSubscriptionToken Subscribe<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null) where TMessage : MvxMessage;
-        MvxSubscriptionToken SubscribeOnMainThread<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null) where TMessage : MvxMessage;
         void Unsubscribe<TMessage>(MvxSubscriptionToken subscriptionToken) where TMessage : MvxMessage;
         void Publish<TMessage>(TMessage message) where TMessage : MvxMessage;
     }
@@ -69,16 +66,6 @@ namespace MvvmCross.Plugins.Messenger
 
         public MvxSubscriptionToken Subscribe<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null) where TMessage : MvxMessage
         {
-            return Add(deliveryAction, reference, false);
-        }
-
-        public MvxSubscriptionToken SubscribeOnMainThread<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null) where TMessage : MvxMessage
-        {
-            return Add(deliveryAction, reference, true);
-        }
-
-        private MvxSubscriptionToken Add<TMessage>(Action<TMessage> deliveryAction, MvxReference reference, bool onMainThread) where TMessage : MvxMessage
-        {
             var id = Guid.NewGuid();
             var weak = reference == MvxReference.Weak ? new WeakReference<Action<TMessage>>(deliveryAction) : null;
             var strong = weak == null ? deliveryAction : null;
@@ -89,15 +76,7 @@ namespace MvvmCross.Plugins.Messenger
                 {
                     return false;
                 }
-                IMvxMainThreadDispatcher dispatcher;
-                if (onMainThread && Mvx.TryResolve(out dispatcher))
-                {
-                    dispatcher.RequestMainThreadAction(() => action((TMessage)message));
-                }
-                else
-                {
-                    action((TMessage)message);
-                }
+                action((TMessage)message);
                 return true;
             };
             lock (_subscriptions)
@@ -129,7 +108,7 @@ namespace MvvmCross.Plugins.Messenger
             }
         }
 
-        /// <summary>Delivers on the publishing thread (main-thread subscriptions through the dispatcher).</summary>
+        /// <summary>Delivers on the publishing thread.</summary>
         public void Publish<TMessage>(TMessage message) where TMessage : MvxMessage
         {
             if (message == null)
