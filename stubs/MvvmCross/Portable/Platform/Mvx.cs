@@ -8,15 +8,12 @@ namespace MvvmCross.Platform
 {
     public static class Mvx
     {
-        public static IMvxIoCProvider IocProvider => MvxIoCProvider.Instance;
+        private static MvxIoCProvider IocProvider => MvxIoCProvider.Instance;
 
         public static T Resolve<T>() where T : class => IocProvider.Resolve<T>();
-        public static object Resolve(Type type) => IocProvider.Resolve(type);
         public static bool TryResolve<T>(out T resolved) where T : class => IocProvider.TryResolve(out resolved);
-        public static bool CanResolve<T>() where T : class => IocProvider.CanResolve(typeof(T));
 
         public static void RegisterType<TFrom, TTo>() where TFrom : class where TTo : class, TFrom => IocProvider.RegisterType(typeof(TFrom), typeof(TTo));
-        public static void RegisterType<TInterface>(Func<TInterface> constructor) where TInterface : class => IocProvider.RegisterType(typeof(TInterface), () => constructor());
         public static void RegisterSingleton<TInterface>(TInterface instance) where TInterface : class => IocProvider.RegisterSingleton(typeof(TInterface), instance);
         public static void RegisterSingleton<TInterface>(Func<TInterface> constructor) where TInterface : class => IocProvider.RegisterLazySingleton(typeof(TInterface), () => constructor());
         public static void ConstructAndRegisterSingleton<TInterface, TType>() where TInterface : class where TType : class, TInterface => IocProvider.RegisterSingleton(typeof(TInterface), IocProvider.IocConstruct(typeof(TType)));

@@ -7,21 +7,7 @@ using System.Reflection;
 
 namespace MvvmCross.Platform.IoC
 {
-    public interface IMvxIoCProvider
-    {
-        bool CanResolve(Type type);
-        T Resolve<T>() where T : class;
-        object Resolve(Type type);
-        bool TryResolve<T>(out T resolved) where T : class;
-        bool TryResolve(Type type, out object resolved);
-        void RegisterType(Type interfaceType, Type implementationType);
-        void RegisterType(Type interfaceType, Func<object> constructor);
-        void RegisterSingleton(Type interfaceType, object instance);
-        void RegisterLazySingleton(Type interfaceType, Func<object> constructor);
-        object IocConstruct(Type type);
-    }
-
-    public class MvxIoCProvider : IMvxIoCProvider
+    public class MvxIoCProvider
     {
         private static MvxIoCProvider _instance = new MvxIoCProvider();
 
@@ -35,14 +21,6 @@ namespace MvvmCross.Platform.IoC
         {
             _instance = new MvxIoCProvider();
             return _instance;
-        }
-
-        public bool CanResolve(Type type)
-        {
-            lock (_lock)
-            {
-                return _resolvers.ContainsKey(type);
-            }
         }
 
         public T Resolve<T>() where T : class => (T)Resolve(typeof(T));
@@ -79,11 +57,6 @@ namespace MvvmCross.Platform.IoC
         public void RegisterType(Type interfaceType, Type implementationType)
         {
             Register(interfaceType, () => IocConstruct(implementationType));
-        }
-
-        public void RegisterType(Type interfaceType, Func<object> constructor)
-        {
-            Register(interfaceType, constructor);
         }
 
         public void RegisterSingleton(Type interfaceType, object instance)

@@ -39,7 +39,7 @@ namespace MvvmCross.Platform.IoC
                 var instance = new Lazy<object>(() => Mvx.IocConstruct(implementation), true);
                 foreach (var pair in group)
                 {
-                    Mvx.IocProvider.RegisterLazySingleton(pair.Key, () => instance.Value);
+                    MvxIoCProvider.Instance.RegisterLazySingleton(pair.Key, () => instance.Value);
                 }
             }
         }
