@@ -1,4 +1,3 @@
-using System;
 using MvvmCross.Platform.Platform;
 
 namespace ZendaTra.UI.Droid
@@ -8,15 +7,7 @@ namespace ZendaTra.UI.Droid
     /// </summary>
     public class NoLogOutputTrace : IMvxTrace
     {
-        public void Trace(MvxTraceLevel level, string tag, Func<string> message)
-        {
-        }
-
         public void Trace(MvxTraceLevel level, string tag, string message)
-        {
-        }
-
-        public void Trace(MvxTraceLevel level, string tag, string message, params object[] args)
         {
         }
     }

@@ -13,16 +13,12 @@ namespace MvvmCross.Platform.Platform
 
     public interface IMvxTrace
     {
-        void Trace(MvxTraceLevel level, string tag, Func<string> message);
         void Trace(MvxTraceLevel level, string tag, string message);
-        void Trace(MvxTraceLevel level, string tag, string message, params object[] args);
     }
 
     public class MvxConsoleTrace : IMvxTrace
     {
-        public void Trace(MvxTraceLevel level, string tag, Func<string> message) => Trace(level, tag, message());
         public void Trace(MvxTraceLevel level, string tag, string message) => Console.Error.WriteLine("{0} {1}: {2}", level, tag, message);
-        public void Trace(MvxTraceLevel level, string tag, string message, params object[] args) => Trace(level, tag, Format(message, args));
 
         internal static string Format(string message, object[] args)
         {
