@@ -1,15 +1,13 @@
-// Stand-in for MvvmCross 5's list adapter (not served here), written from NMBaseListViewAdapter:
-// items of ItemsSource shown as rows bind-inflated from ItemTemplateId, each with its own binding
-// context whose data context is the item (a row view of the same template is reused).
-using System;
+// Stand-in for MvvmCross 5's list adapter (not served here), written from NMBaseListViewAdapter, its
+// only subclass, with the members that class overrides and calls: items of ItemsSource as rows
+// bind-inflated from a template, each with its own binding context whose data context is the item
+// (a row view of the same template is reused). No list view of the app shows one.
 using System.Collections;
-using System.Collections.Specialized;
 using System.Runtime.CompilerServices;
 using Android.Content;
 using Android.Views;
 using MvvmCross.Binding.Droid.BindingContext;
 using MvvmCross.Binding.ExtensionMethods;
-using MvvmCross.Platform.WeakSubscription;
 
 namespace MvvmCross.Binding.Droid.Views
 {
@@ -22,17 +20,11 @@ namespace MvvmCross.Binding.Droid.Views
         }
 
         private readonly ConditionalWeakTable<View, Row> _rows = new ConditionalWeakTable<View, Row>();
-        private IEnumerable _itemsSource;
-        private IDisposable _subscription;
 
-        public MvxAdapter(Context context) : this(context, MvxAndroidBindingContextHelpers.Current())
-        {
-        }
-
-        public MvxAdapter(Context context, IMvxAndroidBindingContext bindingContext)
+        public MvxAdapter(Context context)
         {
             Context = context;
-            BindingContext = bindingContext ?? new MvxAndroidBindingContext(context, new MvxSimpleLayoutInflaterHolder(LayoutInflater.From(context)));
+            BindingContext = MvxAndroidBindingContextHelpers.Current() ?? new MvxAndroidBindingContext(context, new MvxSimpleLayoutInflaterHolder(LayoutInflater.From(context)));
         }
 
         protected Context Context { get; }
@@ -41,50 +33,20 @@ namespace MvvmCross.Binding.Droid.Views
 
         public int ItemTemplateId { get; set; }
 
-        public IEnumerable ItemsSource
-        {
-            get { return _itemsSource; }
-            set { SetItemsSource(value); }
-        }
+        public IEnumerable ItemsSource { get; set; }
 
-        /// <summary>Raised when the items change (a list view shows its rows anew).</summary>
-        public event EventHandler DataSetChanged;
-
-        protected virtual void SetItemsSource(IEnumerable value)
-        {
-            _subscription?.Dispose();
-            _subscription = null;
-            _itemsSource = value;
-            var observable = value as INotifyCollectionChanged;
-            if (observable != null)
-            {
-                _subscription = observable.WeakSubscribe(OnItemsSourceCollectionChanged);
-            }
-            NotifyDataSetChanged();
-        }
-
-        private void OnItemsSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-        {
-            NotifyDataSetChanged();
-        }
-
-        public void NotifyDataSetChanged()
-        {
-            DataSetChanged?.Invoke(this, EventArgs.Empty);
-        }
-
-        public virtual int Count => _itemsSource == null ? 0 : _itemsSource.Count();
+        public virtual int Count => ItemsSource == null ? 0 : ItemsSource.Count();
 
         public virtual int ViewTypeCount => 1;
 
         public virtual int GetItemViewType(int position) => 0;
 
-        public virtual object GetRawItem(int position) => _itemsSource.ElementAt(position);
+        public virtual object GetRawItem(int position) => ItemsSource.ElementAt(position);
 
         public virtual int GetPosition(object item)
         {
             var position = 0;
-            foreach (var candidate in _itemsSource ?? new object[0])
+            foreach (var candidate in ItemsSource ?? new object[0])
             {
                 if (Equals(candidate, item))
                 {
@@ -93,11 +55,6 @@ namespace MvvmCross.Binding.Droid.Views
                 position++;
             }
             return -1;
-        }
-
-        public View GetView(int position, View convertView, ViewGroup parent)
-        {
-            return GetView(position, convertView, parent, ItemTemplateId);
         }
 
         protected virtual View GetView(int position, View convertView, ViewGroup parent, int templateId)
