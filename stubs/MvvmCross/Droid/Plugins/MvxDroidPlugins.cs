@@ -3,12 +3,10 @@
 using System;
 using System.Globalization;
 using System.IO;
-using Android.Content;
 using Android.Views;
 using MvvmCross.Platform;
 using MvvmCross.Platform.Converters;
 using MvvmCross.Platform.Droid;
-using MvvmCross.Platform.Droid.Platform;
 using MvvmCross.Platform.Platform;
 using MvvmCross.Platform.Plugins;
 using Newtonsoft.Json;
@@ -97,26 +95,11 @@ namespace MvvmCross.Plugins.ResourceLoader.Droid
 
 namespace MvvmCross.Plugins.WebBrowser.Droid
 {
+    /// <summary>Nothing in the app resolves the plugin's browser task.</summary>
     public class Plugin : IMvxPlugin
     {
-        public void Load() => Mvx.RegisterSingleton<IMvxWebBrowserTask>(new MvxWebBrowserTask());
-    }
-
-    /// <summary>Opens the page with an ACTION_VIEW intent, as the phone's browser would take it.</summary>
-    public class MvxWebBrowserTask : IMvxWebBrowserTask
-    {
-        public void ShowWebPage(string url)
+        public void Load()
         {
-            var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url));
-            var activity = Mvx.Resolve<IMvxAndroidCurrentTopActivity>().Activity;
-            if (activity != null)
-            {
-                activity.StartActivity(intent);
-            }
-            else
-            {
-                Mvx.Resolve<IMvxAndroidGlobals>().ApplicationContext.StartActivity(intent.AddFlags(ActivityFlags.NewTask));
-            }
         }
     }
 }

@@ -81,11 +81,6 @@ namespace MvvmCross.Plugins.Visibility
 
 namespace MvvmCross.Plugins.WebBrowser
 {
-    public interface IMvxWebBrowserTask
-    {
-        void ShowWebPage(string url);
-    }
-
     public class PluginLoader : IMvxPluginLoader
     {
         public static readonly PluginLoader Instance = new PluginLoader();
