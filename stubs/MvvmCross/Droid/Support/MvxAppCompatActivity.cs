@@ -1,11 +1,10 @@
 // Stand-in for MvvmCross 5's Support.V7 AppCompat activity (not served here): an activity whose
 // view model comes from the request in its intent (or from the view-model cache when its state is
-// restored), whose layout is bind-inflated against that view model, and whose lifecycle goes to
-// MvvmCross's lifetime monitor and top-activity tracking.
+// restored) and whose layout is bind-inflated against that view model; its base reports its
+// lifecycle to MvvmCross's lifetime monitor and top-activity tracking.
 using System;
 using Android.OS;
 using Android.Runtime;
-using Android.Support.V7.App;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Droid.BindingContext;
 using MvvmCross.Core.ViewModels;
@@ -16,7 +15,7 @@ using MvvmCross.Platform;
 
 namespace MvvmCross.Droid.Support.V7.AppCompat
 {
-    public class MvxAppCompatActivity : AppCompatActivity, IMvxAndroidView
+    public class MvxAppCompatActivity : MvxLifecycleReportingActivity, IMvxAndroidView
     {
         protected MvxAppCompatActivity()
         {
@@ -51,7 +50,6 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
-            MvxAndroidActivityTracker.Report(this, MvxActivityEvent.Create);
             if (ViewModel == null)
             {
                 ViewModel = LoadViewModel(bundle);
@@ -71,34 +69,9 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
             return request.ViewModelType == null ? null : Mvx.Resolve<IMvxViewModelLoader>().LoadViewModel(request);
         }
 
-        protected override void OnStart()
-        {
-            base.OnStart();
-            MvxAndroidActivityTracker.Report(this, MvxActivityEvent.Start);
-        }
-
-        protected override void OnResume()
-        {
-            base.OnResume();
-            MvxAndroidActivityTracker.Report(this, MvxActivityEvent.Resume);
-        }
-
-        protected override void OnPause()
-        {
-            base.OnPause();
-            MvxAndroidActivityTracker.Report(this, MvxActivityEvent.Pause);
-        }
-
-        protected override void OnStop()
-        {
-            base.OnStop();
-            MvxAndroidActivityTracker.Report(this, MvxActivityEvent.Stop);
-        }
-
         protected override void OnDestroy()
         {
             base.OnDestroy();
-            MvxAndroidActivityTracker.Report(this, MvxActivityEvent.Destroy);
             BindingContext.ClearAllBindings();
         }
 

@@ -1,10 +1,14 @@
 // Stand-in for MvvmCross 5's Android activity support (not served here): the view contracts of
 // activities, the lifetime monitor and the top-activity tracking that MvvmCross's activities
-// drive from their lifecycle, and the splash screen that runs the setup and then the app start.
+// drive from their lifecycle through one base, and the splash screen that runs the setup and then
+// the app start.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.App;
 using Android.OS;
+using Android.Runtime;
+using Android.Support.V7.App;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Droid.BindingContext;
 using MvvmCross.Core.ViewModels;
@@ -28,14 +32,12 @@ namespace MvvmCross.Droid.Views
     {
     }
 
+    /// <summary>The lifecycle events of MvvmCross's activities that the app's lifetime monitor hears.</summary>
     public interface IMvxAndroidActivityLifetimeListener
     {
         void OnCreate(Activity activity);
         void OnStart(Activity activity);
-        void OnResume(Activity activity);
-        void OnPause(Activity activity);
         void OnStop(Activity activity);
-        void OnDestroy(Activity activity);
     }
 
     /// <summary>Hears the lifecycle of every MvvmCross activity once the setup has run.</summary>
@@ -49,31 +51,9 @@ namespace MvvmCross.Droid.Views
         {
         }
 
-        public virtual void OnResume(Activity activity)
-        {
-        }
-
-        public virtual void OnPause(Activity activity)
-        {
-        }
-
         public virtual void OnStop(Activity activity)
         {
         }
-
-        public virtual void OnDestroy(Activity activity)
-        {
-        }
-    }
-
-    internal enum MvxActivityEvent
-    {
-        Create,
-        Start,
-        Resume,
-        Pause,
-        Stop,
-        Destroy
     }
 
     /// <summary>
@@ -88,47 +68,88 @@ namespace MvvmCross.Droid.Views
 
         public IList<Activity> LiveActivities => _live.ToList();
 
-        /// <summary>Tells the tracker and the lifetime listener (when the setup has made them).</summary>
-        public static void Report(Activity activity, MvxActivityEvent activityEvent)
+        public void OnShown(Activity activity)
         {
-            IMvxAndroidCurrentTopActivity current;
-            var tracker = Mvx.TryResolve(out current) ? current as MvxAndroidActivityTracker : null;
-            tracker?.Track(activity, activityEvent);
-            IMvxAndroidActivityLifetimeListener listener;
-            if (!Mvx.TryResolve(out listener))
-            {
-                return;
-            }
-            switch (activityEvent)
-            {
-                case MvxActivityEvent.Create: listener.OnCreate(activity); break;
-                case MvxActivityEvent.Start: listener.OnStart(activity); break;
-                case MvxActivityEvent.Resume: listener.OnResume(activity); break;
-                case MvxActivityEvent.Pause: listener.OnPause(activity); break;
-                case MvxActivityEvent.Stop: listener.OnStop(activity); break;
-                default: listener.OnDestroy(activity); break;
-            }
-        }
-
-        private void Track(Activity activity, MvxActivityEvent activityEvent)
-        {
-            if (activityEvent == MvxActivityEvent.Destroy)
-            {
-                _live.Remove(activity);
-                if (Activity == activity)
-                {
-                    Activity = _live.LastOrDefault(a => !a.IsFinishing);
-                }
-                return;
-            }
             if (!_live.Contains(activity))
             {
                 _live.Add(activity);
             }
-            if (activityEvent == MvxActivityEvent.Create || activityEvent == MvxActivityEvent.Start || activityEvent == MvxActivityEvent.Resume)
+            Activity = activity;
+        }
+
+        public void OnDestroyed(Activity activity)
+        {
+            _live.Remove(activity);
+            if (Activity == activity)
             {
-                Activity = activity;
+                Activity = _live.LastOrDefault(a => !a.IsFinishing);
             }
+        }
+    }
+
+    /// <summary>
+    /// The base of MvvmCross's activities (the splash screen and MvxAppCompatActivity): it tells
+    /// the top-activity tracking and the lifetime listener, once the setup has made them, of its
+    /// lifecycle.
+    /// </summary>
+    public abstract class MvxLifecycleReportingActivity : AppCompatActivity
+    {
+        protected MvxLifecycleReportingActivity()
+        {
+        }
+
+        protected MvxLifecycleReportingActivity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+
+        private static MvxAndroidActivityTracker Tracker
+        {
+            get
+            {
+                IMvxAndroidCurrentTopActivity current;
+                return Mvx.TryResolve(out current) ? current as MvxAndroidActivityTracker : null;
+            }
+        }
+
+        private static IMvxAndroidActivityLifetimeListener Listener
+        {
+            get
+            {
+                IMvxAndroidActivityLifetimeListener listener;
+                return Mvx.TryResolve(out listener) ? listener : null;
+            }
+        }
+
+        protected override void OnCreate(Bundle bundle)
+        {
+            base.OnCreate(bundle);
+            Tracker?.OnShown(this);
+            Listener?.OnCreate(this);
+        }
+
+        protected override void OnStart()
+        {
+            base.OnStart();
+            Tracker?.OnShown(this);
+            Listener?.OnStart(this);
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            Tracker?.OnShown(this);
+        }
+
+        protected override void OnStop()
+        {
+            base.OnStop();
+            Listener?.OnStop(this);
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            Tracker?.OnDestroyed(this);
         }
     }
 
@@ -136,7 +157,7 @@ namespace MvvmCross.Droid.Views
     /// The launcher: shows its layout, runs the app's Setup (once per process) and, when it is
     /// resumed, the app start (IMvxAppStart).
     /// </summary>
-    public abstract class MvxSplashScreenActivity : Activity, IMvxAndroidSplashScreenActivity
+    public abstract class MvxSplashScreenActivity : MvxLifecycleReportingActivity, IMvxAndroidSplashScreenActivity
     {
         private readonly int _resourceId;
         private bool _appStarted;
@@ -146,27 +167,20 @@ namespace MvvmCross.Droid.Views
             _resourceId = resourceId;
         }
 
+        /// <summary>The setup runs before the base reports the creation, so that the tracking it makes hears of it.</summary>
         protected override void OnCreate(Bundle bundle)
         {
-            base.OnCreate(bundle);
             if (_resourceId != 0)
             {
                 SetContentView(_resourceId);
             }
             MvxAndroidSetupSingleton.EnsureInitialized(this);
-            MvxAndroidActivityTracker.Report(this, MvxActivityEvent.Create);
-        }
-
-        protected override void OnStart()
-        {
-            base.OnStart();
-            MvxAndroidActivityTracker.Report(this, MvxActivityEvent.Start);
+            base.OnCreate(bundle);
         }
 
         protected override void OnResume()
         {
             base.OnResume();
-            MvxAndroidActivityTracker.Report(this, MvxActivityEvent.Resume);
             if (!_appStarted)
             {
                 _appStarted = true;
@@ -180,24 +194,6 @@ namespace MvvmCross.Droid.Views
                     MvxTrace.Warning("No IMvxAppStart registered: the app registers no start view model");
                 }
             }
-        }
-
-        protected override void OnPause()
-        {
-            base.OnPause();
-            MvxAndroidActivityTracker.Report(this, MvxActivityEvent.Pause);
-        }
-
-        protected override void OnStop()
-        {
-            base.OnStop();
-            MvxAndroidActivityTracker.Report(this, MvxActivityEvent.Stop);
-        }
-
-        protected override void OnDestroy()
-        {
-            base.OnDestroy();
-            MvxAndroidActivityTracker.Report(this, MvxActivityEvent.Destroy);
         }
     }
 }
