@@ -1,8 +1,7 @@
 // Stand-in for MvvmCross 5's Support.V4 dialog fragment (not served here): a dialog fragment with
-// a binding context over its activity's inflater, for BindingInflate in OnCreateDialog.
-using System;
+// a binding context over its activity's inflater, for BindingInflate in OnCreateDialog, whose data
+// context is the view model. The app's pickers and QuasaDex's MvxDialogFragment build on it.
 using Android.OS;
-using Android.Runtime;
 using Android.Support.V4.App;
 using Android.Views;
 using MvvmCross.Binding.BindingContext;
@@ -14,30 +13,16 @@ namespace MvvmCross.Droid.Support.V4
 {
     public class MvxDialogFragment : DialogFragment, IMvxView, IMvxBindingContextOwner, IMvxLayoutInflaterHolder
     {
-        public MvxDialogFragment()
-        {
-        }
-
-        protected MvxDialogFragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-
         public IMvxBindingContext BindingContext { get; set; }
 
-        public object DataContext
+        public IMvxViewModel ViewModel
         {
-            get { return BindingContext?.DataContext; }
+            get { return BindingContext?.DataContext as IMvxViewModel; }
             set
             {
                 EnsureBindingContextSet(null);
                 BindingContext.DataContext = value;
             }
-        }
-
-        public IMvxViewModel ViewModel
-        {
-            get { return DataContext as IMvxViewModel; }
-            set { DataContext = value; }
         }
 
         /// <summary>Makes the binding context (inflating with the activity's inflater) unless there is one.</summary>
