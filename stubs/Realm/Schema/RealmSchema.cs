@@ -1,5 +1,5 @@
-// Stand-in for Realm (not served here): the default schema's list of stored classes. The stand-in
-// stores any RealmObject class, so the list is only kept.
+// Stand-in for Realm (not served here): the default schema that the app's module initializer
+// lists its stored classes in. The stand-in stores any RealmObject class, so the list is not kept.
 using System;
 using System.Collections.Generic;
 
@@ -7,14 +7,8 @@ namespace Realms.Schema
 {
     public class RealmSchema
     {
-        private static readonly List<Type> _defaultTypes = new List<Type>();
-
         public static void AddDefaultTypes(IEnumerable<Type> types)
         {
-            lock (_defaultTypes)
-            {
-                _defaultTypes.AddRange(types);
-            }
         }
     }
 }
