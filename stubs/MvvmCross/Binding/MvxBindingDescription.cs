@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross 5's data binding (not served here), written from this project's layouts
-// and calls: "Target Source.Path, Converter=Name, ConverterParameter=Value; Target2 ..." texts.
+// and calls: "Target Source.Path, Converter=Name; Target2 ..." texts.
 using System;
 using System.Collections.Generic;
 
@@ -10,7 +10,6 @@ namespace MvvmCross.Binding
         public string TargetName { get; set; }
         public string SourcePath { get; set; }
         public string ConverterName { get; set; }
-        public object ConverterParameter { get; set; }
 
         /// <summary>Parses the text of a local:MvxBind attribute, one description per ';'.</summary>
         public static IList<MvxBindingDescription> Parse(string text)
@@ -38,10 +37,6 @@ namespace MvvmCross.Binding
                     if (key == "Converter")
                     {
                         description.ConverterName = value;
-                    }
-                    else if (key == "ConverterParameter")
-                    {
-                        description.ConverterParameter = value.Trim('\'');
                     }
                     else
                     {

@@ -1,6 +1,7 @@
 // Stand-in for MvvmCross 5's data binding (not served here): one binding of a source property
 // path on the data context to a target, through an optional value converter, following every
-// INotifyPropertyChanged along the path; two-way where the target reports its changes.
+// INotifyPropertyChanged along the path; two-way where the target reports its changes and no
+// converter stands between.
 using System;
 using System.ComponentModel;
 using System.Globalization;
@@ -16,17 +17,15 @@ namespace MvvmCross.Binding
         private readonly IMvxTargetBinding _target;
         private readonly string[] _path;
         private readonly IMvxValueConverter _converter;
-        private readonly object _converterParameter;
         private object _dataContext;
         private INotifyPropertyChanged[] _observed = new INotifyPropertyChanged[0];
         private bool _updatingTarget;
 
-        public MvxFullBinding(IMvxTargetBinding target, string sourcePath, IMvxValueConverter converter, object converterParameter)
+        public MvxFullBinding(IMvxTargetBinding target, string sourcePath, IMvxValueConverter converter)
         {
             _target = target;
             _path = string.IsNullOrEmpty(sourcePath) || sourcePath == "." ? new string[0] : sourcePath.Split('.');
             _converter = converter;
-            _converterParameter = converterParameter;
             _target.ValueChanged += OnTargetValueChanged;
         }
 
@@ -71,7 +70,7 @@ namespace MvvmCross.Binding
             }
             if (_converter != null)
             {
-                value = _converter.Convert(value, _target.TargetType, _converterParameter, CultureInfo.CurrentUICulture);
+                value = _converter.Convert(value, _target.TargetType, null, CultureInfo.CurrentUICulture);
             }
             _updatingTarget = true;
             try
@@ -95,7 +94,7 @@ namespace MvvmCross.Binding
 
         private void OnTargetValueChanged(object sender, MvxTargetChangedEventArgs e)
         {
-            if (_updatingTarget || _path.Length == 0)
+            if (_updatingTarget || _path.Length == 0 || _converter != null)
             {
                 return;
             }
@@ -109,12 +108,7 @@ namespace MvvmCross.Binding
             {
                 return;
             }
-            var value = e.Value;
-            if (_converter != null)
-            {
-                value = _converter.ConvertBack(value, property.PropertyType, _converterParameter, CultureInfo.CurrentUICulture);
-            }
-            property.SetValue(owner, value);
+            property.SetValue(owner, e.Value);
         }
 
         private static PropertyInfo FindProperty(object source, string name)

@@ -55,15 +55,15 @@ namespace MvvmCross.Binding.BindingContext
         {
             foreach (var description in MvxBindingDescription.Parse(bindingText))
             {
-                Bind(target, description.TargetName, description.SourcePath, description.ConverterName, description.ConverterParameter);
+                Bind(target, description.TargetName, description.SourcePath, description.ConverterName);
             }
         }
 
-        public void Bind(object target, string targetName, string sourcePath, string converterName = null, object converterParameter = null)
+        public void Bind(object target, string targetName, string sourcePath, string converterName = null)
         {
             var targetBinding = Mvx.Resolve<IMvxTargetBindingFactoryRegistry>().CreateBinding(target, targetName);
             var converter = converterName == null ? null : Mvx.Resolve<IMvxValueConverterLookup>().Find(converterName);
-            RegisterBinding(target, new MvxFullBinding(targetBinding, sourcePath, converter, converterParameter));
+            RegisterBinding(target, new MvxFullBinding(targetBinding, sourcePath, converter));
         }
 
         public void ClearAllBindings()

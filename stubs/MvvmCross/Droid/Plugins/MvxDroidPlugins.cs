@@ -136,12 +136,7 @@ namespace MvvmCross.Plugins.Visibility
             return IsVisible(value) ? ViewStates.Visible : ViewStates.Gone;
         }
 
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotSupportedException();
-        }
-
-        internal static bool IsVisible(object value)
+        private static bool IsVisible(object value)
         {
             if (value == null)
             {
@@ -164,20 +159,6 @@ namespace MvvmCross.Plugins.Visibility
                 return System.Convert.ToDouble(value, CultureInfo.InvariantCulture) != 0;
             }
             return true;
-        }
-    }
-
-    /// <summary>"InvertedVisibility": the opposite of "Visibility".</summary>
-    public class InvertedVisibilityValueConverter : IMvxValueConverter
-    {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return VisibilityValueConverter.IsVisible(value) ? ViewStates.Gone : ViewStates.Visible;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotSupportedException();
         }
     }
 }

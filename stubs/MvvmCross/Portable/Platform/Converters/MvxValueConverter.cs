@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross 5's value converters (not served here): a typed converter whose untyped
-// Convert hands over to the typed one; ConvertBack is not supported unless overridden.
+// Convert hands over to the typed one. The app converts one way only.
 using System;
 using System.Globalization;
 
@@ -8,7 +8,6 @@ namespace MvvmCross.Platform.Converters
     public interface IMvxValueConverter
     {
         object Convert(object value, Type targetType, object parameter, CultureInfo culture);
-        object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
     }
 
     public abstract class MvxValueConverter<TFrom, TTo> : IMvxValueConverter
@@ -18,17 +17,7 @@ namespace MvvmCross.Platform.Converters
             return Convert(value == null ? default(TFrom) : (TFrom)value, targetType, parameter, culture);
         }
 
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return ConvertBack(value == null ? default(TTo) : (TTo)value, targetType, parameter, culture);
-        }
-
         protected virtual TTo Convert(TFrom value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotImplementedException();
-        }
-
-        protected virtual TFrom ConvertBack(TTo value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new NotImplementedException();
         }
