@@ -12,7 +12,6 @@ namespace MvvmCross.Binding.BindingContext
     public interface IMvxBindingContext
     {
         object DataContext { get; set; }
-        void RegisterBinding(object target, MvxFullBinding binding);
         void ClearAllBindings();
     }
 
@@ -26,11 +25,6 @@ namespace MvvmCross.Binding.BindingContext
         private readonly List<MvxFullBinding> _bindings = new List<MvxFullBinding>();
         private object _dataContext;
 
-        public MvxBindingContext(object dataContext = null)
-        {
-            _dataContext = dataContext;
-        }
-
         public object DataContext
         {
             get { return _dataContext; }
@@ -42,12 +36,6 @@ namespace MvvmCross.Binding.BindingContext
                     binding.DataContext = value;
                 }
             }
-        }
-
-        public void RegisterBinding(object target, MvxFullBinding binding)
-        {
-            _bindings.Add(binding);
-            binding.DataContext = _dataContext;
         }
 
         /// <summary>Binds a target to the data context as a local:MvxBind text says.</summary>
@@ -63,7 +51,9 @@ namespace MvvmCross.Binding.BindingContext
         {
             var targetBinding = Mvx.Resolve<IMvxTargetBindingFactoryRegistry>().CreateBinding(target, targetName);
             var converter = converterName == null ? null : Mvx.Resolve<IMvxValueConverterLookup>().Find(converterName);
-            RegisterBinding(target, new MvxFullBinding(targetBinding, sourcePath, converter));
+            var binding = new MvxFullBinding(targetBinding, sourcePath, converter);
+            _bindings.Add(binding);
+            binding.DataContext = _dataContext;
         }
 
         public void ClearAllBindings()
@@ -95,14 +85,9 @@ namespace MvvmCross.Binding.BindingContext
             _owner = owner;
         }
 
-        public MvxFluentBindingDescription<TOwningTarget, TSource> Bind(TOwningTarget target)
-        {
-            return Bind<TOwningTarget>(target);
-        }
-
         public MvxFluentBindingDescription<TChildTarget, TSource> Bind<TChildTarget>(TChildTarget target)
         {
-            var description = new MvxFluentBindingDescription<TChildTarget, TSource>(target);
+            var description = new MvxFluentBindingDescription<TChildTarget, TSource>();
             _descriptions.Add(context => context.Bind(target, description.TargetName, description.SourcePath));
             return description;
         }
@@ -120,12 +105,6 @@ namespace MvvmCross.Binding.BindingContext
 
     public class MvxFluentBindingDescription<TTarget, TSource>
     {
-        public MvxFluentBindingDescription(TTarget target)
-        {
-            Target = target;
-        }
-
-        public TTarget Target { get; }
         internal string TargetName { get; private set; }
         internal string SourcePath { get; private set; } = "";
 

@@ -1,10 +1,8 @@
 // Stand-in for MvvmCross 5's target bindings (not served here): a target's property set by
-// reflection, a target's event that executes a bound command, and the registry of custom
-// binding factories that a setup fills.
+// reflection and the registry of custom binding factories that a setup fills.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Windows.Input;
 
 namespace MvvmCross.Binding.Bindings.Target
 {
@@ -72,49 +70,10 @@ namespace MvvmCross.Binding.Bindings.Target
 
         protected override void SetValueImpl(object target, object value)
         {
-            _property.SetValue(target, MvxValueCoercion.Coerce(value, _property.PropertyType));
-        }
-    }
-
-    /// <summary>Executes the bound command when the target's event fires.</summary>
-    public class MvxEventCommandTargetBinding : MvxConvertingTargetBinding
-    {
-        private readonly EventInfo _event;
-        private readonly Delegate _handler;
-        private ICommand _command;
-
-        public MvxEventCommandTargetBinding(object target, EventInfo eventInfo) : base(target)
-        {
-            _event = eventInfo;
-            var invoke = GetType().GetMethod(nameof(OnEvent), BindingFlags.NonPublic | BindingFlags.Instance);
-            _handler = Delegate.CreateDelegate(eventInfo.EventHandlerType, this, invoke);
-            _event.AddEventHandler(target, _handler);
+            _property.SetValue(target, Coerce(value, _property.PropertyType));
         }
 
-        public override Type TargetType => typeof(ICommand);
-
-        protected override void SetValueImpl(object target, object value)
-        {
-            _command = value as ICommand;
-        }
-
-        private void OnEvent(object sender, EventArgs e)
-        {
-            if (_command != null && _command.CanExecute(null))
-            {
-                _command.Execute(null);
-            }
-        }
-
-        public override void Dispose()
-        {
-            _event.RemoveEventHandler(Target, _handler);
-        }
-    }
-
-    public static class MvxValueCoercion
-    {
-        public static object Coerce(object value, Type type)
+        private static object Coerce(object value, Type type)
         {
             if (value == null)
             {
@@ -170,8 +129,7 @@ namespace MvvmCross.Binding.Bindings.Target.Construction
     }
 
     /// <summary>
-    /// Registered factories are asked newest first; then an event of that name binds a command,
-    /// and a property of that name binds its value.
+    /// Registered factories are asked newest first; then a property of that name binds its value.
     /// </summary>
     public class MvxTargetBindingFactoryRegistry : IMvxTargetBindingFactoryRegistry
     {
@@ -191,11 +149,6 @@ namespace MvvmCross.Binding.Bindings.Target.Construction
                 {
                     return binding;
                 }
-            }
-            var eventInfo = target.GetType().GetEvent(targetName);
-            if (eventInfo != null)
-            {
-                return new MvxEventCommandTargetBinding(target, eventInfo);
             }
             var property = target.GetType().GetProperty(targetName, BindingFlags.Public | BindingFlags.Instance);
             if (property != null && property.CanWrite)

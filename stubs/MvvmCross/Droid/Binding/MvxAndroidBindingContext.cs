@@ -26,8 +26,7 @@ namespace MvvmCross.Binding.Droid.BindingContext
 
     public interface IMvxAndroidBindingContext : IMvxBindingContext
     {
-        IMvxLayoutInflaterHolder LayoutInflaterHolder { get; set; }
-        View BindingInflate(int resourceId, ViewGroup viewGroup);
+        IMvxLayoutInflaterHolder LayoutInflaterHolder { get; }
         View BindingInflate(int resourceId, ViewGroup viewGroup, bool attachToRoot);
     }
 
@@ -35,25 +34,19 @@ namespace MvvmCross.Binding.Droid.BindingContext
     {
         private readonly Context _droidContext;
 
-        public MvxAndroidBindingContext(Context droidContext, IMvxLayoutInflaterHolder layoutInflaterHolder, object source = null)
-            : base(source)
+        public MvxAndroidBindingContext(Context droidContext, IMvxLayoutInflaterHolder layoutInflaterHolder)
         {
             _droidContext = droidContext;
             LayoutInflaterHolder = layoutInflaterHolder;
         }
 
-        public IMvxLayoutInflaterHolder LayoutInflaterHolder { get; set; }
-
-        public View BindingInflate(int resourceId, ViewGroup viewGroup)
-        {
-            return BindingInflate(resourceId, viewGroup, viewGroup != null);
-        }
+        public IMvxLayoutInflaterHolder LayoutInflaterHolder { get; }
 
         /// <summary>
         /// While the layout inflates, this context is the current one (so adapters made by the
         /// views inflated take it); each view with MvxBind is bound as soon as it is built.
         /// </summary>
-        public virtual View BindingInflate(int resourceId, ViewGroup viewGroup, bool attachToRoot)
+        public View BindingInflate(int resourceId, ViewGroup viewGroup, bool attachToRoot)
         {
             var source = LayoutInflaterHolder?.LayoutInflater;
             if (source == null)
@@ -116,7 +109,7 @@ namespace MvvmCross.Binding.Droid.BindingContext
     {
         public static View BindingInflate(this IMvxBindingContextOwner owner, int resourceId, ViewGroup viewGroup)
         {
-            return AndroidContextOf(owner).BindingInflate(resourceId, viewGroup);
+            return AndroidContextOf(owner).BindingInflate(resourceId, viewGroup, viewGroup != null);
         }
 
         public static View BindingInflate(this IMvxBindingContextOwner owner, int resourceId, ViewGroup viewGroup, bool attachToRoot)
