@@ -15,14 +15,14 @@ namespace MvvmCross.Core.ViewModels
 
     public interface IMvxAppStart
     {
-        void Start(object hint = null);
+        void Start();
     }
 
     public class MvxAppStart<TViewModel> : IMvxAppStart where TViewModel : IMvxViewModel
     {
-        public void Start(object hint = null)
+        public void Start()
         {
-            Mvx.Resolve<IMvxViewDispatcher>().ShowViewModel(new MvxViewModelRequest(typeof(TViewModel), hint.ToSimplePropertyDictionary()));
+            Mvx.Resolve<IMvxViewDispatcher>().ShowViewModel(new MvxViewModelRequest(typeof(TViewModel), null));
         }
     }
 

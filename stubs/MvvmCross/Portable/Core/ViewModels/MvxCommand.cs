@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross 5's commands (not served here), written from this project's calls:
-// MvxCommand, MvxCommand<T> and MvxAsyncCommand with CanExecute and RaiseCanExecuteChanged.
+// MvxCommand, MvxCommand<T> (with CanExecute and RaiseCanExecuteChanged) and MvxAsyncCommand.
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -10,7 +10,6 @@ namespace MvvmCross.Core.ViewModels
     {
         void RaiseCanExecuteChanged();
         void Execute();
-        bool CanExecute();
     }
 
     public interface IMvxAsyncCommand : IMvxCommand
@@ -32,11 +31,6 @@ namespace MvvmCross.Core.ViewModels
             Execute(null);
         }
 
-        public bool CanExecute()
-        {
-            return CanExecute(null);
-        }
-
         public abstract bool CanExecute(object parameter);
 
         public abstract void Execute(object parameter);
@@ -45,25 +39,20 @@ namespace MvvmCross.Core.ViewModels
     public class MvxCommand : MvxCommandBase
     {
         private readonly Action _execute;
-        private readonly Func<bool> _canExecute;
 
-        public MvxCommand(Action execute, Func<bool> canExecute = null)
+        public MvxCommand(Action execute)
         {
             _execute = execute;
-            _canExecute = canExecute;
         }
 
         public override bool CanExecute(object parameter)
         {
-            return _canExecute == null || _canExecute();
+            return true;
         }
 
         public override void Execute(object parameter)
         {
-            if (CanExecute(parameter))
-            {
-                _execute();
-            }
+            _execute();
         }
     }
 
@@ -95,17 +84,15 @@ namespace MvvmCross.Core.ViewModels
     public class MvxAsyncCommand : MvxCommandBase, IMvxAsyncCommand
     {
         private readonly Func<Task> _execute;
-        private readonly Func<bool> _canExecute;
 
-        public MvxAsyncCommand(Func<Task> execute, Func<bool> canExecute = null)
+        public MvxAsyncCommand(Func<Task> execute)
         {
             _execute = execute;
-            _canExecute = canExecute;
         }
 
         public override bool CanExecute(object parameter)
         {
-            return _canExecute == null || _canExecute();
+            return true;
         }
 
         public override void Execute(object parameter)
@@ -115,7 +102,7 @@ namespace MvvmCross.Core.ViewModels
 
         public Task ExecuteAsync(object param = null)
         {
-            return CanExecute(param) ? _execute() : Task.CompletedTask;
+            return _execute();
         }
     }
 }

@@ -23,12 +23,7 @@ namespace MvvmCross.Core.ViewModels
 
         public void RaisePropertyChanged([CallerMemberName] string whichProperty = "")
         {
-            RaisePropertyChanged(new PropertyChangedEventArgs(whichProperty));
-        }
-
-        public virtual void RaisePropertyChanged(PropertyChangedEventArgs changedArgs)
-        {
-            Action raise = () => PropertyChanged?.Invoke(this, changedArgs);
+            Action raise = () => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(whichProperty));
             IMvxMainThreadDispatcher dispatcher;
             if (Mvx.TryResolve(out dispatcher))
             {

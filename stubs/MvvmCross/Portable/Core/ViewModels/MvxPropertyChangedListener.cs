@@ -23,12 +23,7 @@ namespace MvvmCross.Core.ViewModels
         {
             var body = property.Body as UnaryExpression;
             var member = (MemberExpression)(body != null ? body.Operand : property.Body);
-            return Listen(member.Member.Name, handler);
-        }
-
-        public MvxPropertyChangedListener Listen(string propertyName, Action handler)
-        {
-            _handlers.Add(new KeyValuePair<string, Action>(propertyName, handler));
+            _handlers.Add(new KeyValuePair<string, Action>(member.Member.Name, handler));
             return this;
         }
 

@@ -1,7 +1,6 @@
 // Stand-in for MvvmCross 5's view model (not served here), written from this project's calls:
 // Start, ShowViewModel<T>() / ShowViewModel<T>(object) and Close(IMvxViewModel). Requests and
 // close hints go to the registered IMvxViewDispatcher.
-using System;
 using System.ComponentModel;
 using MvvmCross.Core.Views;
 using MvvmCross.Platform;
@@ -24,12 +23,7 @@ namespace MvvmCross.Core.ViewModels
         /// </summary>
         protected bool ShowViewModel<TViewModel>(object parameterValuesObject = null) where TViewModel : IMvxViewModel
         {
-            return ShowViewModel(typeof(TViewModel), parameterValuesObject);
-        }
-
-        protected bool ShowViewModel(Type viewModelType, object parameterValuesObject = null)
-        {
-            var request = new MvxViewModelRequest(viewModelType, parameterValuesObject.ToSimplePropertyDictionary());
+            var request = new MvxViewModelRequest(typeof(TViewModel), parameterValuesObject.ToSimplePropertyDictionary());
             return Mvx.Resolve<IMvxViewDispatcher>().ShowViewModel(request);
         }
 
