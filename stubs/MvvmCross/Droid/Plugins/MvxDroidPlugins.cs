@@ -30,28 +30,24 @@ namespace MvvmCross.Plugins.File.Droid
 
 namespace MvvmCross.Plugins.Json
 {
-    /// <summary>Text serialization on Newtonsoft.Json.</summary>
-    public class MvxJsonConverter : IMvxJsonConverter
+    /// <summary>Text serialization on Newtonsoft.Json; the setup registers it as the IMvxTextSerializer.</summary>
+    public class MvxJsonConverter : IMvxTextSerializer
     {
         private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { Culture = CultureInfo.InvariantCulture };
 
         public string SerializeObject(object toSerialise) => JsonConvert.SerializeObject(toSerialise, Settings);
 
         public T DeserializeObject<T>(string inputText) => JsonConvert.DeserializeObject<T>(inputText, Settings);
-
-        public object DeserializeObject(Type type, string inputText) => JsonConvert.DeserializeObject(inputText, type, Settings);
     }
 }
 
 namespace MvvmCross.Plugins.Json.Droid
 {
+    /// <summary>Nothing in the app resolves the plugin's converter; the setup already registers the text serializer.</summary>
     public class Plugin : IMvxPlugin
     {
         public void Load()
         {
-            var converter = new MvxJsonConverter();
-            Mvx.RegisterSingleton<IMvxJsonConverter>(converter);
-            Mvx.RegisterSingleton<IMvxTextSerializer>(converter);
         }
     }
 }

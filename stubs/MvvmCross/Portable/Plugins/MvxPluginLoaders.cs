@@ -1,8 +1,6 @@
 // Stand-in for the portable parts of the MvvmCross 5 plugins this app bootstraps (not served
-// here): each loader has its platform adaption X.Droid.Plugin loaded by the plugin manager. The
-// interfaces of the plugins whose services the app resolves are here too.
+// here): each loader has its platform adaption X.Droid.Plugin loaded by the plugin manager.
 using MvvmCross.Platform;
-using MvvmCross.Platform.Platform;
 using MvvmCross.Platform.Plugins;
 
 namespace MvvmCross.Plugins.Color
@@ -27,10 +25,6 @@ namespace MvvmCross.Plugins.File
 
 namespace MvvmCross.Plugins.Json
 {
-    public interface IMvxJsonConverter : IMvxTextSerializer
-    {
-    }
-
     public class PluginLoader : IMvxPluginLoader
     {
         public static readonly PluginLoader Instance = new PluginLoader();
