@@ -2,7 +2,6 @@
 // NMAndroidSetup: the sequence that makes the container, the platform services, the plugins, the
 // app, the binding and the views, run once per process from the splash screen.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -37,8 +36,6 @@ namespace MvvmCross.Droid.Platform
             _applicationContext = applicationContext;
         }
 
-        protected Context ApplicationContext => _applicationContext;
-
         /// <summary>
         /// Runs the whole setup on the calling (main) thread: trace, a fresh container, platform
         /// services, plugins, the app, binding, views container, presenter and lifetime monitor.
@@ -56,7 +53,6 @@ namespace MvvmCross.Droid.Platform
             var serializer = new MvxJsonConverter();
             Mvx.RegisterSingleton<IMvxTextSerializer>(serializer);
             Mvx.RegisterSingleton<IMvxNavigationSerializer>(new MvxNavigationSerializer(serializer));
-            Mvx.RegisterSingleton<IMvxSingleViewModelCache>(new MvxSingleViewModelCache());
             Mvx.RegisterSingleton<IMvxMultipleViewModelCache>(new MvxMultipleViewModelCache());
             Mvx.RegisterSingleton<IMvxSavedStateConverter>(new MvxSavedStateConverter());
             InitializePlatformServices();
@@ -127,7 +123,7 @@ namespace MvvmCross.Droid.Platform
         /// Runs every bootstrap action of the setup's assembly: MvvmCross's own plugins first (the
         /// Messenger before the rest, as others' plugins resolve it), then the others by name.
         /// </summary>
-        protected virtual void PerformBootstrapActions()
+        private void PerformBootstrapActions()
         {
             var actions = GetType().Assembly.CreatableTypes()
                                    .Where(t => typeof(IMvxBootstrapAction).IsAssignableFrom(t))
@@ -193,7 +189,6 @@ namespace MvvmCross.Droid.Platform
 
     public interface IMvxSavedStateConverter
     {
-        IMvxBundle Read(Bundle bundle);
         void Write(Bundle bundle, IMvxBundle savedState);
     }
 
@@ -201,12 +196,6 @@ namespace MvvmCross.Droid.Platform
     public class MvxSavedStateConverter : IMvxSavedStateConverter
     {
         private const string ExtrasKey = "MvxSaveState";
-
-        public IMvxBundle Read(Bundle bundle)
-        {
-            var text = bundle?.GetString(ExtrasKey);
-            return text == null ? null : new MvxBundle(Mvx.Resolve<IMvxTextSerializer>().DeserializeObject<Dictionary<string, string>>(text));
-        }
 
         public void Write(Bundle bundle, IMvxBundle savedState)
         {

@@ -129,28 +129,6 @@ namespace MvvmCross.Droid.Views
         IMvxViewModel GetAndClear(Bundle bundle);
     }
 
-    /// <summary>Keeps the last view model saved with an activity's state, for that state's bundle.</summary>
-    public class MvxSingleViewModelCache : IMvxSingleViewModelCache
-    {
-        private const string BundleCacheKey = "__mvxVMCacheKey";
-
-        private IMvxViewModel _viewModel;
-        private int _counter;
-
-        public void Cache(IMvxViewModel toCache, Bundle bundle)
-        {
-            _viewModel = toCache;
-            bundle.PutInt(BundleCacheKey, ++_counter);
-        }
-
-        public IMvxViewModel GetAndClear(Bundle bundle)
-        {
-            var viewModel = _viewModel;
-            _viewModel = null;
-            return bundle != null && bundle.GetInt(BundleCacheKey, -1) == _counter ? viewModel : null;
-        }
-    }
-
     public interface IMvxMultipleViewModelCache
     {
         void Cache(IMvxViewModel toCache, string viewModelTag = "singleInstanceCache");

@@ -31,12 +31,7 @@ namespace MvvmCross.Core.ViewModels
 
     public class MvxBundle : IMvxBundle
     {
-        public MvxBundle(IDictionary<string, string> data = null)
-        {
-            Data = data ?? new Dictionary<string, string>();
-        }
-
-        public IDictionary<string, string> Data { get; }
+        public IDictionary<string, string> Data { get; } = new Dictionary<string, string>();
     }
 
     public interface IMvxViewModelTypeFinder
