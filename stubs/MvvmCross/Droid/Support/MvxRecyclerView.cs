@@ -8,7 +8,6 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.Windows.Input;
 using Android.Content;
-using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using MvvmCross.Binding.BindingContext;
@@ -49,11 +48,9 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
     public interface IMvxRecyclerAdapter
     {
         IEnumerable ItemsSource { get; set; }
-        int ItemTemplateId { get; set; }
         IMvxTemplateSelector ItemTemplateSelector { get; set; }
         ICommand ItemClick { get; set; }
         ICommand ItemLongClick { get; set; }
-        object GetItem(int position);
     }
 
     public class MvxRecyclerView : AndroidRecyclerView
@@ -71,10 +68,6 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
                 adapter.ItemTemplateId = context.Resources.GetIdentifier(template.TrimStart('@'), "layout", context.PackageName);
             }
             SetAdapter(adapter);
-        }
-
-        protected MvxRecyclerView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
         }
 
         /// <summary>A new adapter takes over the items, template and commands of the one it replaces.</summary>
@@ -109,22 +102,10 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
             set { Adapter.ItemsSource = value; }
         }
 
-        public int ItemTemplateId
-        {
-            get { return Adapter?.ItemTemplateId ?? 0; }
-            set { Adapter.ItemTemplateId = value; }
-        }
-
         public ICommand ItemClick
         {
             get { return Adapter?.ItemClick; }
             set { Adapter.ItemClick = value; }
-        }
-
-        public ICommand ItemLongClick
-        {
-            get { return Adapter?.ItemLongClick; }
-            set { Adapter.ItemLongClick = value; }
         }
     }
 
@@ -133,21 +114,8 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
         private IEnumerable _itemsSource;
         private IDisposable _subscription;
 
-        public MvxRecyclerAdapter() : this(MvxAndroidBindingContextHelpers.Current())
-        {
-        }
-
-        public MvxRecyclerAdapter(IMvxAndroidBindingContext bindingContext)
-        {
-            BindingContext = bindingContext;
-        }
-
-        protected MvxRecyclerAdapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-
         /// <summary>The context current when the adapter was made (the rows' inflater comes from it).</summary>
-        public IMvxAndroidBindingContext BindingContext { get; private set; }
+        public IMvxAndroidBindingContext BindingContext { get; } = MvxAndroidBindingContextHelpers.Current();
 
         public IMvxTemplateSelector ItemTemplateSelector { get; set; } = new MvxDefaultTemplateSelector();
 

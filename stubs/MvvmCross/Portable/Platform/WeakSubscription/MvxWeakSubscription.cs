@@ -10,31 +10,19 @@ namespace MvvmCross.Platform.WeakSubscription
     {
         private readonly WeakReference _source;
         private readonly WeakReference _target;
-        private readonly EventHandler<NotifyCollectionChangedEventArgs> _staticHandler;
         private readonly System.Reflection.MethodInfo _method;
 
+        /// <summary>The handler is an instance method (the adapter's).</summary>
         public MvxNotifyCollectionChangedEventSubscription(INotifyCollectionChanged source, EventHandler<NotifyCollectionChangedEventArgs> handler)
         {
             _source = new WeakReference(source);
-            if (handler.Target == null)
-            {
-                _staticHandler = handler;
-            }
-            else
-            {
-                _target = new WeakReference(handler.Target);
-                _method = handler.Method;
-            }
+            _target = new WeakReference(handler.Target);
+            _method = handler.Method;
             source.CollectionChanged += OnCollectionChanged;
         }
 
         private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (_staticHandler != null)
-            {
-                _staticHandler(sender, e);
-                return;
-            }
             var target = _target.Target;
             if (target == null)
             {
