@@ -29,16 +29,10 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
 
         public IMvxBindingContext BindingContext { get; set; }
 
-        public object DataContext
-        {
-            get { return BindingContext.DataContext; }
-            set { BindingContext.DataContext = value; }
-        }
-
         public IMvxViewModel ViewModel
         {
-            get { return DataContext as IMvxViewModel; }
-            set { DataContext = value; }
+            get { return BindingContext.DataContext as IMvxViewModel; }
+            set { BindingContext.DataContext = value; }
         }
 
         /// <summary>The layout is inflated with its MvxBind bindings to the view model.</summary>

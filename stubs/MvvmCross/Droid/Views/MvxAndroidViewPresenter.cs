@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Android.App;
 using Android.Content;
 using Android.OS;
 using MvvmCross.Core.ViewModels;
@@ -23,16 +22,10 @@ namespace MvvmCross.Droid.Views
 
     public class MvxAndroidViewPresenter : IMvxAndroidViewPresenter
     {
-        public MvxAndroidViewPresenter()
-        {
-        }
-
-        protected Activity Activity => Mvx.Resolve<IMvxAndroidCurrentTopActivity>().Activity;
-
         public virtual void Show(MvxViewModelRequest request)
         {
             var intent = Mvx.Resolve<IMvxAndroidViewsContainer>().GetIntentFor(request);
-            var activity = Activity;
+            var activity = Mvx.Resolve<IMvxAndroidCurrentTopActivity>().Activity;
             if (activity != null)
             {
                 activity.StartActivity(intent);
@@ -55,7 +48,7 @@ namespace MvvmCross.Droid.Views
         }
 
         /// <summary>Finishes the (newest) live activity whose view model this is.</summary>
-        public virtual void Close(IMvxViewModel viewModel)
+        private static void Close(IMvxViewModel viewModel)
         {
             var tracker = Mvx.Resolve<IMvxAndroidCurrentTopActivity>() as MvxAndroidActivityTracker;
             var activity = tracker?.LiveActivities.LastOrDefault(a => !a.IsFinishing && (a as IMvxView)?.ViewModel == viewModel);
@@ -97,7 +90,7 @@ namespace MvvmCross.Droid.Views
             return viewModelType != null && _views.TryGetValue(viewModelType, out viewType) ? viewType : null;
         }
 
-        public virtual Intent GetIntentFor(MvxViewModelRequest request)
+        public Intent GetIntentFor(MvxViewModelRequest request)
         {
             var viewType = GetViewType(request.ViewModelType);
             if (viewType == null)
@@ -112,7 +105,7 @@ namespace MvvmCross.Droid.Views
         }
 
         /// <summary>The request an intent carries, or null for an intent made elsewhere (the launcher's).</summary>
-        public virtual MvxViewModelRequest GetRequestFromIntent(Intent intent)
+        public MvxViewModelRequest GetRequestFromIntent(Intent intent)
         {
             var text = intent?.GetStringExtra(ExtrasKey);
             return text == null ? null : Mvx.Resolve<IMvxNavigationSerializer>().Serializer.DeserializeObject<MvxViewModelRequest>(text);

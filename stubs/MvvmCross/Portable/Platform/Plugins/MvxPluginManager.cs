@@ -25,13 +25,9 @@ namespace MvvmCross.Platform.Plugins
 
     public class MvxPluginManager : IMvxPluginManager
     {
-        private readonly string _platformName;
-        private readonly HashSet<Type> _loaded = new HashSet<Type>();
+        private const string PlatformName = "Droid";
 
-        public MvxPluginManager(string platformName = "Droid")
-        {
-            _platformName = platformName;
-        }
+        private readonly HashSet<Type> _loaded = new HashSet<Type>();
 
         public void EnsurePlatformAdaptionLoaded<T>() where T : IMvxPluginLoader
         {
@@ -43,8 +39,8 @@ namespace MvvmCross.Platform.Plugins
                 }
             }
 
-            var pluginTypeName = typeof(T).Namespace + "." + _platformName + ".Plugin";
-            var pluginType = FindType(typeof(T).Namespace + "." + _platformName, pluginTypeName);
+            var pluginTypeName = typeof(T).Namespace + "." + PlatformName + ".Plugin";
+            var pluginType = FindType(typeof(T).Namespace + "." + PlatformName, pluginTypeName);
             if (pluginType == null)
             {
                 throw new InvalidOperationException("No platform adaption " + pluginTypeName + " for " + typeof(T).FullName);
