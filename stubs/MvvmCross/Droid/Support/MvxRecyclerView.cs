@@ -28,11 +28,6 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView.ItemTemplates
     /// <summary>One layout for every item; its id is also the view type.</summary>
     public class MvxDefaultTemplateSelector : IMvxTemplateSelector
     {
-        public MvxDefaultTemplateSelector(int itemTemplateId = 0)
-        {
-            ItemTemplateId = itemTemplateId;
-        }
-
         public int ItemTemplateId { get; set; }
 
         public int GetItemViewType(object forItemObject) => ItemTemplateId;
@@ -50,7 +45,6 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
         IEnumerable ItemsSource { get; set; }
         IMvxTemplateSelector ItemTemplateSelector { get; set; }
         ICommand ItemClick { get; set; }
-        ICommand ItemLongClick { get; set; }
     }
 
     public class MvxRecyclerView : AndroidRecyclerView
@@ -85,7 +79,6 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
                 {
                     value.ItemTemplateSelector = existing.ItemTemplateSelector;
                     value.ItemClick = value.ItemClick ?? existing.ItemClick;
-                    value.ItemLongClick = value.ItemLongClick ?? existing.ItemLongClick;
                     if (existing.ItemsSource != null)
                     {
                         value.ItemsSource = existing.ItemsSource;
@@ -131,7 +124,8 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
 
         public ICommand ItemClick { get; set; }
 
-        public ICommand ItemLongClick { get; set; }
+        /// <summary>The host does not press long: nothing binds a long-click command.</summary>
+        public ICommand ItemLongClick => null;
 
         public IEnumerable ItemsSource
         {
@@ -191,8 +185,7 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
             var itemBindingContext = new MvxAndroidBindingContext(parent.Context, InflaterHolderFor(parent));
             return new MvxRecyclerViewHolder(InflateViewForHolder(parent, viewType, itemBindingContext), itemBindingContext)
             {
-                Click = ItemClick,
-                LongClick = ItemLongClick
+                Click = ItemClick
             };
         }
 
@@ -230,8 +223,6 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
     public interface IMvxRecyclerViewHolder : IMvxBindingContextOwner
     {
         object DataContext { get; set; }
-        ICommand Click { get; set; }
-        ICommand LongClick { get; set; }
         void OnViewRecycled();
     }
 
@@ -270,8 +261,11 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
             }
         }
 
-        /// <summary>The host does not press long; kept for the adapters that pass it on.</summary>
-        public ICommand LongClick { get; set; }
+        /// <summary>The host does not press long: the command the app's adapters pass on is not kept.</summary>
+        public ICommand LongClick
+        {
+            set { }
+        }
 
         private void OnItemViewClick(object sender, EventArgs e)
         {

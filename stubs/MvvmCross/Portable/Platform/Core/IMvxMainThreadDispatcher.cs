@@ -7,7 +7,7 @@ namespace MvvmCross.Platform.Core
 {
     public interface IMvxMainThreadDispatcher
     {
-        bool RequestMainThreadAction(Action action, bool maskExceptions = true);
+        bool RequestMainThreadAction(Action action);
     }
 
     /// <summary>Posts actions to a SynchronizationContext, or runs them at once where none is given.</summary>
@@ -20,7 +20,8 @@ namespace MvvmCross.Platform.Core
             _context = context;
         }
 
-        public bool RequestMainThreadAction(Action action, bool maskExceptions = true)
+        /// <summary>An exception the action throws is written to the trace, not passed on.</summary>
+        public bool RequestMainThreadAction(Action action)
         {
             Action run = () =>
             {
@@ -28,7 +29,7 @@ namespace MvvmCross.Platform.Core
                 {
                     action();
                 }
-                catch (Exception e) when (maskExceptions)
+                catch (Exception e)
                 {
                     Mvx.Error("Exception masked on the main thread: {0}", e);
                 }

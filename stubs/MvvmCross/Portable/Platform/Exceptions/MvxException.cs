@@ -8,9 +8,5 @@ namespace MvvmCross.Platform.Exceptions
         public MvxException(string message) : base(message)
         {
         }
-
-        public MvxException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
     }
 }
