@@ -121,8 +121,8 @@ namespace ZendaTra.UI.Droid
         {
             var bluetoothAdapter = Android.Bluetooth.BluetoothAdapter.DefaultAdapter;
             // Enables the adapter directly, without asking the user. DefaultAdapter is null on
-            // devices without Bluetooth.
-            if (!bluetoothAdapter.IsEnabled)
+            // devices without Bluetooth, which have nothing to turn on.
+            if (bluetoothAdapter != null && !bluetoothAdapter.IsEnabled)
             {
                 bluetoothAdapter.Enable();
             }
