@@ -91,11 +91,12 @@ namespace ZendaTra.UI.Droid
                 }
             }
 
-            // With no current value the first type is shown as checked, but _value stays null
-            // until the user changes the choice, so OK then reports null.
+            // With no current value the first type is shown as checked and taken as the value, so
+            // OK reports what is shown.
             if (_value == null && _radioButtons.Any())
             {
                 _radioButtons[0].Checked = true;
+                _value = _radioButtons[0].Text;
             }
 
             // The handler is attached after the first check is set, so that setup check does not
