@@ -124,9 +124,10 @@ namespace ZendaTra.UI.Droid
             // stops at 12.
             _maxIntegerValue = (int)_maxValue;
             _maxFractionValue = 9;
+            // Likewise the whole wheel starts at the whole part of the minimum: 0 for 0.1.
+            _minIntegerValue = (int)_minValue;
 
             _numberPickerInteger.MaxValue = _maxIntegerValue;
-            // The minimum fields are never assigned, so both wheels start at 0.
             _numberPickerInteger.MinValue = _minIntegerValue;
             _numberPickerFraction.MaxValue = _maxFractionValue;
             _numberPickerFraction.MinValue = _minFractionValue;
@@ -182,10 +183,12 @@ namespace ZendaTra.UI.Droid
                 _numberPickerFraction.MaxValue = 0;
                 _numberPickerFraction.MinValue = 0;
             }
-            else if (_numberPickerInteger.Value == 0)
+            else if (_numberPickerInteger.Value == _minIntegerValue)
             {
+                // At the smallest whole number the tenths start at the minimum's tenths, so with
+                // a minimum of 0.1 the tenths wheel of 0 starts at 1.
                 _numberPickerFraction.MaxValue = _maxFractionValue;
-                _numberPickerFraction.MinValue = 1;
+                _numberPickerFraction.MinValue = (int)(_minValue * 10) - (_minIntegerValue * 10);
             }
             else
             {
