@@ -133,9 +133,11 @@ namespace ZendaTra.UI.Droid
             _numberPickerFraction.MinValue = _minFractionValue;
 
             // The values are set before the range is narrowed, so the tenths wheel is limited
-            // according to the starting whole number.
+            // according to the starting whole number; the value is then read back from the
+            // wheels, so OK pressed untouched reports what they show.
             UpdatePickerValues();
             UpdatePickerRange();
+            _value = GetPickersValue();
 
             _numberPickerInteger.ValueChanged += OnPickerIntegerValueChanged;
             _numberPickerFraction.ValueChanged += OnPickerFractionValueChanged;
