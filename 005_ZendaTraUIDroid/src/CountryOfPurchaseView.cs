@@ -12,6 +12,8 @@ namespace ZendaTra.UI.Droid
     /// </summary>
     public class CountryOfPurchaseView : ConfigureDeviceBaseFragment<CountryOfPurchaseViewModel>
     {
+        private RecyclerView _dividedRecyclerView;
+
         public CountryOfPurchaseView()
         {
         }
@@ -31,9 +33,13 @@ namespace ZendaTra.UI.Droid
             base.OnStart();
 
             var recyclerView = View.FindViewById<RecyclerView>(Resource.Id.recyler_view);
-            // OnStart can run several times per view (e.g. after returning from background), and
-            // each call adds another divider decoration.
-            recyclerView.AddItemDecoration(new DividerItemDecoration(recyclerView.Context, DividerItemDecoration.Vertical));
+            // OnStart can run several times per view (e.g. after returning from background), so the
+            // divider decoration is added only once to each recycler view.
+            if (recyclerView != _dividedRecyclerView)
+            {
+                recyclerView.AddItemDecoration(new DividerItemDecoration(recyclerView.Context, DividerItemDecoration.Vertical));
+                _dividedRecyclerView = recyclerView;
+            }
         }
 
         protected override int ToolbarResourceId => Resource.Id.select_country_toolbar;
