@@ -52,8 +52,8 @@ namespace ZendaTra.UI.Droid
                 return false;
             }
 
-            // Every other key goes to DispatchKeyEvent, not to the base OnKeyPreIme.
-            return base.DispatchKeyEvent(e);
+            // Every other key goes to the base OnKeyPreIme, so the IME still gets it.
+            return base.OnKeyPreIme(keyCode, e);
         }
     }
 }
