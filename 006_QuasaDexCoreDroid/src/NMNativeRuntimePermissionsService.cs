@@ -127,10 +127,13 @@ namespace QuasaDex.Core.Droid
 
         private void RequestPermissions(string[] permissions, Action<PermissionResponse> action)
         {
-            // Without a live foreground activity nothing is requested and the action is not
-            // called.
+            // Without a live foreground activity nothing is requested; the action gets the
+            // current status (null for no permissions).
             if (CurrentActivity == null || CurrentActivity.IsFinishing || permissions == null)
+            {
+                action?.Invoke(GetCurrentPermissionsStatus(permissions));
                 return;
+            }
 
             var permissionResponse = CreatePermissionResponseForCurrentPermissionStatus(permissions);
 

@@ -4,6 +4,7 @@ using System.Threading;
 using Android.Hosting;
 using MvvmCross.Platform;
 using MvvmCross.Platform.IoC;
+using QuasaDex.Core.Droid;
 using Xunit;
 using ZendaTra.Core;
 using ZendaTra.TlcSensor;
@@ -142,6 +143,24 @@ namespace ZendaTra.Tests.App
             run.WaitFor("Level control TLC 01");
             run.Host.Tap("Level control TLC 01").Tap("country_select_name").Tap("Germany").Tap("Custom cylinder");
             return run;
+        }
+
+        /// <summary>Asked for while no screen of the app is shown, the location permission is answered with its state, not never.</summary>
+        [Fact]
+        public void APermissionAskedWithNoScreenShownIsAnswered()
+        {
+            MvxIoCProvider.Initialize();
+            using (var run = AppRun.Start(withBackend: false, settings: new HostSettings { GrantPermissionsWhenAsked = false }))
+            {
+                run.WaitFor("Update failed");
+                run.Host.Dialog("OK").Back();
+                Assert.Null(run.Host.TopActivity);
+
+                var location = new[] { Android.Manifest.Permission.AccessCoarseLocation, Android.Manifest.Permission.AccessFineLocation };
+                var response = run.Host.Call(() => Mvx.Resolve<INMNativeRuntimePermissionsService>().RequestPermissions(location));
+                Assert.True(response.Wait(5000));
+                Assert.False(response.Result.IsAllGranted);
+            }
         }
     }
 
