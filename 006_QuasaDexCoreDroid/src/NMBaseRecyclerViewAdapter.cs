@@ -195,14 +195,15 @@ namespace QuasaDex.Core.Droid
         }
 
         /// <summary>
-        /// Sums n + 2 per section; with sections of 3 and 0 rows the count is 5 + 2 = 7.
+        /// Sums n + 2 per cached section; with sections of 3 and 0 rows the count is 5 + 2 = 7, and
+        /// before any items source it is 0.
         /// </summary>
         public override int ItemCount
         {
             get
             {
                 var itemCount = 0;
-                for(var i = 0; i < this.Sections; i++)
+                for(var i = 0; i < _cachedSectionRowCounts.Count; i++)
                 {
                     itemCount += this.GetAdapterItemCountOfSection(i);
                 }
