@@ -142,10 +142,12 @@ namespace QuasaDex.Core.Droid
 
         protected virtual void OnSectionItemPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // A new Items collection is not resubscribed here, so later changes to it only arrive
-            // via this property event.
             if (e.PropertyName.Equals("Items"))
             {
+                // The section's new Items collection is followed in place of the old one.
+                this.UnregisterPropertyChangedEventsFromSections(new[] { sender });
+                this.RegisterPropertyChangedEventsForSections(new[] { sender });
+
                 // whole section is changed, refresh everything
                 NotifyAllDataChanged();
             }
