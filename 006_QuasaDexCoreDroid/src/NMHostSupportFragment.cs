@@ -18,7 +18,8 @@ namespace QuasaDex.Core.Droid
 		private const string IsVisibleSavedStateKey = "IsVisibleSavedStateKey";
 
 		/// <summary>
-		/// Defaults to true so a fresh fragment reports itself as shown on first start.
+		/// Defaults to true so a fresh fragment reports itself as shown on first start; hiding and
+		/// showing keep it current, so a hidden fragment stays unannounced when it starts again.
 		/// </summary>
 		private bool _wasFragmentVisibleBeforeDestroy = true;
 
@@ -79,6 +80,7 @@ namespace QuasaDex.Core.Droid
 		public override void OnHiddenChanged(bool hidden)
 		{
 			base.OnHiddenChanged(hidden);
+			_wasFragmentVisibleBeforeDestroy = !hidden;
 			if (hidden)
 			{
 				NotifyOnHidden();
