@@ -28,7 +28,7 @@ namespace QuasaDex.Core.Droid
                 case NMPermission.Storage:
                     return new[] { Android.Manifest.Permission.ReadExternalStorage, Android.Manifest.Permission.WriteExternalStorage };
                 case NMPermission.FineLocation:
-                    return new[] { Android.Manifest.Permission.AccessCoarseLocation };
+                    return new[] { Android.Manifest.Permission.AccessCoarseLocation, Android.Manifest.Permission.AccessFineLocation };
                 default:
                     throw new ArgumentException($"No Android permission configured for NMPermission {permission}", nameof(permission));
             }
