@@ -202,13 +202,14 @@ namespace QuasaDex.Core.Droid
         protected override void OnNavigationStackChanged(object sender, EventArgs e)
         {
             // Back to burger only when the stack shrank from more than one entry to one or none,
-            // e.g. 3 to 1; a shrink from 3 to 2 keeps the arrow.
+            // e.g. 3 to 1; a shrink from 3 to 2 keeps the arrow. To the arrow when it grows from
+            // one or none to two or more, e.g. 1 to 3.
             if ((this.NavigationStackCount <= 1 && this._previousNavigationStackCount > this.NavigationStackCount) &&
                 this._previousNavigationStackCount > 1)
             {
                 this.AnimateDrawerIndicatorToState(MenuDrawerToggleState.BurgerMenu);
             }
-            else if (this.NavigationStackCount == 2 && this._previousNavigationStackCount < this.NavigationStackCount)
+            else if (this.NavigationStackCount >= 2 && this._previousNavigationStackCount < 2)
             {
                 this.AnimateDrawerIndicatorToState(MenuDrawerToggleState.UpArrow);
             }
