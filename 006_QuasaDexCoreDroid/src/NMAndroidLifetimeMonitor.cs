@@ -25,6 +25,12 @@ namespace QuasaDex.Core.Droid
 		/// </summary>
 		private int _numberOfStartedActivities;
 
+		/// <summary>
+		/// True from the stop of an activity that a configuration change, such as a rotation,
+		/// restarts until its new instance starts; neither changes the count.
+		/// </summary>
+		private bool _isChangingConfigurations;
+
 		public NMAndroidApplicationState ApplicationState
 		{
 			get
@@ -50,6 +56,11 @@ namespace QuasaDex.Core.Droid
 		public override void OnStart(Activity activity)
 		{
 			base.OnStart(activity);
+			if (_isChangingConfigurations)
+			{
+				_isChangingConfigurations = false;
+				return;
+			}
 			// Only when coming back from background: a sensitive activity resumed from there is
 			// replaced by the splash screen.
 			if (_numberOfStartedActivities == 0 && ShouldPreventActivityResume(activity))
@@ -126,6 +137,11 @@ namespace QuasaDex.Core.Droid
 		public override void OnStop(Activity activity)
 		{
 			base.OnStop(activity);
+			if (activity.IsChangingConfigurations)
+			{
+				_isChangingConfigurations = true;
+				return;
+			}
 			_numberOfStartedActivities--;
 			if (_numberOfStartedActivities == 0)
 			{

@@ -81,6 +81,9 @@ namespace Android.App
 
 		public bool IsDestroyed { get; internal set; }
 
+		/// <summary>The stand-in's configuration never changes (no rotation), so no stop is one that restarts the activity.</summary>
+		public bool IsChangingConfigurations => false;
+
 		public virtual void SetContentView(int layoutResID)
 		{
 			_content.RemoveAllViews();
