@@ -109,9 +109,9 @@ namespace QuasaDex.Core.Droid
 		{
 			Type splashScreenType = GetSplashScreenType();
 			Intent intent = new Intent(activity, splashScreenType);
-			// ClearTask drops the existing task so the user cannot go back to the sensitive
-			// screen.
-			intent.AddFlags(ActivityFlags.ClearTask);
+			// ClearTask, which works only with NewTask, drops the existing task so the user cannot
+			// go back to the sensitive screen.
+			intent.AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
 			activity.StartActivity(intent);
 			activity.Finish();
 		}
