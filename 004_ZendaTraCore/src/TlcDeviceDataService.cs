@@ -108,8 +108,8 @@ namespace ZendaTra.Core
         }
 
         /// <summary>
-        /// Lists every file in the folder, so a leftover temp file with valid JSON is returned as a
-        /// device too; files that fail to parse are skipped and logged.
+        /// Lists the device files in the folder; leftover temp files are skipped, and so are files
+        /// that fail to parse, which are logged.
         /// </summary>
         public Task<IList<PairedTlcDevice>> GetAllCachedTlcDevices()
         {
@@ -125,6 +125,11 @@ namespace ZendaTra.Core
 
                         foreach (var file in fileList)
                         {
+                            if (!System.IO.Path.GetFileName(file).StartsWith(FilePrefix, StringComparison.Ordinal))
+                            {
+                                continue;
+                            }
+
                             string jsonContent;
                             if (_fileStore.TryReadTextFile(file, out jsonContent))
                             {
@@ -148,11 +153,16 @@ namespace ZendaTra.Core
 
         /// <summary>
         /// Signal strength is reset because a value read from disk is stale; only a live scan
-        /// should report one.
+        /// should report one. An empty file holds no device and fails as invalid JSON does.
         /// </summary>
         private PairedTlcDevice CreatePairedTlcDeviceFromJson(string json)
         {
             var tlcDevice = JsonConvert.DeserializeObject<PairedTlcDevice>(json);
+            if (tlcDevice == null)
+            {
+                throw new JsonSerializationException("The file holds no device.");
+            }
+
             tlcDevice.SignalStrength = SignalStrength.NoSignal;
             return tlcDevice;
         }

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using MvvmCross.Platform;
 using MvvmCross.Platform.IoC;
@@ -117,6 +119,31 @@ namespace ZendaTra.Tests.App
                 SensorSteps.Until(() => cache.GetTlcDevice(device.Id.ToString()).Result.SerialNumber == "SN-01");
                 Assert.False(string.IsNullOrEmpty(cache.GetTlcDevice(device.Id.ToString()).Result.SystemId));
                 Assert.True(kitchen.ConnectionCount > connections);
+            }
+        }
+
+        /// <summary>
+        /// Files an interrupted save leaves among the cached sensors (a device file left empty, a
+        /// copy still in its temp file) neither empty nor double the list.
+        /// </summary>
+        [Fact]
+        public void LeftoverCacheFilesNeitherEmptyNorDoubleTheList()
+        {
+            MvxIoCProvider.Initialize();
+            var kitchen = SensorSteps.NewSensor("01");
+            using (var run = SensorSteps.Start(kitchen, SensorSteps.NewSensor("02")))
+            {
+                SensorSteps.Pair(run, "TLC 01", "Kitchen");
+                kitchen.IsOn = false;
+                run.Host.Wait(1000);
+                var folder = Path.Combine(run.DataFolder, "files", "tlc_devices");
+                File.Copy(Directory.GetFiles(folder).Single(), Path.Combine(folder, "temp_tlc_device_" + Guid.NewGuid()));
+                File.WriteAllText(Path.Combine(folder, "tlc_device_" + Guid.NewGuid()), "");
+
+                run.Restart();
+
+                var screen = run.WaitFor("missing_device_name \"Kitchen\"");
+                Assert.Single(screen.Split('\n'), line => line.Contains("Kitchen"));
             }
         }
     }
