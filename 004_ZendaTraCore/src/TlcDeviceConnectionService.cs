@@ -225,18 +225,26 @@ namespace ZendaTra.Core
             return await Task.Run(async () =>
             {
                 var device = await ConnectToDevice(deviceId).ConfigureAwait(false);
-                var password = GetPasswordFromSecureUserPreferences(device);
+                try
+                {
+                    var password = GetPasswordFromSecureUserPreferences(device);
 
-                var rc4EncryptionService = _encryptionFactoryService.CreateIRc4EncryptionService();
-                InitializeEncryption(password, rc4EncryptionService);
+                    var rc4EncryptionService = _encryptionFactoryService.CreateIRc4EncryptionService();
+                    InitializeEncryption(password, rc4EncryptionService);
 
-                var miretoService = await GetMiretoI1Service(device).ConfigureAwait(false);
-                await InitializeMeasurement(miretoService).ConfigureAwait(false);
-                await TriggerMeasurement(miretoService).ConfigureAwait(false);
-                var measurementData = await GetMeasurementData(miretoService, rc4EncryptionService).ConfigureAwait(false);
+                    var miretoService = await GetMiretoI1Service(device).ConfigureAwait(false);
+                    await InitializeMeasurement(miretoService).ConfigureAwait(false);
+                    await TriggerMeasurement(miretoService).ConfigureAwait(false);
+                    var measurementData = await GetMeasurementData(miretoService, rc4EncryptionService).ConfigureAwait(false);
 
-                DisconnectFromDevice(device);
-                return measurementData;
+                    DisconnectFromDevice(device);
+                    return measurementData;
+                }
+                catch (Exception)
+                {
+                    DisconnectFromDevice(device);
+                    throw;
+                }
             });
         }
 
@@ -247,23 +255,32 @@ namespace ZendaTra.Core
                 cancellationToken.ThrowIfCancellationRequested();
 
                 var device = await ConnectToDevice(deviceId).ConfigureAwait(false);
-                DisconnectAndThrowIfCancellationRequested(cancellationToken, device);
+                try
+                {
+                    DisconnectAndThrowIfCancellationRequested(cancellationToken, device);
 
-                var password = GetPasswordFromSecureUserPreferences(device);
-                var rc4EncryptionService = _encryptionFactoryService.CreateIRc4EncryptionService();
-                InitializeEncryption(password, rc4EncryptionService);
+                    var password = GetPasswordFromSecureUserPreferences(device);
+                    var rc4EncryptionService = _encryptionFactoryService.CreateIRc4EncryptionService();
+                    InitializeEncryption(password, rc4EncryptionService);
 
-                var miretoService = await GetMiretoI1Service(device).ConfigureAwait(false);
-                DisconnectAndThrowIfCancellationRequested(cancellationToken, device);
+                    var miretoService = await GetMiretoI1Service(device).ConfigureAwait(false);
+                    DisconnectAndThrowIfCancellationRequested(cancellationToken, device);
 
-                await TriggerMeasurement(miretoService).ConfigureAwait(false);
-                DisconnectAndThrowIfCancellationRequested(cancellationToken, device);
+                    await TriggerMeasurement(miretoService).ConfigureAwait(false);
+                    DisconnectAndThrowIfCancellationRequested(cancellationToken, device);
 
-                var measurementData = await GetMeasurementData(miretoService, rc4EncryptionService).ConfigureAwait(false);
-                DisconnectAndThrowIfCancellationRequested(cancellationToken, device);
+                    var measurementData = await GetMeasurementData(miretoService, rc4EncryptionService).ConfigureAwait(false);
+                    DisconnectAndThrowIfCancellationRequested(cancellationToken, device);
 
-                DisconnectFromDevice(device);
-                return measurementData;
+                    DisconnectFromDevice(device);
+                    return measurementData;
+                }
+                catch (Exception ex) when (!(ex is System.OperationCanceledException))
+                {
+                    // A cancellation has already disconnected.
+                    DisconnectFromDevice(device);
+                    throw;
+                }
             });
         }
 
@@ -272,12 +289,20 @@ namespace ZendaTra.Core
             return await Task.Run(async () =>
             {
                 var device = await ConnectToDevice(deviceId).ConfigureAwait(false);
-                var deviceInformationService = await GetDeviceInformationService(device).ConfigureAwait(false);
+                try
+                {
+                    var deviceInformationService = await GetDeviceInformationService(device).ConfigureAwait(false);
 
-                var serialNumber = await GetSerialNumber(deviceInformationService).ConfigureAwait(false);
-                var systemId = await GetSystemId(deviceInformationService).ConfigureAwait(false);
-                await DisconnectFromDeviceAsync(device);
-                return new SerialNumberAndSystemId(serialNumber, systemId);
+                    var serialNumber = await GetSerialNumber(deviceInformationService).ConfigureAwait(false);
+                    var systemId = await GetSystemId(deviceInformationService).ConfigureAwait(false);
+                    await DisconnectFromDeviceAsync(device);
+                    return new SerialNumberAndSystemId(serialNumber, systemId);
+                }
+                catch (Exception)
+                {
+                    DisconnectFromDevice(device);
+                    throw;
+                }
             });
         }
 

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using Android.Hosting;
 using MvvmCross.Platform;
 using MvvmCross.Platform.IoC;
 using Xunit;
@@ -144,6 +147,117 @@ namespace ZendaTra.Tests.App
 
                 var screen = run.WaitFor("missing_device_name \"Kitchen\"");
                 Assert.Single(screen.Split('\n'), line => line.Contains("Kitchen"));
+            }
+        }
+
+        /// <summary>
+        /// A read that fails after connecting (the measurement of a refresh or of a cylinder
+        /// change, a missing serial number) still lets the sensor go.
+        /// </summary>
+        [Fact]
+        public void AFailedReadAfterConnectingLetsTheSensorGo()
+        {
+            MvxIoCProvider.Initialize();
+            var kitchen = SensorSteps.NewSensor("01");
+            var sensor = new FailingReadSensor(kitchen);
+            var settings = new HostSettings();
+            settings.Peripherals.Add(sensor);
+            using (var run = AppRun.Start(withBackend: false, settings: settings))
+            {
+                run.WaitFor("Update failed");
+                run.Host.Dialog("OK");
+                SensorSteps.Pair(run, "TLC 01", "Kitchen");
+                sensor.FailingRead = TlcConstants.MeasurementDataCharacteristicGuid;
+
+                var links = sensor.Links;
+                run.Host.Tap("paired_devices_refresh");
+                SensorSteps.Until(() => sensor.Links == links + 1);
+                SensorSteps.Until(() => sensor.OpenLinks == 0);
+
+                run.Host.Tap("Kitchen");
+                run.WaitFor("Edit cylinder");
+                run.Host.Tap("detail_initialize_measurement");
+                run.WaitFor("Mount the level control on a full cylinder");
+                run.Host.Dialog("OK");
+                SensorSteps.Until(() => sensor.Links == links + 2);
+                SensorSteps.Until(() => sensor.OpenLinks == 0);
+
+                run.Host.Back();
+                var cache = Mvx.Resolve<ITlcDeviceDataService>();
+                kitchen.IsOn = false;
+                run.Host.Wait(1000);
+                var device = cache.GetAllCachedTlcDevices().Result.Single();
+                device.SerialNumber = "";
+                cache.AddDeviceToCache(device).Wait();
+                sensor.FailingRead = TlcConstants.SerialNumberCharacteristicGuid;
+                kitchen.IsOn = true;
+                SensorSteps.Until(() => sensor.Links == links + 3);
+                SensorSteps.Until(() => sensor.OpenLinks == 0);
+            }
+        }
+
+        /// <summary>A sensor whose reads of one characteristic fail; it counts the links made to it and those still open.</summary>
+        private sealed class FailingReadSensor : ISimulatedPeripheral
+        {
+            private readonly Sensor _sensor;
+            private int _links;
+            private int _openLinks;
+
+            public FailingReadSensor(Sensor sensor)
+            {
+                _sensor = sensor;
+            }
+
+            public Guid FailingRead { get; set; }
+
+            public int Links => Volatile.Read(ref _links);
+
+            public int OpenLinks => Volatile.Read(ref _openLinks);
+
+            public string Address => _sensor.Address;
+
+            public string Name => _sensor.Name;
+
+            public int Rssi => _sensor.Rssi;
+
+            public bool IsOn => _sensor.IsOn;
+
+            public byte[] Advertisement => _sensor.Advertisement;
+
+            public IReadOnlyDictionary<Guid, Guid[]> Services => _sensor.Services;
+
+            public ISimulatedConnection Connect()
+            {
+                var link = _sensor.Connect();
+                if (link == null)
+                {
+                    return null;
+                }
+                Interlocked.Increment(ref _links);
+                Interlocked.Increment(ref _openLinks);
+                return new Link(this, link);
+            }
+
+            private sealed class Link : ISimulatedConnection
+            {
+                private readonly FailingReadSensor _owner;
+                private readonly ISimulatedConnection _link;
+
+                public Link(FailingReadSensor owner, ISimulatedConnection link)
+                {
+                    _owner = owner;
+                    _link = link;
+                }
+
+                public byte[] Read(Guid service, Guid characteristic) => characteristic == _owner.FailingRead ? null : _link.Read(service, characteristic);
+
+                public bool Write(Guid service, Guid characteristic, byte[] value) => _link.Write(service, characteristic, value);
+
+                public void Disconnect()
+                {
+                    Interlocked.Decrement(ref _owner._openLinks);
+                    _link.Disconnect();
+                }
             }
         }
     }
