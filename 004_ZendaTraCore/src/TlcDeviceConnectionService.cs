@@ -153,12 +153,18 @@ namespace ZendaTra.Core
 
         public IList<UnpairedTlcDevice> GetUnpairedTlcDevices()
         {
-            return new List<UnpairedTlcDevice>(_unpairedDevices);
+            lock (_unpairedDevicesLock)
+            {
+                return new List<UnpairedTlcDevice>(_unpairedDevices);
+            }
         }
 
         public IList<PairedTlcDevice> GetPairedTlcDevices()
         {
-            return new List<PairedTlcDevice>(_pairedDevices);
+            lock (_pairedDevicesLock)
+            {
+                return new List<PairedTlcDevice>(_pairedDevices);
+            }
         }
 
         public async Task<PairedTlcDevice> UpdatePairedTlcDeviceInformationWithCustomBottleDefinition(Guid deviceId, string deviceName, GasType gasType, int bottleWeightInGram, int gasLevelInPercent)
