@@ -205,42 +205,50 @@ namespace ZendaTra.Core
         }
 
         /// <summary>
-        /// Async void event handler: exceptions from the cache cannot reach the raiser, and the
-        /// relayed event fires only after the cache lookup completes.
+        /// Async void event handler: exceptions from the cache cannot reach the raiser, so a failed
+        /// cache read or write drops this report here, and the relayed event fires only after the
+        /// cache lookup completes.
         /// </summary>
         private async void OnPairedDeviceDiscovered(object sender, PairedTlcDeviceEventArgs args)
         {
-            PairedTlcDevice discoveredDevice = args.Device;
-
-            var pairedTlcDevice = await _tlcDeviceDataService.GetTlcDevice(args.Device.Id.ToString());
-            if (pairedTlcDevice != null)
+            try
             {
-                discoveredDevice.CountryCode = pairedTlcDevice.CountryCode;
-                discoveredDevice.FirmwareVersion = pairedTlcDevice.FirmwareVersion;
-                discoveredDevice.HardwareVersion = pairedTlcDevice.HardwareVersion;
-                discoveredDevice.DatabaseVersion = pairedTlcDevice.DatabaseVersion;
-                discoveredDevice.BottleWeightInGram = pairedTlcDevice.BottleWeightInGram;
-                discoveredDevice.SerialNumber = pairedTlcDevice.SerialNumber;
-                discoveredDevice.SystemId = pairedTlcDevice.SystemId;
+                PairedTlcDevice discoveredDevice = args.Device;
 
-                // On implausible readings the cached measurement replaces them and the cache is
-                // left untouched, so bad advertisement data never overwrites a stored file.
-                // Devices with no cached copy are cached as they are, even with implausible
-                // values.
-                if (AreValuesImplausible(discoveredDevice))
+                var pairedTlcDevice = await _tlcDeviceDataService.GetTlcDevice(args.Device.Id.ToString());
+                if (pairedTlcDevice != null)
                 {
-                    discoveredDevice.BatteryLevel = pairedTlcDevice.BatteryLevel;
-                    discoveredDevice.GasLevelInGram = pairedTlcDevice.GasLevelInGram;
-                    discoveredDevice.GasLevelInPercent = pairedTlcDevice.GasLevelInPercent;
-                    discoveredDevice.LastUpdatedTimeStamp = pairedTlcDevice.LastUpdatedTimeStamp;
+                    discoveredDevice.CountryCode = pairedTlcDevice.CountryCode;
+                    discoveredDevice.FirmwareVersion = pairedTlcDevice.FirmwareVersion;
+                    discoveredDevice.HardwareVersion = pairedTlcDevice.HardwareVersion;
+                    discoveredDevice.DatabaseVersion = pairedTlcDevice.DatabaseVersion;
+                    discoveredDevice.BottleWeightInGram = pairedTlcDevice.BottleWeightInGram;
+                    discoveredDevice.SerialNumber = pairedTlcDevice.SerialNumber;
+                    discoveredDevice.SystemId = pairedTlcDevice.SystemId;
 
-                    PairedTlcDeviceDetected?.Invoke(this, args);
-                    return;
+                    // On implausible readings the cached measurement replaces them and the cache is
+                    // left untouched, so bad advertisement data never overwrites a stored file.
+                    // Devices with no cached copy are cached as they are, even with implausible
+                    // values.
+                    if (AreValuesImplausible(discoveredDevice))
+                    {
+                        discoveredDevice.BatteryLevel = pairedTlcDevice.BatteryLevel;
+                        discoveredDevice.GasLevelInGram = pairedTlcDevice.GasLevelInGram;
+                        discoveredDevice.GasLevelInPercent = pairedTlcDevice.GasLevelInPercent;
+                        discoveredDevice.LastUpdatedTimeStamp = pairedTlcDevice.LastUpdatedTimeStamp;
+
+                        PairedTlcDeviceDetected?.Invoke(this, args);
+                        return;
+                    }
                 }
-            }
 
-            await _tlcDeviceDataService.AddDeviceToCache(discoveredDevice);
-            PairedTlcDeviceDetected?.Invoke(this, args);
+                await _tlcDeviceDataService.AddDeviceToCache(discoveredDevice);
+                PairedTlcDeviceDetected?.Invoke(this, args);
+            }
+            catch (Exception)
+            {
+                // The device's next advertisement is reported again.
+            }
         }
 
         /// <summary>
