@@ -151,7 +151,8 @@ namespace ZendaTra.Core
         }
 
         /// <summary>
-        /// All removals share one transaction, so either every listed entry is deleted or none is.
+        /// All removals share one transaction, so either every listed entry is deleted or none is;
+        /// an id with no stored entry (already removed) is skipped.
         /// </summary>
         public Task DeleteAllById(IList<Guid> eventIds)
         {
@@ -166,8 +167,10 @@ namespace ZendaTra.Core
                                 realm.All<TrackingEventEntry>()
                                     .Where(e => e.EventId == eventId.ToString())
                                     .FirstOrDefault();
-                            // An id with no matching entry gives null here.
-                            realm.Remove(trackingEventEntry);
+                            if (trackingEventEntry != null)
+                            {
+                                realm.Remove(trackingEventEntry);
+                            }
                         }
                         transaction.Commit();
                     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
@@ -80,6 +81,23 @@ namespace ZendaTra.Tests.App
                 run.Host.Tap("country_select_name").Tap("France");
                 run.WaitFor("Butane 13 kg");
                 run.WaitFor("@bottle_fallback");
+            }
+        }
+
+        /// <summary>Deleting stored events skips an id whose event is already gone and still deletes the others.</summary>
+        [Fact]
+        public void DeletingEventsSkipsAnIdAlreadyRemoved()
+        {
+            using (var run = AppRun.Start(withBackend: false))
+            {
+                run.WaitFor("Update failed");
+                var events = Mvx.Resolve<ITrackingDataService>();
+                var stored = new TrackingEvent(Guid.NewGuid(), "EV_MeasureRefresh", null, DateTime.UtcNow, Guid.NewGuid(), false);
+                events.InsertOrReplaceEventWithFailureTimeStamp(stored, DateTime.UtcNow).Wait();
+
+                events.DeleteAllById(new List<Guid> { stored.EventId, Guid.NewGuid() }).Wait();
+
+                Assert.DoesNotContain(events.GetAllEvents().Result, e => e.EventId == stored.EventId);
             }
         }
     }
