@@ -71,15 +71,21 @@ namespace ZendaTra.Core
                 try
                 {
                     await _trackingBackendService.SendEventToBackend(oldestUnsentEvent);
+                    // Sent: if reading the next event fails, there is nothing to write back.
+                    oldestUnsentEvent = null;
 
                     oldestUnsentEvent = await _trackingDataService.GetAndRemoveOldestEventWithoutSendFailure();
                 }
                 catch (Exception)
                 {
-                    // The event was removed from storage before sending, so it must be written
-                    // back here or it would be lost.
-                    await _trackingDataService.InsertOrReplaceEventWithFailureTimeStamp(oldestUnsentEvent,
-                        DateTime.UtcNow);
+                    // An event that was removed from storage but not sent must be written back
+                    // here or it would be lost.
+                    if (oldestUnsentEvent != null)
+                    {
+                        await _trackingDataService.InsertOrReplaceEventWithFailureTimeStamp(oldestUnsentEvent,
+                            DateTime.UtcNow);
+                    }
+
                     lock (_isProcessingPendingEventsLock)
                     {
                         _isProcessingPendingEvents = false;
@@ -97,13 +103,18 @@ namespace ZendaTra.Core
                 try
                 {
                     await _trackingBackendService.SendEventToBackend(nextFailedSentEvent);
+                    nextFailedSentEvent = null;
 
                     nextFailedSentEvent = await _trackingDataService.GetAndRemoveEventWithOldestSendFailureTimeStamp();
                 }
                 catch (Exception)
                 {
-                    await _trackingDataService.InsertOrReplaceEventWithFailureTimeStamp(nextFailedSentEvent,
-                        DateTime.UtcNow);
+                    if (nextFailedSentEvent != null)
+                    {
+                        await _trackingDataService.InsertOrReplaceEventWithFailureTimeStamp(nextFailedSentEvent,
+                            DateTime.UtcNow);
+                    }
+
                     break; // we need to break here to not create an endless loop
                 }
             }
