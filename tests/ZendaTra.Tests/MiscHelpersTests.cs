@@ -152,5 +152,13 @@ namespace ZendaTra.Tests
             Assert.False(VersionUtils.IsVersionNewerComparedToCurrentVersion("2.0", "2.0"));
             Assert.False(VersionUtils.IsVersionNewerComparedToCurrentVersion(null, "2.0"));
         }
+
+        [Fact]
+        public void Uri_GetParameters_RepeatedKeyKeepsItsLastValue()
+        {
+            var parameters = new Uri("http://x.de/list?tag=gas&tag=propane&id=7").GetParameters();
+            Assert.Equal("propane", parameters["tag"]);
+            Assert.Equal("7", parameters["id"]);
+        }
     }
 }

@@ -24,9 +24,10 @@ namespace QuasaDex.Misc.Core.ExtensionMethods
         {
             var parms = new Dictionary<string, string>();
 
-            // Query holds the leading "?", so a present query splits into two parts; an empty
-            // query gives one part and the method returns null instead of an empty dictionary.
-            var split = url.Query.Split('?');
+            // Query holds the leading "?", so a present query splits at it into two parts (a "?"
+            // inside a value stays in the value); an empty query gives one part and the method
+            // returns null instead of an empty dictionary.
+            var split = url.Query.Split(new[] { '?' }, 2);
 
             if (split.Length == 2)
             {
@@ -35,14 +36,14 @@ namespace QuasaDex.Misc.Core.ExtensionMethods
                 foreach (var entry in entries)
                 {
                     var parts = entry.Split('=');
-                    // Entries without exactly one "=" are skipped. A repeated key throws from
-                    // Dictionary.Add.
+                    // Entries without exactly one "=" are skipped. A repeated key keeps its last
+                    // value.
                     if (parts.Length == 2)
                     {
                         var key = Uri.UnescapeDataString(parts[0]);
                         var value = Uri.UnescapeDataString(parts[1]);
 
-                        parms.Add(key, value);
+                        parms[key] = value;
                     }
                 }
             }
@@ -69,9 +70,9 @@ namespace QuasaDex.Misc.Core.ExtensionMethods
         {
             if (url.Contains("?" + key + "=") || url.Contains("&" + key + "="))
             {
-                // Replaces the existing value up to the next "?" or "&"; an empty existing value
-                // is not matched and is left as is.
-                return Regex.Replace(url, "([?&]" + Regex.Escape(key) + ")=[^?&]+", "$1=" + value.Replace("$", "$$"));
+                // Replaces the existing value, empty or not, up to the next "&" (a "?" inside a
+                // value belongs to the value).
+                return Regex.Replace(url, "([?&]" + Regex.Escape(key) + ")=[^&]*", "$1=" + value.Replace("$", "$$"));
             }
 
             return url + (url.Contains("?") ? "&" : "?") + key + "=" + value;
