@@ -106,10 +106,14 @@ namespace QuasaDex.Misc.Core
 
             // Linking the caller's token to a private source lets one consumer cancel its own
             // continuation without touching the shared task or other consumers.
-            cancellationToken.Register(() => continuationSpecificCancellationTokenSource.Cancel());
+            var registration = cancellationToken.Register(() => continuationSpecificCancellationTokenSource.Cancel());
 
             return baseTask.ContinueWith(previousTask =>
             {
+                // Once the continuation runs the caller's token can no longer stop it, so the
+                // registration is released instead of living as long as the token.
+                registration.Dispose();
+
                 if (onContinue != null)
                 {
                     onContinue.Invoke();
