@@ -64,7 +64,9 @@ namespace QuasaDex.LazyLoading.Core
             try
             {
                 // Failures from the load, including a failed platform load, land in the catch
-                // below; cancellation is already swallowed inside StartLoadRequest.
+                // below; cancellation is already swallowed inside StartLoadRequest, as is the
+                // failure of a load that was cancelled or replaced by a newer request for the view,
+                // so no fallback overwrites the newer request's image.
                 await LoadImageInternalAsync(imageUrl, imageView, scaleImage, onImageSet, allowCachedResult, cacheKeyPrefix, clearImageViewBeforeLoad, backupKey);
             }
             catch (Exception)
@@ -185,7 +187,7 @@ namespace QuasaDex.LazyLoading.Core
                     }
                 }
             }
-            catch (OperationCanceledException)
+            catch (Exception exception) when (exception is OperationCanceledException || loadRequest.CancellationToken.IsCancellationRequested)
             {
                 NMLog.Log(LogTag, "load cancelled for image view {0} from {1} for image size {2}", loadRequest.ImageView.GetHashCode(), loadRequest.SourceUri, loadRequest.ImageSize);
             }

@@ -166,5 +166,33 @@ namespace ZendaTra.Tests
             Assert.Null(view.Image);
             Assert.Null(((NMScalingDiskImageCache<TestImage>)Mvx.Resolve<INMImageCache<TestImage>>()).GetCachedImageFilePathForUrl(url, null, view.Size));
         }
+
+        /// <summary>The load that carries a backup key waits until the test lets it fail.</summary>
+        public class HeldBackupKeyLoadService : TestLazyLoadingService
+        {
+            public readonly TaskCompletionSource<TestImage> HeldLoad = new TaskCompletionSource<TestImage>();
+
+            protected override Task<TestImage> LoadAndResizePlatformImageAsync(Uri url, NMImageSize size, bool allowCachedResult, string cacheKeyPrefix, string backupKey, CancellationToken cancellationToken)
+            {
+                return backupKey != null ? HeldLoad.Task : base.LoadAndResizePlatformImageAsync(url, size, allowCachedResult, cacheKeyPrefix, backupKey, cancellationToken);
+            }
+        }
+
+        [Fact]
+        public async Task LoadImageAsync_ViewReusedForAnotherUrl_FailureOfTheEarlierLoadKeepsTheNewerImage()
+        {
+            Register();
+            var lazy = new HeldBackupKeyLoadService();
+            var view = new TestImageView();
+            TestImage newer = null;
+
+            var earlier = lazy.LoadImageAsync(Url("/img/earlier.png"), view, backupKey: "bk");
+            await lazy.LoadImageAsync(Url("/img/newer.png"), view, onImageSet: image => newer = image);
+            lazy.HeldLoad.SetException(new System.Net.Http.HttpRequestException("connection lost"));
+            await earlier;
+
+            Assert.NotNull(newer);
+            Assert.Same(newer, view.Image);
+        }
     }
 }
