@@ -62,8 +62,8 @@ namespace ZendaTra.Core
                                     databaseUpdateInfo.AvailableDatabaseVersion,
                                     _bottlesInfoDataService.GetDBVersion());
 
-                    // The download writes straight over database.db, so a failure partway can
-                    // leave a partial file.
+                    // The download goes to a temporary file that replaces database.db only once
+                    // it is complete, so a failure partway leaves the installed database as it was.
                     await UpdateDatabase(databaseUpdateInfo.DatabaseDownloadUrl);
 
                     Mvx.TaggedTrace("DATABASE", "Update has been downloaded successfully");
@@ -141,11 +141,15 @@ namespace ZendaTra.Core
                     httpResponseMessage.EnsureSuccessStatusCode();
                     using (Stream httpStream = await httpResponseMessage.Content.ReadAsStreamAsync())
                     {
-                        using (Stream fileStream = _fileStore.OpenWrite("database.db"))
+                        using (Stream fileStream = _fileStore.OpenWrite("database.db.download"))
                         {
                             // Synchronous copy on the response stream; it blocks the calling
                             // thread for the length of the download.
                             httpStream.CopyTo(fileStream);
+                        }
+                        if (!_fileStore.TryMove("database.db.download", "database.db", true))
+                        {
+                            throw new IOException("The downloaded database could not replace database.db");
                         }
                     }
                 }
