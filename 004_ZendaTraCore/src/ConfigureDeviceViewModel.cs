@@ -604,6 +604,9 @@ namespace ZendaTra.Core
                     Items = new List<BaseViewItem>()
                 };
                 var bottlesInfo = _bottlesInfoProcessService.GetBottleTypesWithCountryCode(SelectedCountryCode);
+                // A predefined cylinder counts as selected only while the country lists it, as the
+                // items below show.
+                _isPredefinedCylinderSelected = bottlesInfo.Any(b => b.BottleType == _selectedBottleType);
                 foreach (var bottleInfo in bottlesInfo)
                 {
                     cylinderTypeListSection.Items.Add(new BottleTypeViewItem()
