@@ -114,7 +114,7 @@ namespace ZendaTra.Core
             _gasLevelInGram = gasLevelInGramTemp;
 
             _batteryLevel = Convert.ToUInt16(decryptedData[3]);
-            _temperature = Convert.ToInt16(decryptedData[4]);
+            _temperature = (sbyte)decryptedData[4];
 
             var statusByte = decryptedData[6];
             var measurementQuality = MeasurementQuality.Undefined;
