@@ -522,8 +522,8 @@ namespace ZendaTra.Core
         {
             var updated = false;
             var index = 0;
-            // When the list is empty index stays 0 and updated false, and the append below then
-            // dereferences a null list.
+            // When the list has no sensor rows yet, updated stays false and the list is built
+            // anew below with this sensor.
             if (PairedDevicesViewItems != null)
             {
                 for (index = 0; index < PairedDevicesViewItems.Count; index++)
@@ -563,8 +563,16 @@ namespace ZendaTra.Core
                     showBatteryAlert = true;
                 }
 
-                // Otherwise, we add it
-                PairedDevicesViewItems.Add(CreateDeviceViewItem(device, cached: false));
+                // Otherwise, we add it; the first sensor gets the list's sensor section, which
+                // the empty list lacks.
+                if (PairedDevicesViewItems == null || !PairedDevicesViewItems.OfType<DeviceViewItem>().Any())
+                {
+                    InitializeListWithViewItems(CreateDeviceViewItems(new List<PairedTlcDevice> { device }, cached: false));
+                }
+                else
+                {
+                    PairedDevicesViewItems.Add(CreateDeviceViewItem(device, cached: false));
+                }
             }
 
             if (showBatteryAlert)
