@@ -214,11 +214,18 @@ namespace ZendaTra.Core
                     try
                     {
                         // "D" requires the hyphenated 36-character Guid form; other formats throw
-                        // and end in the empty catch.
+                        // and end in the catch below.
                         await _tlcDeviceProcessService.InitializeMeasurement(Guid.ParseExact(this._deviceId, "D"));
                         await UpdateDisplayedDeviceInformationWithDataFromCache();
                     }
-                    catch (Exception) { }
+                    catch (Exception exc)
+                    {
+                        // The failure is logged and the user told that the sensor could not be
+                        // reached; the spinner is closed before the alert.
+                        _exceptionReportingService.ReportException(exc, false);
+                        IsMeasurementInitializationInProgress = false;
+                        await _alertService.ShowInfoAlertAsync(ConnectionInfoTitleLabel, ConnectionInfoMessageLabel, "OK");
+                    }
                     finally
                     {
                         // Always reset so the loading overlay cannot stay visible after a failure.
