@@ -104,14 +104,13 @@ namespace ZendaTra.Core
         // in the process
         private async Task<string> RequestJsonString(string jsonUrl)
         {
-            // The info request does not call EnsureSuccessStatusCode, so an error response body
-            // reaches the JSON parser.
             HttpClient httpClient = _httpClientPool.GetOrCreateHttpClient();
 
             using (HttpRequestMessage httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, jsonUrl))
             {
                 using (HttpResponseMessage httpResponseMessage = await httpClient.SendAsync(httpRequestMessage))
                 {
+                    httpResponseMessage.EnsureSuccessStatusCode();
                     using (Stream jsonStream = await httpResponseMessage.Content.ReadAsStreamAsync())
                     {
                         using (StreamReader streamReader = new StreamReader(jsonStream))
