@@ -690,7 +690,8 @@ namespace ZendaTra.Core
 
             IsRefreshingDevices = false;
             _triggerMeasurementTokenSource = null;
-            if (!isCanceled)
+            // A cancellation after the last measurement finished also leaves scanning stopped.
+            if (!isCanceled && !triggerMeasurementCancellationToken.IsCancellationRequested)
             {
                 _tlcDeviceProcessService.StartScanningForPairedTlcDevices();
             }
@@ -791,6 +792,9 @@ namespace ZendaTra.Core
                 {
                     _isGettingSerialNumberForDevice = false;
                 }
+
+                // An id queued while this loop was ending found it still running; it is taken now.
+                ProcessPendingDevicesWithoutSerialNumberOrSystemId();
             });
         }
 
