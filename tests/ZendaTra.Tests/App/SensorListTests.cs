@@ -125,6 +125,54 @@ namespace ZendaTra.Tests.App
             }
         }
 
+        /// <summary>A paired sensor the list does not hold yet (its cached record is gone) gets a row when it reports.</summary>
+        [Fact]
+        public void APairedSensorMissingFromTheEmptyListGetsARow()
+        {
+            MvxIoCProvider.Initialize();
+            var kitchen = SensorSteps.NewSensor("01");
+            using (var run = SensorSteps.Start(kitchen, SensorSteps.NewSensor("02")))
+            {
+                SensorSteps.Pair(run, "TLC 01", "Kitchen");
+                kitchen.IsOn = false;
+                run.Host.Wait(1000);
+                var cache = Mvx.Resolve<ITlcDeviceDataService>();
+                cache.DeleteDeviceFromCache(cache.GetAllCachedTlcDevices().Result.Single().Id).Wait();
+                run.Host.Tap("Instructions").Back();
+                run.WaitFor("No level controls");
+
+                kitchen.IsOn = true;
+
+                var screen = run.WaitFor("paired_device_name \"Kitchen\"");
+                Assert.DoesNotContain("No level controls", screen);
+            }
+        }
+
+        /// <summary>An initialisation reads a temperature below zero; one that fails is shown.</summary>
+        [Fact]
+        public void InitialisingReadsATemperatureBelowZero_AFailureIsShown()
+        {
+            MvxIoCProvider.Initialize();
+            var settings = SensorSteps.Settings("01");
+            settings.Temperature = -5;
+            var kitchen = new Sensor(settings);
+            using (var run = SensorSteps.Start(kitchen, SensorSteps.NewSensor("02")))
+            {
+                SensorSteps.Pair(run, "TLC 01", "Kitchen");
+                var device = Mvx.Resolve<ITlcDeviceDataService>().GetAllCachedTlcDevices().Result.Single();
+                Assert.Equal(-5, Mvx.Resolve<ITlcDeviceProcessService>().InitializeMeasurement(device.Id).Result.Temperature);
+
+                run.Host.Tap("Kitchen");
+                run.WaitFor("Edit cylinder");
+                run.Host.Tap("detail_initialize_measurement");
+                run.WaitFor("Mount the level control on a full cylinder");
+                kitchen.IsOn = false;
+                run.Host.Dialog("OK");
+
+                run.WaitFor("Dialog: No connection", 20000);
+            }
+        }
+
         /// <summary>
         /// Files an interrupted save leaves among the cached sensors (a device file left empty, a
         /// copy still in its temp file) neither empty nor double the list.

@@ -162,6 +162,24 @@ namespace ZendaTra.Tests.App
                 Assert.False(response.Result.IsAllGranted);
             }
         }
+
+        /// <summary>A cylinder picked for one country and left behind by a change of country is not saved.</summary>
+        [Fact]
+        public void ACylinderPickedForAnotherCountryIsNotSaved()
+        {
+            MvxIoCProvider.Initialize();
+            var kitchen = SensorSteps.NewSensor("01");
+            using (var run = SensorSteps.Start(kitchen, SensorSteps.NewSensor("02")))
+            {
+                run.Host.Tap("paired_devices_add");
+                run.WaitFor("Level control TLC 01");
+                run.Host.Tap("Level control TLC 01").Tap("country_select_name").Tap("Germany").Tap("Propane 11 kg");
+                run.Host.Tap("country_select_name").Tap("France").Menu("save_device_configuration");
+
+                run.WaitFor("No cylinder selected");
+                Assert.True(kitchen.IsInPairingMode);
+            }
+        }
     }
 
     /// <summary>The steps the sensor tests share.</summary>
