@@ -229,8 +229,9 @@ namespace ZendaTra.Tests.App
                 run.Host.Dialog("OK");
                 SensorSteps.Until(() => sensor.Links == links + 2);
                 SensorSteps.Until(() => sensor.OpenLinks == 0);
+                run.WaitFor("Dialog: No connection");
 
-                run.Host.Back();
+                run.Host.Dialog("OK").Back();
                 var cache = Mvx.Resolve<ITlcDeviceDataService>();
                 kitchen.IsOn = false;
                 run.Host.Wait(1000);
