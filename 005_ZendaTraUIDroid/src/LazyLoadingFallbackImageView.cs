@@ -69,9 +69,11 @@ namespace ZendaTra.UI.Droid
                     if (attr == Resource.Styleable.LazyLoadingFallbackImageView_fallback_image)
                     {
                         _fallbackImageDrawable = typedArray.GetDrawable(attr);
-                        return;
+                        break;
                     }
                 }
+
+                typedArray.Recycle();
             }
         }
     }

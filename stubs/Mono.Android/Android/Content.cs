@@ -341,6 +341,11 @@ namespace Android.Content.Res
 		public int GetIndex(int at) => Enumerable.Range(0, _values.Length).Where(i => _values[i] != null).ElementAt(at);
 
 		public Drawable GetDrawable(int index) => _values[index] == null ? null : ResourceDrawable.Of(AppRuntime.Resources.Reference(_values[index]));
+
+		/// <summary>Hands the array back to Android's pool; the stand-in pools nothing.</summary>
+		public void Recycle()
+		{
+		}
 	}
 
 	public class ColorStateList : Java.Lang.Object
