@@ -21,9 +21,8 @@ namespace ZendaTra.Tests.App
         {
             MvxIoCProvider.Initialize();
             var kitchen = SensorSteps.NewSensor("01");
-            using (var run = SensorSteps.Start(kitchen, SensorSteps.NewSensor("02")))
+            using (var run = SensorSteps.StartWithKitchen(kitchen))
             {
-                SensorSteps.Pair(run, "TLC 01", "Kitchen");
                 kitchen.Level = 50;
                 run.WaitFor("paired_device_level \"50 %\"");
 
@@ -71,9 +70,8 @@ namespace ZendaTra.Tests.App
         {
             MvxIoCProvider.Initialize();
             var kitchen = SensorSteps.NewSensor("01");
-            using (var run = SensorSteps.Start(kitchen, SensorSteps.NewSensor("02")))
+            using (var run = SensorSteps.StartWithKitchen(kitchen))
             {
-                SensorSteps.Pair(run, "TLC 01", "Kitchen");
                 run.Host.Tap("Kitchen");
                 var screen = run.WaitFor("Edit cylinder");
                 Assert.Contains("Title: Kitchen", screen);
@@ -105,9 +103,8 @@ namespace ZendaTra.Tests.App
         {
             MvxIoCProvider.Initialize();
             var kitchen = SensorSteps.NewSensor("01");
-            using (var run = SensorSteps.Start(kitchen, SensorSteps.NewSensor("02")))
+            using (var run = SensorSteps.StartWithKitchen(kitchen))
             {
-                SensorSteps.Pair(run, "TLC 01", "Kitchen");
                 var cache = Mvx.Resolve<ITlcDeviceDataService>();
                 kitchen.IsOn = false;
                 run.Host.Wait(1000);
@@ -131,9 +128,8 @@ namespace ZendaTra.Tests.App
         {
             MvxIoCProvider.Initialize();
             var kitchen = SensorSteps.NewSensor("01");
-            using (var run = SensorSteps.Start(kitchen, SensorSteps.NewSensor("02")))
+            using (var run = SensorSteps.StartWithKitchen(kitchen))
             {
-                SensorSteps.Pair(run, "TLC 01", "Kitchen");
                 kitchen.IsOn = false;
                 run.Host.Wait(1000);
                 var cache = Mvx.Resolve<ITlcDeviceDataService>();
@@ -156,9 +152,8 @@ namespace ZendaTra.Tests.App
             var settings = SensorSteps.Settings("01");
             settings.Temperature = -5;
             var kitchen = new Sensor(settings);
-            using (var run = SensorSteps.Start(kitchen, SensorSteps.NewSensor("02")))
+            using (var run = SensorSteps.StartWithKitchen(kitchen))
             {
-                SensorSteps.Pair(run, "TLC 01", "Kitchen");
                 var device = Mvx.Resolve<ITlcDeviceDataService>().GetAllCachedTlcDevices().Result.Single();
                 Assert.Equal(-5, Mvx.Resolve<ITlcDeviceProcessService>().InitializeMeasurement(device.Id).Result.Temperature);
 
@@ -182,9 +177,8 @@ namespace ZendaTra.Tests.App
         {
             MvxIoCProvider.Initialize();
             var kitchen = SensorSteps.NewSensor("01");
-            using (var run = SensorSteps.Start(kitchen, SensorSteps.NewSensor("02")))
+            using (var run = SensorSteps.StartWithKitchen(kitchen))
             {
-                SensorSteps.Pair(run, "TLC 01", "Kitchen");
                 kitchen.IsOn = false;
                 run.Host.Wait(1000);
                 var folder = Path.Combine(run.DataFolder, "files", "tlc_devices");

@@ -212,6 +212,14 @@ namespace ZendaTra.Tests.App
             return run;
         }
 
+        /// <summary>Starts with this sensor (TLC 01) and TLC 02 near the phone and pairs TLC 01 as "Kitchen".</summary>
+        public static AppRun StartWithKitchen(Sensor kitchen)
+        {
+            var run = Start(kitchen, NewSensor("02"));
+            Pair(run, "TLC 01", "Kitchen");
+            return run;
+        }
+
         /// <summary>Adds the sensor from the scan list with Germany's 11 kg propane cylinder and this name.</summary>
         public static void Pair(AppRun run, string sensorName, string name)
         {
